@@ -1,0 +1,9 @@
+using System;
+
+namespace Fdi.Ui.Common
+{
+	internal interface IAsyncInitialization
+	{
+		void Initialize(Action<Exception> continuation);
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+
+namespace Fdi.Ui.Common
+{
+    internal interface IAsyncUninitialization
+    {
+        void Uninitialize(Action<Exception> continuation);
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+
+namespace Fdi.Ui.DataModel {
+	/// <remarks/>
+	[GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+	[SerializableAttribute()]
+	[XmlTypeAttribute(Namespace="http://fdi.org/2010/client")]
+	public enum DateTimeDataT {
+		
+		/// <remarks/>
+		Date,
+		
+		/// <remarks/>
+		Time,
+		
+		/// <remarks/>
+		DateTime,
+		
+		/// <remarks/>
+		Duration,
+		
+		/// <remarks/>
+		TimeValue,
+	}
+}

@@ -1,0 +1,8 @@
+namespace Fdi.Ui
+{
+    public enum Overlay
+    {
+        PopupOverlay,
+        MethodOverlay
+    }
+}

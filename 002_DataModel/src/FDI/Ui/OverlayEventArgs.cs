@@ -1,0 +1,7 @@
+using System;
+
+
+namespace Fdi.Ui
+{
+    public delegate void OverlayEventHandler(Guid invokeId, Object value, Overlay overlay, bool visibility);
+}

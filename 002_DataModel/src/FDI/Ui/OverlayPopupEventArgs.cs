@@ -1,0 +1,4 @@
+namespace Fdi.Ui
+{
+    public delegate void OverlayPopupHandler(bool value);
+}

@@ -1,0 +1,12 @@
+namespace Fdi.Ui
+{
+	public enum RenderingOption
+	{
+		Allowed,
+		Default,
+		LinkToDisplayOnModalWindow,
+		LinkToDisplayOnModelessWindow,
+		DefaultWhenParentInWindowElseLinkToDisplayOnModelessWindow,
+		None
+	}
+}

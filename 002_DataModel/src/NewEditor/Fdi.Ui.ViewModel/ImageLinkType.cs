@@ -1,0 +1,11 @@
+namespace Fdi.Ui.ViewModel
+{
+    public enum ImageLinkType
+    {
+        Window,
+        Dialog,
+        Action,
+        Plugin,
+        None
+    }
+}

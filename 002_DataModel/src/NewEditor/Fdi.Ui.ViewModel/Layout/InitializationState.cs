@@ -1,0 +1,10 @@
+namespace Fdi.Ui.ViewModel.Layout
+{
+    internal enum InitializationState
+    {
+        Initializing,
+        InitializationSucceeded,
+        InitializationFailed,
+        Uninitialized,
+    }
+}

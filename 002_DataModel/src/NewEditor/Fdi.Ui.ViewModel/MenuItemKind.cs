@@ -1,0 +1,11 @@
+namespace Fdi.Ui.ViewModel
+{
+    public enum MenuItemKind
+    {
+        Menu,
+        Window,
+        Dialog,
+        Action,
+        Plugin
+    }
+}

@@ -1,0 +1,11 @@
+namespace Fdi.Ui.ViewModel
+{
+    public enum ModificationState
+    {
+        None,
+        PreparingModification,
+        ModificationPending,
+        CompletingModification,
+        ModificationFailed,
+    }
+}

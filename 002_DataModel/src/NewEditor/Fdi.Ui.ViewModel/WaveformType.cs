@@ -1,0 +1,10 @@
+namespace Fdi.Ui.ViewModel
+{
+    public enum WaveformType
+    {
+        XY,
+        YT,
+        Horizontal,
+        Vertical
+    }
+}

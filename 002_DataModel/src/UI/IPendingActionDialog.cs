@@ -1,0 +1,10 @@
+using System;
+using System.Windows;
+
+namespace Fdi.Ui
+{
+    public interface IPendingActionDialog : IDeviceWindowBase
+    {
+        void ShowDialog(FrameworkElement content, Action continuation);
+    }
+}

@@ -1,0 +1,6 @@
+using uFdiDtm.Common;
+
+namespace CALVELIX.Bo.DTMBO.Jobs
+{
+    internal delegate void DeviceInitialized(object sender, PackageInfo packageInfo);
+}

@@ -1,0 +1,4 @@
+namespace CALVELIX.Bo.DTMBO.DeviceModel
+{
+    internal delegate void DeviceModelInitialized();
+}

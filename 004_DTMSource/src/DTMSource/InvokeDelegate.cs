@@ -1,0 +1,4 @@
+namespace CALVELIX.Ui
+{
+	internal delegate void InvokeDelegate();
+}
