@@ -1,3 +1,5 @@
+namespace Fdi.Ui.DataModel
+{
 	/// <remarks/>
 	[System.Xml.Serialization.XmlIncludeAttribute(typeof(ParameterT))]
 	[System.Xml.Serialization.XmlIncludeAttribute(typeof(GridT))]
@@ -407,3 +409,5 @@
 	public class AbortingNotificationT
 	{		
 	}
+
+}

@@ -1,3 +1,5 @@
+namespace Fdi.Ui.DataModel
+{
 	/// <remarks/>
 	[System.Xml.Serialization.XmlIncludeAttribute(typeof(WaveformKeyPointListT))]
 	[System.Xml.Serialization.XmlIncludeAttribute(typeof(WaveformTypeXYT))]
@@ -151,3 +153,5 @@
 		/// <remarks/>
 		public WaveformVectorT Yvalues { get; set; }
 	}
+
+}

@@ -1,4 +1,4 @@
-namespace CalveLix.Bo
+namespace Fdi.Ui.DataModel
 {
     using System.Xml.Serialization;
 
@@ -106,7 +106,7 @@ namespace CalveLix.Bo
         
         private object itemField;
 
-        private ItemChoiceType itemElementNameField;
+        private FdiVariantType itemElementNameField;
         
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("Boolean", typeof(bool))]
@@ -131,7 +131,7 @@ namespace CalveLix.Bo
 
         /// <remarks/>
         [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public ItemChoiceType ItemElementName
+        public FdiVariantType ItemElementName
         {
             get
             {
@@ -193,7 +193,7 @@ namespace CalveLix.Bo
         
         private object itemField;
 
-        private ItemChoiceType1 itemElementNameField;
+        private ActionResponseType itemElementNameField;
         
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("AbortResponse", typeof(ResponseT))]
@@ -217,7 +217,7 @@ namespace CalveLix.Bo
         
         /// <remarks/>
         [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public ItemChoiceType1 ItemElementName {
+        public ActionResponseType ItemElementName {
             get {
                 return this.itemElementNameField;
             }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Threading;
 using CALVELIX.Bo.DTMBO.DeviceModel;
+using Fdi.Ui.DataModel;
 using uDTM.Common;
 using uDTM.Common.DtmCommunication;
 using uDTM.Common.JobManager;

@@ -5,6 +5,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
     using System.Linq;
     using System.Windows.Threading;
     using CALVELIX.Bo.DTMBO.DeviceModel;
+    using Fdi.Ui.DataModel;
     using uDTM.Common;
     using uDTM.Common.JobManager;
     using uDTM.DataTypes;
