@@ -8,6 +8,7 @@ using Fdi.Ui.ViewModel;
 
 namespace Fdi.Ui.View.ContentViews
 {
+    using Fdi.Ui.View.Charts;
     internal class WindowButtonView : System.Windows.Controls.Button
     {
         public WindowButtonView(IWindowButtonViewModel viewModel)

@@ -10,6 +10,7 @@ using Fdi.Ui.ViewModel;
 
 namespace Fdi.Ui.View.LayoutViews
 {
+    using Fdi.Ui.View.Charts;
     internal sealed class PageView : TabItem, IDisposable
     {
         #region Fields

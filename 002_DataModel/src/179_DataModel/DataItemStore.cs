@@ -1,5 +1,6 @@
 namespace Fdi.Ui.DataModel
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     #region using directives.
 
     using System;

@@ -14,5 +14,14 @@ namespace Fdi.Ui.DataModel {
 		
 		/// <remarks/>
 		OFFLINE,
+
+		/// <remarks/>
+		disable,
+
+		/// <remarks/>
+		NONE,
+
+		/// <remarks/>
+		ro,
 	}
 }

@@ -39,5 +39,8 @@ namespace Fdi.Ui.DataModel {
         
 		/// <remarks/>
 		UnsignedInteger,
+
+		/// <remarks/>
+		None,
     }
 }

@@ -56,5 +56,62 @@ namespace Fdi.Ui.DataModel {
 		
 		/// <remarks/>
 		Transparent,
+
+		/// <remarks/>
+		ArrowLine,
+
+		/// <remarks/>
+		BottomUnsafe,
+
+		/// <remarks/>
+		DashDot1,
+
+		/// <remarks/>
+		DashDot2,
+
+		/// <remarks/>
+		DashDot3,
+
+		/// <remarks/>
+		DashDot4,
+
+		/// <remarks/>
+		DashDotLine,
+
+		/// <remarks/>
+		DashLine,
+
+		/// <remarks/>
+		DotLine,
+
+		/// <remarks/>
+		DotLine2,
+
+		/// <remarks/>
+		HighBand,
+
+		/// <remarks/>
+		LongDashLine,
+
+		/// <remarks/>
+		LowBand,
+
+		/// <remarks/>
+		ShortDashDotLine,
+
+		/// <remarks/>
+		ShortDashLine,
+
+		/// <remarks/>
+		ShortDashLongDashLine,
+
+		/// <remarks/>
+		ShortDashShortDashLine,
+
+		/// <remarks/>
+		SolidLine,
+
+		/// <remarks/>
+		TopUnsafe,
 	}
 }

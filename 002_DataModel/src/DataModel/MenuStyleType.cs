@@ -38,5 +38,41 @@ namespace Fdi.Ui.DataModel {
 		
 		/// <remarks/>
 		EditDisplay,
+
+		/// <remarks/>
+		None,
+
+		/// <remarks/>
+		MenuWithSideTreeView,
+
+		/// <remarks/>
+		INLINE,
+
+		/// <remarks/>
+		InfoGroup,
+
+		/// <remarks/>
+		MenuItem,
+
+		/// <remarks/>
+		PageGroup,
+
+		/// <remarks/>
+		Panel,
+
+		/// <remarks/>
+		TabGroup,
+
+		/// <remarks/>
+		TableGroup,
+
+		/// <remarks/>
+		Tabsheet,
+
+		/// <remarks/>
+		Toolbar,
+
+		[XmlIgnore]
+		MENU = Menu,
 	}
 }

@@ -90,5 +90,14 @@ namespace Fdi.Ui.DataModel {
 		
 		/// <remarks/>
 		TUNE = 67108864,
+
+		/// <remarks/>
+		TYPE_HISTORY_VISIBLE = 134217728,
+
+		[XmlIgnore]
+		Diagnostic = DIAGNOSTIC,
+
+		[XmlIgnore]
+		PC_DIAG = DIAGNOSTIC,
 	}
 }

@@ -32,5 +32,53 @@ namespace Fdi.Ui.DataModel {
 		
 		/// <remarks/>
 		XX_LARGE,
+
+		/// <remarks/>
+		Regular,
+
+		/// <remarks/>
+		Big,
+
+		/// <remarks/>
+		Double,
+
+		/// <remarks/>
+		Extra,
+
+		/// <remarks/>
+		Half,
+
+		/// <remarks/>
+		Quarter,
+
+		/// <remarks/>
+		Single,
+
+		/// <remarks/>
+		Twin,
+
+		[XmlIgnore]
+		XXXSmall = XXX_SMALL,
+
+		[XmlIgnore]
+		XXSmall = XX_SMALL,
+
+		[XmlIgnore]
+		XSmall = X_SMALL,
+
+		[XmlIgnore]
+		Small = SMALL,
+
+		[XmlIgnore]
+		Medium = MEDIUM,
+
+		[XmlIgnore]
+		Large = LARGE,
+
+		[XmlIgnore]
+		XLarge = X_LARGE,
+
+		[XmlIgnore]
+		XXLarge = XX_LARGE,
 	}
 }

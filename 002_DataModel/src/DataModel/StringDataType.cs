@@ -29,5 +29,17 @@ namespace Fdi.Ui.DataModel {
 		
 		/// <remarks/>
 		OCTET,
+
+		/// <remarks/>
+		Hex,
+
+		/// <remarks/>
+		Base64Binary,
+
+		/// <remarks/>
+		UtcTime,
+
+		[XmlIgnore]
+		Ascii = ASCII,
 	}
 }

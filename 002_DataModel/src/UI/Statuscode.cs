@@ -3,6 +3,7 @@ namespace Fdi.Ui
 	public enum StatusCode
 	{
 		None,
+		NoStatus = None,
 		FailedToAcquireLock,
 		PreparingModification,
 		PreparingModificationFailed,

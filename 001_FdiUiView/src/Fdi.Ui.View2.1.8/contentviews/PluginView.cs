@@ -7,6 +7,7 @@ using Fdi.Ui.ViewModel;
 
 namespace Fdi.Ui.View.ContentViews
 {
+    using Fdi.Ui.View.Charts;
     class PluginView : Button
     {
         public PluginView(IPluginViewModel viewModel)

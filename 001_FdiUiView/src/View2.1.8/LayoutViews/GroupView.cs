@@ -9,6 +9,7 @@ using Fdi.Ui.ViewModel;
 
 namespace Fdi.Ui.View.LayoutViews
 {
+    using Fdi.Ui.View.Charts;
     internal sealed class GroupView : GroupBox, IDisposable, IIntegratedUidLayout
     {
         private readonly IMenuLayoutViewModel _viewModel;

@@ -8,6 +8,7 @@ using Fdi.Ui.ViewModel;
 
 namespace Fdi.Ui.View.LayoutViews
 {
+    using Fdi.Ui.View.Charts;
     internal sealed class InLayoutMenuView : Button
     {
         private readonly IInLayoutMenuViewModel _viewModel;

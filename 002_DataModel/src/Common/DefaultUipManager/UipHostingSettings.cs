@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Security;
 using System.Security.Principal;
 using System.Diagnostics.CodeAnalysis;
-using Fdi.Ui.DefaultUipManager.Interop.User32;
-using Fdi.Ui.Logic;
 
 namespace Fdi.Ui.DefaultUipManager
 {

@@ -5,17 +5,7 @@ using System.Security;
 using System.Security.Principal;
 using System.ServiceModel;
 using System.Windows;
-using Fdi.Ui.DefaultUipManager.Interop.Kernel32;
-using Fdi.Ui.Logic;
-using Fdi.Ui.UipInterface;
-using Fdi.Ui.UipInterface.Interop;
-using Fdi.Ui.UipManager;
 using Microsoft.Win32.SafeHandles;
-using Fdi.Ui.DefaultUipManager.Interop;
-using Fdi.Ui.DefaultUipManager.Interop.Shell32;
-using Fdi.Ui.DefaultUipManager.Interop.Ole32;
-using ErrorHandlingAction = Fdi.Ui.UipManager.UipServiceErrorHandlingAction;
-using Fdi.Ui.DefaultUipManager.Interop.User32;
 
 namespace Fdi.Ui.DefaultUipManager
 {

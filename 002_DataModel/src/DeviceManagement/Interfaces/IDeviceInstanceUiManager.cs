@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Fdi.Ui.DataModel;
 using uFDI.Infrastructure.DeviceAccess;
-using uFDI.Infrastructure.Deviceobject.Model.Datatypes;
 using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui

@@ -1,6 +1,5 @@
 using System.Windows.Threading;
 using Fdi.Ui.DataModel;
-using uFDI.Infrastructure.Deviceobject.Model.Datatypes;
 
 namespace Fdi.Ui
 {

@@ -7,6 +7,12 @@ namespace Fdi.Ui
 		LinkToDisplayOnModalWindow,
 		LinkToDisplayOnModelessWindow,
 		DefaultWhenParentInWindowElseLinkToDisplayOnModelessWindow,
-		None
+		None,
+		RenderInline,
+		RenderAccordingToReference = Allowed,
+		RenderAccordingToDestination = Default,
+		RenderModal = LinkToDisplayOnModalWindow,
+		RenderInWindow = LinkToDisplayOnModelessWindow,
+		RenderNotAllowed = None
 	}
 }

@@ -11,6 +11,7 @@ using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.ViewModel.Layout
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// Base UI layout view model with shared code from <see cref="MenuLayoutViewModel"/> and <see cref="InLayoutMenuViewModel"/>.
     /// </summary>

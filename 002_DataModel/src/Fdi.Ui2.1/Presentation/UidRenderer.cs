@@ -17,10 +17,10 @@ using Fdi.Ui.View;
 using uFDI.Infrastructure.DeviceAccess;
 using Fdi.Ui.ViewModel;
 using Fdi.Ui.ViewModel.Layout;
-using uFDI.Infrastructure.Dtm.Ui.DialogStandard;
 
 namespace Fdi.Ui.Presentation
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// See <see cref="IUidRenderer"/> docuementation
     /// </summary>
@@ -563,7 +563,7 @@ namespace Fdi.Ui.Presentation
         {
             var uidLayoutContext = new UidLayoutContext(0, false, false, false, _isMenuDisplay);
             _rootMenuViewModel = new RootMenuViewModel(this, _editContext, _deviceInstanceUiManager.WindowFactory, _deviceContext,
-                    uidLayoutContext, menuLayout, subscriptionHandle: _rootLayoutSubscriptionHandle);
+                    uidLayoutContext, menuLayout, review: false, layoutSubscriptionHandle: _rootLayoutSubscriptionHandle);
 
             _rootMenuView = _viewFactory.CreateRootMenuView(_rootMenuViewModel);
 
@@ -579,7 +579,7 @@ namespace Fdi.Ui.Presentation
 
             var uidLayoutContext = new UidLayoutContext(0, _isModal, false, false, _isMenuDisplay);
             var layoutViewModel = new MenuLayoutViewModel(this, _deviceContext, uidLayoutContext, null, updatedLayout,
-                                                          subscriptionHandle: _rootLayoutSubscriptionHandle);
+                                                          review: false, layoutSubscriptionHandle: _rootLayoutSubscriptionHandle);
             _menuLayoutViewModel = layoutViewModel;
             _layoutView = _viewFactory.CreateUidLayoutView(layoutViewModel);
             if (_layoutView == null)
@@ -601,7 +601,7 @@ namespace Fdi.Ui.Presentation
         {
             var uidLayoutContext = new UidLayoutContext(0, _isModal, false, true, _isMenuDisplay);
             _menuLayoutViewModel = new TableViewModel(this, _deviceContext, uidLayoutContext, null, updatedLayout,
-                                                       subscriptionHandle: _rootLayoutSubscriptionHandle);
+                                                       review: false, layoutSubscriptionHandle: _rootLayoutSubscriptionHandle);
             _layoutView = _viewFactory.CreateUidTableView((TableViewModel)_menuLayoutViewModel);
             Content = _layoutView;
 
@@ -688,7 +688,7 @@ namespace Fdi.Ui.Presentation
             }
         }
 
-        void IStatusUi.ShowStatus(StatusCode statusCode, params string[] arguments)
+        void IStatusUi.ShowStatus(Fdi.Ui.StatusCode statusCode, params string[] arguments)
         {
             if (StatusUi != null)
             {

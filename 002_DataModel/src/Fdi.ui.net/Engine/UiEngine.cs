@@ -1,7 +1,6 @@
 using System;
 using Fdi.Ui.Presentation;
 using Fdi.Ui.DefaultDeviceWindowFactory;
-using Fdi.Ui.Registry;
 using Fdi.Ui.DefaultUipManager;
 using uFDI.Infrastructure.Frame;
 using Fdi.Ui.View;

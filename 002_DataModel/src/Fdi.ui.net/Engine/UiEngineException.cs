@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Fdi.Ui.Registry;
 
 namespace Fdi.Ui
 {
@@ -312,7 +311,39 @@ namespace Fdi.Ui
         /// </summary>
         public const int UipHtmlFilePathIsEmptyOrNotSpecified = 50;
 
-        private const int NextErrorCode = 51;
+        // Error codes of the engine's windows, menus, layouts, subscriptions and UIP hosting.
+        public const int AccessingUipInWrongState = 51;
+        public const int ActionCompletedPrematurely = 52;
+        public const int CannotCloseUi = 53;
+        public const int CompletingModificationFailed = 54;
+        public const int CouldNotConnectToUipHostProcess = 55;
+        public const int CouldNotCreateUipHost = 56;
+        public const int CouldNotRetrieveUipStartupInformation = 57;
+        public const int CouldNotShowWindow = 58;
+        public const int CouldNotStartUipHost = 59;
+        public const int DtmTriedToCloseUipWhileUipWasBeingOpened = 60;
+        public const int FailedCreateMenu = 61;
+        public const int FailedToCreateView = 62;
+        public const int FailedToGetLayout = 63;
+        public const int IllegalPendingActionWindowClosingWhileExecutingNestedActionHandler = 64;
+        public const int InvalidLayoutSubscriptionId = 65;
+        public const int InvalidMenuLayout = 66;
+        public const int InvalidSubscriptionId = 67;
+        public const int LayoutSubscriptionFailed = 68;
+        public const int ParamRegisterFailed = 69;
+        public const int PendingActionAlreadyActive = 70;
+        public const int PendingActionWindowCancelled = 71;
+        public const int PendingActionWindowClosed = 72;
+        public const int UipCrashed = 73;
+        public const int UipDidNotCloseInTime = 74;
+        public const int UipSignatureVerificationFailed = 75;
+        public const int UipWouldNotCloseNow = 76;
+        public const int UnableToActivateNonOperationalUip = 77;
+        public const int UnexpectedError = 78;
+        public const int UnexpectedErrorOccured = 79;
+        public const int WrongItemInDeviceUidOfActionRequest = 80;
+
+        private const int NextErrorCode = 81;
         private readonly int _errorCode;
 
         /// <summary>

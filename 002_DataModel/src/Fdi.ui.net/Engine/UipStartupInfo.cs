@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Fdi.Ui.Registry;
 using uFDI.Infrastructure;
-using uFDI.Infrastructure.DeviceModel;
 using uFDI.Infrastructure.DeviceAccess;
 using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.Frame;

@@ -6,6 +6,7 @@ namespace Fdi.Ui.ViewModel
         Dialog,
         Action,
         Plugin,
-        None
+        None,
+        NONE = None
     }
 }

@@ -6,6 +6,13 @@ namespace Fdi.Ui.ViewModel
         Window,
         Dialog,
         Action,
-        Plugin
+        Plugin,
+        None,
+        ActionTreeMenu,
+        Group,
+        MenuItem,
+        MenuItemSeparator,
+        MenuWindow,
+        Table
     }
 }

@@ -5,6 +5,7 @@ namespace Fdi.Ui.ViewModel
         XY,
         YT,
         Horizontal,
-        Vertical
+        Vertical,
+        XOnly
     }
 }

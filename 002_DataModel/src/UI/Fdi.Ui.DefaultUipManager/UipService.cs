@@ -8,6 +8,7 @@ using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
 using uFDI.Infrastructure.Frame;
 using uFDI.Infrastructure.Frame.ImportExport;
+using AuditTrail = uFDI.Infrastructure.Frame.AuditTrail;
 
 namespace Fdi.Ui.DefaultUipManager
 {

@@ -4,6 +4,7 @@ using uFDI.Infrastructure.DeviceAccess;
 
 namespace Fdi.Ui.DataModel
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// Stores the data value and other related property for the node path.
     /// </summary>

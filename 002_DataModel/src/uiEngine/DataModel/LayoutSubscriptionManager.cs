@@ -12,6 +12,7 @@ using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.DataModel
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// This class is the layer between tde device model and the layout update infrastructure.
     /// It mainly manages two tasks 

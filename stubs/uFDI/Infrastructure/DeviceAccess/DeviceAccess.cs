@@ -73,7 +73,7 @@ namespace uFDI.Infrastructure.DeviceAccess
     public class InnerErrorInfo
     {
         [DataMember]
-        public string Message { get; set; }
+        public LocalizedText ErrorText { get; set; }
     }
 
     [DataContract(Namespace = Ns.Value)]
@@ -93,7 +93,7 @@ namespace uFDI.Infrastructure.DeviceAccess
     public class WriteResult
     {
         [DataMember]
-        public StatusCode StatusCode { get; set; }
+        public StatusCode ResultCode { get; set; }
 
         [DataMember]
         public InnerErrorInfo InnerErrorInfo { get; set; }

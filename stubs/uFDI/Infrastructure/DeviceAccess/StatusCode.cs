@@ -2,7 +2,7 @@
 namespace uFDI.Infrastructure.DeviceAccess
 {
     /// <summary>The status codes of device access, as the callers name them.</summary>
-    public enum StatusCode
+    public enum StatusCode : uint
     {
         Good,
         Bad,
@@ -70,7 +70,6 @@ namespace uFDI.Infrastructure.DeviceAccess
         UiItem_OutOfRange,
         UiItem_TypeMismatch,
         Uncertain,
-        UncertainInitialValue,
         Uncertain_DominantValueChanged,
         Uncertain_EngineeringUnitsExceeded,
         Uncertain_InitialValue,
@@ -91,5 +90,6 @@ namespace uFDI.Infrastructure.DeviceAccess
         UserPreferences,
         WarningInvalidParameterValue,
         WarningOutOfRangeParameterValue,
+        UncertainInitialValue = 0x40920000,
     }
 }

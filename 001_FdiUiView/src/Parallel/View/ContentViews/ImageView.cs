@@ -1,5 +1,6 @@
 namespace Fdi.Ui.View.ContentViews
 {
+    using Fdi.Ui.View.Charts;
     using System;
     using System.ComponentModel;
     using System.Windows;

@@ -10,6 +10,7 @@ using Fdi.Ui.ViewModel;
 
 namespace Fdi.Ui.View.Converters
 {
+    using Fdi.Ui.View.Charts;
     class ParameterTextBlockToolTipConverter : IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)

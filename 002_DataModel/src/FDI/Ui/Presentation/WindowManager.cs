@@ -10,6 +10,7 @@ using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.Presentation
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     class WindowManager
     {
         readonly IUidRendererState _rendererState;

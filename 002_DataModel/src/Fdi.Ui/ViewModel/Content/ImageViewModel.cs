@@ -15,6 +15,7 @@ using Fdi.Ui.Presentation;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     using System.Drawing.Imaging;
     using System.IO;
 
@@ -24,7 +25,6 @@ namespace Fdi.Ui.ViewModel.Content
     using Fdi.Ui.ViewModel.Layout;
     using Fdi.Ui.View;
 
-    using uFDI.Infrastructure.DeviceAccess.DataStructure;
 
     internal sealed class ImageViewModel : ViewModelBase, IImageViewModel
     {
@@ -866,7 +866,7 @@ namespace Fdi.Ui.ViewModel.Content
                 // Attribute H3 Table 3 - Image Viewmodel Type mapping
                 if (_rendererState.Context == Context.Online)
                 {
-                    if ((_parentLayoutViewModel != null && (_parentLayoutViewModel.Access == Access.None))
+                    if ((_parentLayoutViewModel != null && (_parentLayoutViewModel.Access == AccessT.NONE))
                          || (action.AccessSpecified && action.Access == AccessT.NONE))
                     {
                         return ImageLinkType.None;

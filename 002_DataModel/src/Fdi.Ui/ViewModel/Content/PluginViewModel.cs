@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using uFDI.Infrastructure.Dtm.Ui;
+using uFDI.Infrastructure.Frame;
 using Fdi.Ui.Presentation;
 
 namespace Fdi.Ui.ViewModel.Content

@@ -8,5 +8,6 @@ namespace Fdi.Ui.ViewModel.Chart
         KeypointX,
         KeypointY,
         LastIndex = KeypointY,
+        None,
     }
 }

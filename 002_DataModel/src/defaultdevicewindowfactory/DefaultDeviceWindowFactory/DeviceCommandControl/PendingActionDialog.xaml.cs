@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Fdi.Ui.Common.Utilities;
-using Fdi.Ui.Service;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace Fdi.Ui.DefaultDeviceWindowFactory

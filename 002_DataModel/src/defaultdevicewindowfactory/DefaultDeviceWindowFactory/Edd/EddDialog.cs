@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows;
-using Fdi.Ui.Service;
 
 namespace Fdi.Ui.DefaultDeviceWindowFactory
 {

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Windows;
-using Fdi.Ui.Service;
 
 namespace Fdi.Ui.DefaultDeviceWindowFactory
 {

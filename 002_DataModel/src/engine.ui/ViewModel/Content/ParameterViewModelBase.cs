@@ -18,6 +18,7 @@ using System.Windows.Media;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+	using ResourceKey = Fdi.Ui.View.ResourceKey;
 	using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
 
 	internal abstract class ParameterViewModelBase : ViewModelBase, IParameterViewModelBase
@@ -1364,7 +1365,7 @@ namespace Fdi.Ui.ViewModel.Content
 			{
 				if(_parentLayoutViewModel != null)
 				{
-					if(_rendererState.Context == Context.Offline && _parentLayoutViewModel.Access == LayoutAccessT.ro)
+					if(_rendererState.Context == Context.Offline && _parentLayoutViewModel.Access == AccessT.ro)
 					{
 						IsEnabled = false;
 						return;
@@ -1383,7 +1384,7 @@ namespace Fdi.Ui.ViewModel.Content
 						return;
 					}
 				}
-				IsEnabled = _handling == HandlingT.read_write || _handling == HandlingT.wo;
+				IsEnabled = _handling == HandlingT.rw || _handling == HandlingT.wo;
 			}
 		}
 

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using System.Xml.Schema;
 using Fdi.Ui.Common;
 using Fdi.Ui.Common.Utilities;
-using Fdi.Ui.DeviceCommand;
 using Fdi.Ui.View;
 using uFDI.Infrastructure;
 using uFDI.Infrastructure.Dtm.Ui;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Threading;
 using Fdi.Ui.Common;
-using Fdi.Ui.DeviceCommand;
 using Fdi.Ui.ViewModel;
 using Fdi.Ui.ViewModel.Layout;
 using uFDI.Infrastructure.Dtm.Ui;

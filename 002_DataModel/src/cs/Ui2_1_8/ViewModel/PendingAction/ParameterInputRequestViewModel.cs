@@ -10,7 +10,6 @@ using Fdi.Ui.View;
 using Fdi.Ui.ViewModel.Content;
 
 using uFDI.Infrastructure.Frame;
-using uFDI.Infrastructure.Provider;
 
 namespace Fdi.Ui.ViewModel.PendingAction
 {

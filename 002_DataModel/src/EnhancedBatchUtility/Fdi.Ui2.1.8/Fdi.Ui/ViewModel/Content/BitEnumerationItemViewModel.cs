@@ -1,7 +1,6 @@
 using Fdi.Ui.DataModel;
 using Fdi.Ui.Presentation;
 using uFDI.Infrastructure.Frame;
-using uFDI.Infrastructure.Process;
 
 namespace Fdi.Ui.ViewModel.Content
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Fdi.Ui.DataModel;
 using Fdi.Ui.Presentation;
 using uFDI.Infrastructure.Frame;
-using uFDI.Infrastructure.Process;
 
 namespace Fdi.Ui.ViewModel.Content
 {

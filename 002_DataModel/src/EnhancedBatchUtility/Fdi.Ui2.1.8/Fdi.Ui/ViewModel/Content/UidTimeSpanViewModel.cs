@@ -244,7 +244,7 @@ namespace Fdi.Ui.ViewModel.Content
 
             if (DataItem != null)
             {
-                if(DataItem.StatusCode == (uint)DataItemStatus.Modified)
+                if((uint)DataItem.StatusCode == (uint)DataItemStatus.Modified)
                 {
                     return;
                 }

@@ -6,13 +6,13 @@ using System.Windows.Media;
 using Fdi.Ui.Common;
 using Fdi.Ui.DataModel;
 using Fdi.Ui.View;
-using Fdi.Ui.View.Content;
 using Fdi.Ui.ViewModel.Layout;
 using uFDI.Infrastructure.Frame;
 using Context = uFDI.Infrastructure.Dtm.Ui.Context;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+    using ResourceKey = Fdi.Ui.View.ResourceKey;
     /// <summary>
     /// View-model for Action
     /// </summary>
@@ -140,7 +140,7 @@ namespace Fdi.Ui.ViewModel.Content
                 if (_rendererState.Context == Context.Operational)
                 {
                     // Check if parent access is disabled
-                    if (_parentLayoutViewModel != null && _parentLayoutViewModel.Access == Ui.Access.DisabledGeneric)
+                    if (_parentLayoutViewModel != null && _parentLayoutViewModel.Access == AccessT.disable)
                     {
                         return false;
                     }

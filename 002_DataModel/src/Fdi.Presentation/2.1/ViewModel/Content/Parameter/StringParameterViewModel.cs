@@ -4,13 +4,13 @@ using System.Linq;
 using Fdi.Ui.Common.Utilities;
 using Fdi.Ui.DataModel;
 using Fdi.Ui.View;
-using Fdi.Ui.View.Content.Parameter;
 using Fdi.Ui.ViewModel.Layout;
 using uFDI.Infrastructure.DeviceAccess;
 using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// ViewModel for String Parameters.
     /// Holds the state of String, corresponding to underlying FDI String. (ref: FDI Spec 2.1.1).

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Fdi.Ui.DataModel;
 using Fdi.Ui.View;
-using Fdi.Ui.View.Content;
 using Fdi.Ui.ViewModel.Layout;
 
 namespace Fdi.Ui.ViewModel.Content

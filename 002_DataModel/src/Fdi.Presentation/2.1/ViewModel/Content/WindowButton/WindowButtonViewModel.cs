@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using Fdi.Ui.Common;
 using Fdi.Ui.DataModel;
-using Fdi.Ui.View.Content.Menu;
 using Fdi.Ui.ViewModel.Layout;
 using uFDI.Infrastructure.Frame;
 

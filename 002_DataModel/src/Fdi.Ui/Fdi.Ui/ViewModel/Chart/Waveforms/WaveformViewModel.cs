@@ -2,7 +2,6 @@ using Fdi.Ui.Common;
 using Fdi.Ui.Common.Utilities;
 using Fdi.Ui.DataModel;
 using Fdi.Ui.Presentation;
-using Fdi.Ui.ViewModel.Chart.Axes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

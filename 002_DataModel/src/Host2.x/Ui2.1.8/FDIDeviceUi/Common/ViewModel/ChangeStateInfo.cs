@@ -14,6 +14,7 @@ using System.Windows.Threading;
 
 namespace Fdi.Ui.ViewModel
 {
+	using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
 	internal class ChangeStateInfo : INotifyPropertyChanged, IChangeStateInfo
 	{
 		private readonly LocalizedResources _localizedResources;

@@ -17,6 +17,7 @@ using System.Linq;
 
 namespace Fdi.Ui.ViewModel
 {
+    using ResourceKey = Fdi.Ui.View.ResourceKey;
     public sealed class UipActionAreaViewModel
         : IUipActionAreaViewModel
     {

@@ -6,6 +6,7 @@ using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     internal class OctetParameterViewModel : ParameterViewModelBase, IOctetParameterViewModel
     {
         private string _displayValue;

@@ -48,7 +48,7 @@ namespace Fdi.Ui.ViewModel.Layout
         internal TableViewModel(IUidRendererState rendererState, DeviceContext deviceContext, UidLayoutContext layoutContext,
             MenuLayoutViewModelBase parentViewModel, MenuT layout, bool review, uint layoutSubscriptionHandle, bool activateMenuOnInitialLayoutUpdateProcess = false,
             bool skipInitializationUsageOnMenuActivate = false, bool skipUninitializationUsageOnMenuDeactive = false)
-            : base(rendererState, deviceContext, parentViewModel, layoutContext, layout, review, layoutSubscriptionHandle)
+            : base(rendererState, deviceContext, parentViewModel, layoutContext, layout, review, layoutSubscriptionHandle, false)
         {
             _rendererState = rendererState;
             ActivateMenuOnInitialLayoutUpdateProcess = activateMenuOnInitialLayoutUpdateProcess;
@@ -71,7 +71,7 @@ namespace Fdi.Ui.ViewModel.Layout
         /// <param name="layoutContext">The layout context.</param>
         /// <param name="menuReference">The menu reference from uid.</param>
         internal TableViewModel(IUidRendererState rendererState, DeviceContext deviceContext, MenuLayoutViewModelBase parentViewModel, UidLayoutContext layoutContext, MenuReferenceT menuReference)
-            : base(rendererState, deviceContext, parentViewModel, layoutContext, menuReference)
+            : base(rendererState, deviceContext, parentViewModel, layoutContext, menuReference, false)
         {
             _rendererState = rendererState;
             ItemSelectedCommand = new DelegateCommand(parameter => ItemSelected());

@@ -13,11 +13,11 @@ using uFDI.Infrastructure.Frame.AuditTrail;
 using uFDI.Infrastructure.Frame.DefaultApplication;
 using uFDI.Infrastructure.Frame.ImportExport;
 using uFDI.Infrastructure.Datatypes;
-using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
 
 
 namespace Fdi.Ui.DefaultUipManager
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// ServiceHost specific parts of the UipService
     /// </summary>
@@ -1269,6 +1269,7 @@ namespace Fdi.Ui.DefaultUipManager
         /// Starts an asynchronous browse of a Device.
         /// </summary>
         public IAsyncResult BeginBrowse(
+            ulong transactionId,
             NodeSpecifier nodeToBrowse, 
             AsyncCallback callback, 
             object asyncState)
@@ -1276,6 +1277,7 @@ namespace Fdi.Ui.DefaultUipManager
             var asyncOperation
                 = new UipServiceBase.CancellableAsyncOperation<uDTMList<BrowseResult>>(
                     _deviceModel.BeginCancelBrowse, callback, asyncState);
+            AddCancellableTransaction(transactionId, asyncOperation);
 
             InvokeAction(() =>
             {
@@ -1303,6 +1305,7 @@ namespace Fdi.Ui.DefaultUipManager
         /// Starts an asynchronous read of Device information.
         /// </summary>
         public IAsyncResult BeginRead(
+            ulong transactionId,
             uDTMList<ReadSpecifier> attributesToRead, 
             bool returnInnerErrorInfo,
             uint maxAge,
@@ -1312,6 +1315,7 @@ namespace Fdi.Ui.DefaultUipManager
             var asyncOperation 
                 = new UipServiceBase.CancellableAsyncOperation<uDTMList<ReadResult>>(
                     _deviceModel.BeginCancelRead, callback, asyncState);
+            AddCancellableTransaction(transactionId, asyncOperation);
 
             InvokeAction(() =>
             {
@@ -1343,6 +1347,7 @@ namespace Fdi.Ui.DefaultUipManager
         /// Starts an asynchronous write of Device information.
         /// </summary>
         public IAsyncResult BeginWrite(
+            ulong transactionId,
             uDTMList<WriteSpecifier> variablesToWrite, 
             bool returnInnerErrorInfo, 
             AsyncCallback callback, 
@@ -1351,6 +1356,7 @@ namespace Fdi.Ui.DefaultUipManager
             var asyncOperation 
                 = new UipServiceBase.CancellableAsyncOperation<uDTMList<WriteResult>>(
                     _deviceModel.BeginCancelWrite, callback, asyncState);
+            AddCancellableTransaction(transactionId, asyncOperation);
 
             InvokeAction(() =>
             {

@@ -7,7 +7,6 @@ using Fdi.Ui.DataModel;
 using Fdi.Ui.Presentation;
 using Fdi.Ui.View;
 using Fdi.Ui.ViewModel.Layout;
-using uFDI.Infrastructure.DataAccess;
 using uFDI.Infrastructure.DeviceAccess;
 using uFDI.Infrastructure.Frame;
 using FormatTypeCode = System.TypeCode;
@@ -15,6 +14,7 @@ using TimeScaleT = Fdi.Ui.DataModel.TimeScaleT;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// Base implementation of DateTime and TimeStamp.
     /// </summary>

@@ -5,13 +5,13 @@ using Fdi.Ui.Common.Utilities;
 using Fdi.Ui.DataModel;
 using Fdi.Ui.Presentation;
 using Fdi.Ui.ViewModel.Layout;
-using uFDI.Infrastructure.DataAccess;
 using uFDI.Infrastructure.DeviceAccess;
 using uFDI.Infrastructure.Frame;
 using FormatTypeCode = System.TypeCode;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// ViewModel for OD_DATE_TIME,OD_TIME_VALUE and OD_TIME
     /// </summary>

@@ -15,7 +15,7 @@ using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.ViewModel.Chart
 {
-    internal class GraphViewModel : ViewModelBase, IGraphViewModel
+    internal class GraphViewModel : ViewModelBase, IGraphViewModel, IAsyncUninitialization
     {
         #region Private Members
         private readonly LayoutViewModelBase _parentViewModel;

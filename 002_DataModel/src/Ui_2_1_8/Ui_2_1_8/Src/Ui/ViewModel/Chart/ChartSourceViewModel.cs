@@ -10,7 +10,7 @@ using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.ViewModel.Chart
 {
-    internal class ChartSourceViewModel : ViewModelBase, IChartSourceViewModel
+    internal class ChartSourceViewModel : ViewModelBase, IChartSourceViewModel, IAsyncInitialization, IAsyncUninitialization
     {
         #region Fields
 

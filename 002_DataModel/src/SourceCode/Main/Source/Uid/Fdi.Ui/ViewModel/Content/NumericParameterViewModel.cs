@@ -8,11 +8,11 @@ using Fdi.Ui.Presentation;
 using Fdi.Ui.View;
 using Fdi.Ui.ViewModel.Layout;
 using uFDI.Infrastructure.DeviceAccess;
-using uFDI.Infrastructure.Entity.Parameter;
 using uFDI.Infrastructure.Frame;
 
 namespace Fdi.Ui.ViewModel.Content
 {
+    using StatusCode = uFDI.Infrastructure.DeviceAccess.StatusCode;
     /// <summary>
     /// View model for numeric parameters.
     /// </summary>

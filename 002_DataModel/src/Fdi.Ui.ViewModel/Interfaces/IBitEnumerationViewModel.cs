@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Fdi.Ui.ViewModel
+{
+    public interface IBitEnumerationViewModel : IParameterViewModelBase
+    {
+        IEnumerable<IBitEnumerationItemViewModel> BitEnumDescriptions { get; }
+
+        ulong? CurrentValue { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Fdi.Ui.ViewModel
+{
+    public interface IEnumerationViewModel : IParameterViewModelBase
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Fdi.Ui.DataModel;
+
+namespace Fdi.Ui.ViewModel
+{
+    public interface IPageViewModel : IMenuLayoutViewModel
+    {
+        MenuT CurrentLayout { get; }
+
+        void PageSelected();
+
+        void PageUnselected();
+    }
+}

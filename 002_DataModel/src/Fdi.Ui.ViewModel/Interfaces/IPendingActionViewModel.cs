@@ -1,0 +1,9 @@
+using Fdi.Ui.ViewModel.PendingAction;
+
+namespace Fdi.Ui.ViewModel
+{
+    public interface IPendingActionViewModel : IViewModelBase
+    {
+        ActionRequestViewModel CurrentActionRequest { get; }
+    }
+}

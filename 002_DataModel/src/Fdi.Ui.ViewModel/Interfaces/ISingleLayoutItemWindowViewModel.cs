@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace Fdi.Ui.ViewModel
+{
+    public interface ISingleLayoutItemWindowViewModel : IViewModelBase
+    {
+        object LayoutItem { get; }
+
+        string NodePath { get; }
+
+        FrameworkElement CreateLayoutItemView();
+    }
+}
