@@ -130,7 +130,7 @@ namespace uFDI.Infrastructure.DeviceAccess
                             changed.Add(nodePath);
                         }
 
-                        results.Add(new WriteResult { StatusCode = status, InnerErrorInfo = ErrorInfo(returnInnerErrorInfo, status, nodePath) });
+                        results.Add(new WriteResult { ResultCode = status, InnerErrorInfo = ErrorInfo(returnInnerErrorInfo, status, nodePath) });
                     }
                 }
 
@@ -278,7 +278,7 @@ namespace uFDI.Infrastructure.DeviceAccess
                         if (status != StatusCode.Good)
                         {
                             var error = ErrorInfo(true, status, target.GetAttribute("NodePath"));
-                            throw new FdiServiceResultException("Action '" + nodePath + "' failed: " + error.Message, null, status, error);
+                            throw new FdiServiceResultException("Action '" + nodePath + "' failed: " + error.ErrorText.Text, null, status, error);
                         }
 
                         _values[target.GetAttribute("NodePath")] = stored;
@@ -764,7 +764,7 @@ namespace uFDI.Infrastructure.DeviceAccess
         }
 
         private static InnerErrorInfo ErrorInfo(bool wanted, StatusCode status, string nodePath) =>
-            wanted && status != StatusCode.Good ? new InnerErrorInfo { Message = status + " at node '" + nodePath + "'." } : null;
+            wanted && status != StatusCode.Good ? new InnerErrorInfo { ErrorText = new LocalizedText { Text = status + " at node '" + nodePath + "'." } } : null;
 
         private Subscription FindSubscription(SubscriptionId subscriptionId)
         {

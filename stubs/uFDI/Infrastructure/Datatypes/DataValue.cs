@@ -17,20 +17,24 @@ namespace uFDI.Infrastructure.Datatypes
         UInt,
         Long,
         ULong,
-        Int64,
-        UInt64,
         Float,
         Double,
         String,
         DateTime,
         TimeSpan,
         Binary,
-        ByteString,
         Image,
-        Index,
+        Enum,
         EUInfo,
         Array,
         Range,
+
+        // The engine names some types by their use: an integer of more than four bytes, an unsigned
+        // integer of up to four bytes (an index), a string of bytes.
+        Int64 = Long,
+        UInt64 = ULong,
+        Index = UInt,
+        ByteString = Binary,
     }
 
     /// <summary>A value read from or written to a device node: it carries what it is given.</summary>
@@ -226,7 +230,7 @@ namespace uFDI.Infrastructure.Datatypes
     public class EnumValue : DataValue<EnumEntry>
     {
         public EnumValue(EnumEntry value) : base(value) { }
-        public override DataType DataType => DataType.Index;
+        public override DataType DataType => DataType.Enum;
     }
 
     /// <summary>Engineering unit of a value.</summary>
