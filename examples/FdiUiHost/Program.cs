@@ -1,0 +1,71 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Fdi.Ui;
+using uFDI.Infrastructure.DeviceAccess;
+using uFDI.Infrastructure.Dtm.Ui;
+using uFDI.Infrastructure.Frame;
+
+namespace FdiUiHost
+{
+    /// <summary>
+    /// Does the FDI host's part: creates the engine's window factory, UIP manager and device instance UI manager,
+    /// creates the UID renderer for the device's root menu and shows it with its menu tree in a window.
+    /// </summary>
+    internal static class Program
+    {
+        [STAThread]
+        private static void Main(string[] args)
+        {
+            string rootMenu = args.Length > 0 ? args[0] : "/device_root_menu/UID";
+            var application = new Application();
+            var device = new DeviceStandIn();
+            var host = new HostSite(new ConsoleTrace());
+
+            var windowFactory = UiEngine.CreateDefaultDeviceWindowFactory(
+                (parentEditContext, targetIsDialog) => new DeviceEditContext(device), host.Trace, "FDI host");
+            var overlays = new Grid();
+            windowFactory.OverlayEventHandlerCallback = (invokeId, value, overlay, visibility) => ShowOverlay(overlays, value as UIElement, visibility);
+            windowFactory.OverlayPopupHandlerCallback = visibility => overlays.Visibility = visibility ? Visibility.Visible : Visibility.Collapsed;
+            host.WindowManager = windowFactory;
+            host.UipManager = UiEngine.CreateDefaultUipManager(host, windowFactory);
+
+            var uiManager = UiEngine.CreateDeviceInstanceUiManager(host, new UidSettings(false, UidLayoutSettings.GenericLayoutSettings));
+            var window = new Window { Title = "FDI host - " + rootMenu, Width = 1000, Height = 700 };
+            uiManager.BeginCreateUidRenderer(new DeviceEditContext(device), rootMenu, TraceEventTypes.Warning, Context.Online, null,
+                asyncResult => window.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    IUidRenderer renderer = uiManager.EndCreateUidRenderer(asyncResult);
+                    var content = new DockPanel();
+                    if (renderer.MenuTreeView != null)
+                    {
+                        DockPanel.SetDock(renderer.MenuTreeView, Dock.Left);
+                        content.Children.Add(renderer.MenuTreeView);
+                    }
+                    content.Children.Add((UIElement)renderer);
+                    var root = new Grid();
+                    root.Children.Add(content);
+                    root.Children.Add(overlays);
+                    window.Content = root;
+                })), null);
+            application.Run(window);
+        }
+
+        private static void ShowOverlay(Grid overlays, UIElement element, bool visibility)
+        {
+            if (element == null)
+            {
+                return;
+            }
+
+            if (visibility && !overlays.Children.Contains(element))
+            {
+                overlays.Children.Add(element);
+            }
+            else if (!visibility)
+            {
+                overlays.Children.Remove(element);
+            }
+        }
+    }
+}
