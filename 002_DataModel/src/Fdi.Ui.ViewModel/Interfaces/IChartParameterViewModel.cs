@@ -20,5 +20,7 @@ namespace Fdi.Ui.ViewModel
         object ChangeStateImage { get; }
 
         Visibility Visibility { get; }
+
+        bool IsVisible { get; }
     }
 }

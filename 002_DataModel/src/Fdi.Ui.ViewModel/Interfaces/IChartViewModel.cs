@@ -1,6 +1,25 @@
+using System;
+using System.Collections.ObjectModel;
+using Fdi.Ui.DataModel;
+
 namespace Fdi.Ui.ViewModel
 {
     public interface IChartViewModel : IContentViewModelBase
     {
+        ChartTypeT Type { get; }
+
+        SizeT Width { get; }
+
+        SizeT Height { get; }
+
+        uint CycleTime { get; }
+
+        ulong Length { get; }
+
+        ReadOnlyObservableCollection<IChartSourceViewModel> Sources { get; }
+
+        event EventHandler ChartUpdated;
+
+        event EventHandler ChartRefreshed;
     }
 }
