@@ -46,7 +46,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 
 		private void BuidVerticalDataGrid()
 		{
-			this.dataGrid.HeadersVisibility = Microsoft.Windows.Controls.DataGridHeadersVisibility.Column;
+			this.dataGrid.HeadersVisibility = System.Windows.Controls.DataGridHeadersVisibility.Column;
 			this.dataGrid.RowHeaderTemplate = null;
 			var columnIndex = 0;
 			// add a column for every vector
@@ -54,7 +54,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 			{
 				var column = new GridViewRowTemplateColumn(columnIndex++)
 				{
-					Width = new Microsoft.Windows.Controls.DataGridLength(1, Microsoft.Windows.Controls.DataGridLengthUnitType.Auto),
+					Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Auto),
 					Header = vectorViewModel,
 					HeaderTemplate = this.FindResource("GridViewColumnHeaderTemplate") as DataTemplate,
 					// add the templates
@@ -95,7 +95,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 
 		private void BuildHorizontalDataGrid()
 		{
-			this.dataGrid.HeadersVisibility = Microsoft.Windows.Controls.DataGridHeadersVisibility.Row;
+			this.dataGrid.HeadersVisibility = System.Windows.Controls.DataGridHeadersVisibility.Row;
 			// we need to search for the rows with the most parmaters and upgrade the grid to that number of columns
 			var maxNrOfRows =
 				_viewModel.Vectors
@@ -108,7 +108,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 			{
 				var gridColumn = new GridViewRowTemplateColumn(column)
 				{
-					Width = new Microsoft.Windows.Controls.DataGridLength(1, Microsoft.Windows.Controls.DataGridLengthUnitType.Auto),
+					Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Auto),
 					Header = string.Empty,
 					// add the templates
 					CellTemplateSelector = this.FindResource("GridViewCellTemplateSelector") as DataTemplateSelector,
@@ -255,7 +255,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 	    private readonly Dictionary<int, IViewModelBase> _items = new Dictionary<int, IViewModelBase>();
     }
 
-	internal class GridViewRowTemplateColumn : Microsoft.Windows.Controls.DataGridTemplateColumn
+	internal class GridViewRowTemplateColumn : System.Windows.Controls.DataGridTemplateColumn
 	{
 		private readonly int _columnIndex;
 		public GridViewRowTemplateColumn(int columnIndex)
@@ -263,7 +263,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 			_columnIndex = columnIndex;
 		}
 
-		protected override System.Windows.FrameworkElement GenerateElement(Microsoft.Windows.Controls.DataGridCell cell, object dataItem)
+		protected override System.Windows.FrameworkElement GenerateElement(System.Windows.Controls.DataGridCell cell, object dataItem)
 		{
 			var row = dataItem as GridViewRow;
 			if (row == null || cell == null)

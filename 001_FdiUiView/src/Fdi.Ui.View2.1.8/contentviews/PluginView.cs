@@ -16,7 +16,7 @@ namespace Fdi.Ui.View.ContentViews
 
             SetResourceReference(StyleProperty, typeof(Button));
 
-            var parentStackPanel = new Grid() {HorizontalAlignment = HorizontalAlignment.Stretch};
+            var parentStackPanel = new System.Windows.Controls.Grid() {HorizontalAlignment = HorizontalAlignment.Stretch};
 
             parentStackPanel.ColumnDefinitions.Add(new ColumnDefinition() {Width=new GridLength(1,GridUnitType.Auto)});
             parentStackPanel.ColumnDefinitions.Add(new ColumnDefinition() {Width=new GridLength(1,GridUnitType.Star)});
@@ -49,7 +49,7 @@ namespace Fdi.Ui.View.ContentViews
             };
 
             textBlock.SetBinding(TextBlock.TextProperty, nameof(IPluginViewModel.Label));
-            Grid.SetColumn(textBlock, 1);
+            System.Windows.Controls.Grid.SetColumn(textBlock, 1);
 
             parentStackPanel.Children.Add(i);
             parentStackPanel.Children.Add(textBlock);

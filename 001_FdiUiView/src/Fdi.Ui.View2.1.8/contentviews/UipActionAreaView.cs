@@ -9,7 +9,7 @@ using Fdi.Ui.ViewModel;
 
 namespace Fdi.Ui.View.ContentViews
 {
-    class UipActionAreaView : Grid
+    class UipActionAreaView : System.Windows.Controls.Grid
     {
         private readonly IUipActionAreaViewModel _viewModel;
         private StackPanel _standardActionsStackPanel;
@@ -39,7 +39,7 @@ namespace Fdi.Ui.View.ContentViews
             if (standardActions?.ActionItemSet is not null && standardActions.ActionItemSet.Count > 0)
             {
                 _standardActionsStackPanel = CreateStandardActionView(standardActions.ActionItemSet);
-                Grid.SetColumn(_standardActionsStackPanel, 1);
+                System.Windows.Controls.Grid.SetColumn(_standardActionsStackPanel, 1);
                 Children.Add(_standardActionsStackPanel);
             }
 
@@ -67,7 +67,7 @@ namespace Fdi.Ui.View.ContentViews
             if (newActionItemSet is not null)
             {
                 _standardActionsStackPanel = CreateStandardActionView(newActionItemSet);
-                Grid.SetColumn(_standardActionsStackPanel, 1);
+                System.Windows.Controls.Grid.SetColumn(_standardActionsStackPanel, 1);
                 Children.Add(_standardActionsStackPanel);
             }
         }

@@ -1,6 +1,9 @@
+using System.Collections.ObjectModel;
+
 namespace Fdi.Ui.ViewModel
 {
     public interface IVectorViewModel : IContentViewModelBase
     {
+        ReadOnlyCollection<IViewModelBase> Items { get; }
     }
 }

@@ -16,7 +16,7 @@ namespace Fdi.Ui.ViewModel
 
         UidLayoutSettings LayoutSettings { get; }
 
-        object Tag { get; }
+        object Tag { get; set; }
 
         event EventHandler LayoutUpdated;
 

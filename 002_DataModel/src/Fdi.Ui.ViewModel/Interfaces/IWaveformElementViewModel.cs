@@ -2,5 +2,6 @@ namespace Fdi.Ui.ViewModel
 {
     public interface IWaveformElementViewModel : IViewModelBase, IWaveformEditSupport
     {
+        double CurrentValue { get; }
     }
 }

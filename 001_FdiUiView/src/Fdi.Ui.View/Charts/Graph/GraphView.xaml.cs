@@ -690,8 +690,8 @@ namespace Fdi.Ui.View
         {
             switch (waveformToAdd.WaveformType)
             {
-                case WaveformType.X_Y:
-                case WaveformType.KEY_POINT:
+                case WaveformType.XY:
+                case WaveformType.YT:
                         this.UpdateXyLayer(waveformToAdd, waveformUiInfo);
                     break;
 
