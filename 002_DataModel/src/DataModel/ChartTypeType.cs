@@ -26,5 +26,11 @@ namespace Fdi.Ui.DataModel {
 		
 		/// <remarks/>
 		VerticalBar,
+
+		/// <remarks/>
+		HistoryChart,
+
+		/// <remarks/>
+		OverLay,
 	}
 }

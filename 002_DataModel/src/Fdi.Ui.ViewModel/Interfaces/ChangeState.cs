@@ -6,18 +6,20 @@ namespace Fdi.Ui.ViewModel
     public enum ChangeState
     {
         NotModified,
-        None,
         Undefined,
-        Ok,
         Written,
         Pending,
         Modified,
         WriteFailed,
         Warning,
         Error,
-        Auto,
-        Manual,
-        FULL,
-        PARTIAL,
+
+        // The names the views use for a value that is shown as it is (good) or as edited.
+        None = NotModified,
+        Ok = NotModified,
+        FULL = NotModified,
+        Manual = NotModified,
+        PARTIAL = Modified,
+        Auto = Modified,
     }
 }

@@ -1,6 +1,7 @@
-using System;
 using System.Collections.ObjectModel;
+using System;
 using Fdi.Ui.DataModel;
+using Fdi.Ui.Presentation;
 
 namespace Fdi.Ui.ViewModel
 {
@@ -21,5 +22,7 @@ namespace Fdi.Ui.ViewModel
         event EventHandler ChartUpdated;
 
         event EventHandler ChartRefreshed;
+
+        DeviceInstanceUiManager DeviceUiInstanceManager { get; }
     }
 }

@@ -1,5 +1,6 @@
-using System;
 using System.Collections.ObjectModel;
+using System;
+using Fdi.Ui.Presentation;
 
 namespace Fdi.Ui.ViewModel
 {
@@ -10,5 +11,7 @@ namespace Fdi.Ui.ViewModel
         ReadOnlyObservableCollection<IWaveformViewModel> VisibleWaveforms { get; }
 
         event EventHandler GraphUpdated;
+
+        DeviceInstanceUiManager DeviceUiInstanceManager { get; }
     }
 }

@@ -450,8 +450,8 @@ namespace Fdi.Ui.View
                 loopWaveform.PropertyChanged += new PropertyChangedEventHandler(WaveForm_PropertyChanged);
                 if (_viewModel.VisibleWaveforms != null)
                 {
-                    _viewModel.VisibleWaveforms.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
-                    _viewModel.VisibleWaveforms.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_viewModel.VisibleWaveforms).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_viewModel.VisibleWaveforms).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
                 }
             }
 
@@ -1484,7 +1484,7 @@ namespace Fdi.Ui.View
                     }
                 }
 
-                this._viewModel.VisibleWaveforms.CollectionChanged -= this.OnWaveformsCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)this._viewModel.VisibleWaveforms).CollectionChanged -= this.OnWaveformsCollectionChanged;
 
                 foreach (IWaveformViewModel waveform in this._viewModel.VisibleWaveforms)
                 {

@@ -258,16 +258,16 @@ namespace Fdi.Ui.View
         {
             switch (viewModel.Type)
             {
-                case DataModel.ChartTypeT.BAR:
-                case DataModel.ChartTypeT.LINE:
-                case DataModel.ChartTypeT.PIE:
+                case DataModel.ChartTypeT.Scope:
+                case DataModel.ChartTypeT.Strip:
+                case DataModel.ChartTypeT.Sweep:
                     return new AxisLineChart(viewModel, _ResourceManager);
 
-                case DataModel.ChartTypeT.GAUGE:
+                case DataModel.ChartTypeT.Gauge:
                     return new GaugeControlView(viewModel, _ResourceManager);
 
-                case DataModel.ChartTypeT.STACK:
-                case DataModel.ChartTypeT.RELIABILITY:
+                case DataModel.ChartTypeT.HorizontalBar:
+                case DataModel.ChartTypeT.VerticalBar:
                     return new BarChart(viewModel);
 
                 default:
