@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Xml;
 using uFDI.Infrastructure.Datatypes;
@@ -92,8 +91,8 @@ namespace uFdiDtm.DeviceBO
     /// <summary>A device package read from its XML file: the package info, the UID menus, the parameters and the actions.</summary>
     internal sealed class DevicePackage
     {
-        public static string DefaultPath =>
-            Path.Combine(Path.GetDirectoryName(typeof(DevicePackage).Assembly.Location), "uFdiDtm", "Data", "Package.xml");
+        /// <summary>The name of the package file in a package folder.</summary>
+        public const string FileName = "Package.xml";
 
         public PackageInfo PackageInfo { get; private set; }
 

@@ -1,7 +1,9 @@
 // Stand-in for the maker's uFdiDtm framework (uFdiDtmService and the FDI service it gives), which can't be had: see README.md.
-// The FDI server and the device behind it are not rebuilt: the service works on an in-memory device instance loaded from Data/Package.xml.
+// The FDI server and the device behind it are not rebuilt: the service works on an in-memory device instance loaded from a package
+// folder's Package.xml (the one shipped is Data/Package.xml).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using uDTM.Common;
 using uDTM.Common.DtmCommunication;
@@ -9,6 +11,7 @@ using uDTM.Common.JobManager;
 using uFDI.Infrastructure;
 using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
+using uFdiDtm.Common;
 using uFdiDtm.DataContracts;
 using uFdiDtm.DataContracts.UpDownload;
 using uFdiDtm.DeviceBO.DataContracts;
@@ -26,11 +29,11 @@ namespace uFdiDtm.DeviceBO
             _Log = logger;
         }
 
-        /// <summary>Loads the device package into a new device instance and gives the service over it.</summary>
+        /// <summary>Gives the FDI service; it holds no package instance until one is loaded.</summary>
         public IFdiService Initialize(IOnlineCommunication onlineCommunication)
         {
-            _Service = new FdiService(DevicePackage.Load(DevicePackage.DefaultPath));
-            _Log?.Info(string.Format("uFdiDtmService::Initialize: package instance {0} loaded", _Service.InstanceId));
+            _Service = new FdiService();
+            _Log?.Info("uFdiDtmService::Initialize: FDI service ready");
             return _Service;
         }
 
@@ -47,26 +50,53 @@ namespace uFdiDtm.DeviceBO
     }
 
     /// <summary>
-    /// The FDI service over one in-memory device instance. Every call does its work before its Begin returns
+    /// The FDI service over one in-memory device instance, loaded by <see cref="BeginLoadPackageInstance"/>. Every call does its work before its Begin returns
     /// (the callback runs on the caller's thread), except an upload or download that waits for a dialog response.
     /// </summary>
     internal sealed class FdiService : IFdiService
     {
         private readonly object _Lock = new object();
-        private readonly DevicePackage _Package;
+        private DevicePackage _Package;
         private readonly Dictionary<string, string> _Locks = new Dictionary<string, string>();
         private readonly Dictionary<Guid, Transfer> _Transfers = new Dictionary<Guid, Transfer>();
         private bool _Connected;
-        private bool _Loaded = true;
-
-        public FdiService(DevicePackage package)
-        {
-            _Package = package;
-        }
+        private bool _Loaded;
 
         public event HandleUpDownloadDialogRequest OnHandleUpDownloadDialogRequest;
 
-        public string InstanceId => _Package.PackageInfo.InstanceInfo.InstanceId;
+        public string InstanceId => _Package?.PackageInfo.InstanceInfo.InstanceId;
+
+        /// <summary>Loads the package file of the folder (Package.xml) into a new device instance, in place of any before it. The stand-in's texts are in one language.</summary>
+        public IAsyncResult BeginLoadPackageInstance(string packagePath, int languageId, AsyncCallback callback, object asyncState)
+        {
+            var operation = new AsyncOperation<PackageInfo>(callback, asyncState);
+            PackageInfo packageInfo;
+            try
+            {
+                DevicePackage package = DevicePackage.Load(Path.Combine(packagePath, DevicePackage.FileName));
+                lock (_Lock)
+                {
+                    _Package = package;
+                    _Loaded = true;
+                    _Connected = false;
+                    _Locks.Clear();
+                    packageInfo = package.PackageInfo;
+                }
+            }
+            catch (Exception ex)
+            {
+                operation.Fail(ex);
+                return operation;
+            }
+
+            operation.Complete(packageInfo);
+            return operation;
+        }
+
+        public PackageInfo EndLoadPackageInstance(IAsyncResult asyncResult)
+        {
+            return End<PackageInfo>(asyncResult);
+        }
 
         public IAsyncResult BeginRead(string instanceId, EditContextReference editContextReference, uDTMList<ReadSpecifier> attributesToRead, bool returnInnerErrorInfo, uint maxAge, AsyncCallback callback, object asyncState)
         {

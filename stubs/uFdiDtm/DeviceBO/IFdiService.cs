@@ -3,6 +3,7 @@ using System;
 using uDTM.Common.JobManager;
 using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
+using uFdiDtm.Common;
 using uFdiDtm.DataContracts;
 using uFdiDtm.DataContracts.UpDownload;
 using uFdiDtm.DeviceBO.DataContracts;
@@ -67,6 +68,11 @@ namespace uFdiDtm.DeviceBO.Interfaces
         IAsyncResult BeginDisableCommunication(string instanceId, DisableReason disableReason, AsyncCallback callback, object asyncState);
 
         bool EndDisableCommunication(IAsyncResult asyncResult);
+
+        /// <summary>Loads the device package found in the package folder into a package instance, with its texts in the given language.</summary>
+        IAsyncResult BeginLoadPackageInstance(string packagePath, int languageId, AsyncCallback callback, object asyncState);
+
+        PackageInfo EndLoadPackageInstance(IAsyncResult asyncResult);
 
         IAsyncResult BeginUnloadPackageInstance(string instanceId, AsyncCallback callback, object asyncState);
 

@@ -44,6 +44,12 @@ namespace uFdiDtm.DeviceUI.Model
                 Changed?.Invoke();
             }
         }
+
+        /// <summary>Applies the changes (or, with false, throws them away); the context then has none. The stand-in keeps no values.</summary>
+        public void Commit(bool applyChanges)
+        {
+            HasChanges = false;
+        }
     }
 
     public class EditContextManager
