@@ -157,8 +157,8 @@ namespace CALVELIX.Bo.DTMBO.DeviceModel
 
                 if (deviceInitializeJob != null)
                 {
-                    asyncOperation = _JobManager.BeginJob(deviceInitializeJob.JobId, callback, asyncState);
                     deviceInitializeJob.OnDeviceInitialized += OnDeviceInitialized;
+                    asyncOperation = _JobManager.BeginJob(deviceInitializeJob.JobId, callback, asyncState);
                 }
 
                 _Log.Info(string.Format("DeviceDtmBOModel :: BeginInitialize: Returning asyncOperation {0} ", asyncOperation));

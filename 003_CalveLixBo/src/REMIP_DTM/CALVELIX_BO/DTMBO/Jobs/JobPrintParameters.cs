@@ -47,12 +47,12 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             DocumentVariables print = new DocumentVariables();
             string xmlFileName = string.Empty;
             string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            if (!Directory.Exists(Path.Combine(dir, "AppData\\Report")))
+            if (!Directory.Exists(Path.Combine(dir, "AppData", "Report")))
             {
                 _AsyncResult.Complete(print);
                 return;
             }
-            string[] files = Directory.GetFiles(Path.Combine(dir, "AppData\\Report"));
+            string[] files = Directory.GetFiles(Path.Combine(dir, "AppData", "Report"));
             if (files.Count() != 0)
             {
                 xmlFileName = files.Where(package => Path.GetExtension(package).Equals(".xml")).FirstOrDefault();
