@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using CALVELIX.Bo.DTMBO.DeviceModel;
+using uDTM.Common;
+using uDTMBase.Common;
+using uDTMBase.DeviceDtm;
+using uFdiDtm.DeviceBO;
+using Xunit;
+
+namespace Tests.Dtm
+{
+    /// <summary>
+    /// Does the DTM's part: creates DeviceDtmBOModel on a device DTM with its application data folder
+    /// (a temporary folder with the device package in Package/), initialises it, and takes it online.
+    /// Each model has its own FDI service and device; models are not disposed (Dispose waits 4 s).
+    /// </summary>
+    internal static class DtmHost
+    {
+        public const string DtmName = "CALVELIX";
+
+        private static readonly Lazy<string> _AppDataPath = new Lazy<string>(CreateAppData);
+
+        public static DeviceDtmBOModel Initialize(ConcurrentQueue<string> errors)
+        {
+            var dtmInfo = new DtmInfo { AppDataPath = _AppDataPath.Value, LanguageID = 1033 };
+            var model = new DeviceDtmBOModel(new UDeviceDtm(), null, dtmInfo, (int)dtmInfo.LanguageID, new NullLogger());
+            Assert.True(model.EndInitialize(Wait(model.BeginInitialize(DtmName, errors.Enqueue, null, null))));
+            return model;
+        }
+
+        /// <summary>Initialises the model, enables communication (the trial licence check) and validates the device.</summary>
+        public static DeviceDtmBOModel Connect(ConcurrentQueue<string> errors)
+        {
+            DeviceDtmBOModel model = Initialize(errors);
+            Assert.True(model.EndEnableCommunication(Wait(model.BeginEnableCommunication(null, null))));
+            Assert.True(model.EndValidateDevice(Wait(model.BeginValidateDevice(Guid.NewGuid(), errors.Enqueue, null, null))));
+            return model;
+        }
+
+        public static IAsyncResult Wait(IAsyncResult asyncResult)
+        {
+            Assert.NotNull(asyncResult);
+            Assert.True(asyncResult.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10)), "The job did not complete.");
+            return asyncResult;
+        }
+
+        private static string CreateAppData()
+        {
+            string appData = Path.Combine(Path.GetTempPath(), "CALVELIX-AppData-" + Guid.NewGuid().ToString("N"));
+            string package = Path.Combine(Path.GetDirectoryName(new Uri(typeof(uFdiDtmService).Assembly.CodeBase).LocalPath), "uFdiDtm", "Data", "Package.xml");
+            Directory.CreateDirectory(Path.Combine(appData, "Package"));
+            File.Copy(package, Path.Combine(appData, "Package", "Package.xml"));
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(appData, true);
+            return appData;
+        }
+
+        private sealed class NullLogger : ILogger
+        {
+            public void Info(string message)
+            {
+            }
+
+            public void Error(string message)
+            {
+            }
+
+            public void Debug(string message)
+            {
+            }
+
+            public void Exception(string message, Exception exception)
+            {
+            }
+        }
+    }
+}
