@@ -1,6 +1,8 @@
-using System.IO;
-using System.Xml.Serialization;
+using System.Collections.Generic;
+using System.Xml.Schema;
+using Fdi.Ui.Common.Utilities;
 using Fdi.Ui.DataModel;
+using uFDI.Infrastructure.Frame;
 using Xunit;
 
 namespace Tests
@@ -21,8 +23,8 @@ namespace Tests
         [Fact]
         public void MenuDocumentReadsIntoItsTree()
         {
-            var serializer = new XmlSerializer(typeof(UidLayoutInformation));
-            var document = (UidLayoutInformation)serializer.Deserialize(new StringReader(MenuDocument));
+            var trace = new RecordingTrace();
+            UidLayoutInformation document = UidXmlSerializer.Deserialize(EngineSchema(), MenuDocument, true, trace);
 
             var menu = Assert.IsType<MenuT>(document.Item);
             Assert.Equal(MenuStyleT.Page, menu.Style);
@@ -34,6 +36,46 @@ namespace Tests
             Assert.Equal("degC", parameter.Unit);
             var reference = Assert.IsType<MenuReferenceT>(menu.ItemList[1]);
             Assert.Equal("Diagnosis", reference.Label);
+            Assert.Empty(trace.Errors);
+        }
+
+        [Fact]
+        public void DocumentOutsideTheSchemaIsTracedAndIgnored()
+        {
+            var trace = new RecordingTrace();
+
+            Assert.Null(UidXmlSerializer.Deserialize(EngineSchema(), "<Layout xmlns='http://fdi.org/2010/client'/>", true, trace));
+            Assert.Null(UidXmlSerializer.Deserialize(EngineSchema(), "<UidLayoutInformation", true, trace));
+            Assert.Contains(trace.Errors, error => error.StartsWith("Invalid UID document received."));
+        }
+
+        // The schema set DeviceInstanceUiManager loads from the engine's resources.
+        private static XmlSchemaSet EngineSchema()
+        {
+            var schemaSet = new XmlSchemaSet();
+            using (var stream = typeof(UidXmlSerializer).Assembly.GetManifestResourceStream("Fdi.Ui.DataModel.Client_UID_schema.xsd"))
+            {
+                schemaSet.Add(XmlSchema.Read(stream, (sender, args) => { }));
+            }
+
+            return schemaSet;
+        }
+
+        private sealed class RecordingTrace : ITrace
+        {
+            public List<string> Errors { get; } = new List<string>();
+
+            public void TraceEvent(TraceEventTypes eventType, string classification, string message)
+            {
+                if (eventType == TraceEventTypes.Error)
+                {
+                    Errors.Add(message);
+                }
+            }
+
+            public void TraceData(TraceEventTypes eventType, string classification, string message, params object[] data)
+            {
+            }
         }
     }
 }
