@@ -1,41 +1,40 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using CALVELIX.Bo.DTMBO;
 using CALVELIX.Bo.DTMBO.DeviceModel;
 using uDTM.Common;
 using uDTMBase.Common;
-using uDTMBase.DeviceDtm;
 using uFdiDtm.DeviceBO;
 using Xunit;
 
 namespace Tests.Dtm
 {
     /// <summary>
-    /// Does the DTM's part: creates DeviceDtmBOModel on a device DTM with its application data folder
-    /// (a temporary folder with the device package in Package/), initialises it, and takes it online.
-    /// Each model has its own FDI service and device; models are not disposed (Dispose waits 4 s).
+    /// Does the frame's part: creates the CALVELIX DTM with its application data folder (a temporary folder with
+    /// the device package in Package/), initialises it, and takes it online.
+    /// Each DTM has its own FDI service and device; models are not disposed (Dispose waits 4 s).
     /// </summary>
     internal static class DtmHost
     {
-        public const string DtmName = "CALVELIX";
+        public const string DtmName = CalvelixDeviceDtm.DtmName;
 
         private static readonly Lazy<string> _AppDataPath = new Lazy<string>(CreateAppData);
 
         public static DeviceDtmBOModel Initialize(ConcurrentQueue<string> errors)
         {
-            var dtmInfo = new DtmInfo { AppDataPath = _AppDataPath.Value, LanguageID = 1033 };
-            var model = new DeviceDtmBOModel(new UDeviceDtm(), null, dtmInfo, (int)dtmInfo.LanguageID, new NullLogger());
-            Assert.True(model.EndInitialize(Wait(model.BeginInitialize(DtmName, errors.Enqueue, null, null))));
-            return model;
+            var dtm = new CalvelixDeviceDtm(new DtmInfo { AppDataPath = _AppDataPath.Value, LanguageID = 1033 }, new NullLogger());
+            Assert.True(dtm.Initialize(errors.Enqueue));
+            return dtm.BOModel;
         }
 
         /// <summary>Initialises the model, enables communication (the trial licence check) and validates the device.</summary>
         public static DeviceDtmBOModel Connect(ConcurrentQueue<string> errors)
         {
-            DeviceDtmBOModel model = Initialize(errors);
-            Assert.True(model.EndEnableCommunication(Wait(model.BeginEnableCommunication(null, null))));
-            Assert.True(model.EndValidateDevice(Wait(model.BeginValidateDevice(Guid.NewGuid(), errors.Enqueue, null, null))));
-            return model;
+            var dtm = new CalvelixDeviceDtm(new DtmInfo { AppDataPath = _AppDataPath.Value, LanguageID = 1033 }, new NullLogger());
+            Assert.True(dtm.Initialize(errors.Enqueue));
+            Assert.True(dtm.Connect(errors.Enqueue));
+            return dtm.BOModel;
         }
 
         public static IAsyncResult Wait(IAsyncResult asyncResult)

@@ -31,21 +31,23 @@ namespace uDTM.DataTypes
         OctetString,
         DdItemString,
         LocalEnumerator,
-        UInt8,
-        FloatData,
-        DoubleData,
-        Int32,
-        UInt32,
-        Ascii,
-        AsciiText,
         IP4Address,
         IP6Address,
         UUID,
-        DateData,
-        TimeData,
-        OctetDyn,
         BitEnumDyn,
         StructVarDyn,
+
+        // The names the set-parameters job gives the types that the get-parameters job names as above.
+        [XmlIgnore] UInt8 = Control,
+        [XmlIgnore] FloatData = FloatingPoint32,
+        [XmlIgnore] DoubleData = FloatingPoint64,
+        [XmlIgnore] Int32 = SignedInteger,
+        [XmlIgnore] UInt32 = UnsignedInteger,
+        [XmlIgnore] Ascii = VisibleString,
+        [XmlIgnore] AsciiText = Iso_Latin1,
+        [XmlIgnore] DateData = DateAndTime,
+        [XmlIgnore] TimeData = Time,
+        [XmlIgnore] OctetDyn = OctetString,
     }
 
     /// <summary>XML serialisation of the FDT data types (and of any type XmlSerializer handles).</summary>
