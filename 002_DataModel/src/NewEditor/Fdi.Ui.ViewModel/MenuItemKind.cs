@@ -8,11 +8,13 @@ namespace Fdi.Ui.ViewModel
         Action,
         Plugin,
         None,
-        ActionTreeMenu,
         Group,
-        MenuItem,
         MenuItemSeparator,
-        MenuWindow,
-        Table
+
+        // The names the menu tree and table views give a sub-menu shown in place and one shown in a window.
+        ActionTreeMenu = Menu,
+        MenuItem = Menu,
+        Table = Menu,
+        MenuWindow = Window,
     }
 }

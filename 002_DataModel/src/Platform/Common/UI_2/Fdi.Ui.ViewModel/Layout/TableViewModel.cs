@@ -285,6 +285,7 @@ namespace Fdi.Ui.ViewModel.Layout
             if (_skipInitializationUsageOnMenuActivate)
             {
                 continuation?.Invoke(true);
+                return;
             }
 
             ((IMenuItemViewModel)this).InitializeUsage(continuation);
