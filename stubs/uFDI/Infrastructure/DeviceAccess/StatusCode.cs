@@ -33,7 +33,6 @@ namespace uFDI.Infrastructure.DeviceAccess
         BadUnexpectedError,
         BadUserAccessDenied,
         BadWaitingForInitialData,
-        Coms,
         Dsa001_LayoutNotFound,
         Dsa002_LayoutHandlerNotFound,
         Dsa003_LayoutReadException,
@@ -72,7 +71,6 @@ namespace uFDI.Infrastructure.DeviceAccess
         Uncertain,
         Uncertain_DominantValueChanged,
         Uncertain_EngineeringUnitsExceeded,
-        Uncertain_InitialValue,
         Uncertain_LastUsableValue,
         Uncertain_NoCommunicationLastValue,
         Uncertain_SensorNotAccurate,
@@ -81,7 +79,6 @@ namespace uFDI.Infrastructure.DeviceAccess
         Uncertaincommfailurewithlastusablevalue,
         Uncertainengineeringunitsexceeded,
         Uncertainforced,
-        Uncertaininitialvalue,
         Uncertainlastusablevalue,
         Uncertainsensorconversionnotaccurate,
         Uncertainsensornotaccurate,
@@ -91,5 +88,10 @@ namespace uFDI.Infrastructure.DeviceAccess
         WarningInvalidParameterValue,
         WarningOutOfRangeParameterValue,
         UncertainInitialValue = 0x40920000,
+
+        // Other names the callers give the same codes.
+        Coms = Good,
+        Uncertain_InitialValue = UncertainInitialValue,
+        Uncertaininitialvalue = UncertainInitialValue,
     }
 }
