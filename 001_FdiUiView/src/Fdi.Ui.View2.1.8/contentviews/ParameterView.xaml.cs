@@ -207,6 +207,34 @@ namespace Fdi.Ui.View.ContentViews
             }
         }
 
+        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // ignore the selection the binding makes while the view is being built
+            if (!(sender is ComboBox comboBox) || !comboBox.IsLoaded || comboBox.SelectedValue == null)
+            {
+                return;
+            }
+
+            if (DataContext is IParameterViewModelBase parameterViewModel && !parameterViewModel.IsUpdatingServerValue)
+            {
+                // the enumeration item or option value the user picked
+                var newValue = comboBox.SelectedValue;
+                switch (parameterViewModel.ModificationState)
+                {
+                    case ModificationState.Idle:
+                    case ModificationState.ModificationFailed:
+                        parameterViewModel.PrepareModification(exception =>
+                        {
+                            if (parameterViewModel.ModificationState == ModificationState.ModificationPrepared)
+                            {
+                                parameterViewModel.CompleteModification(newValue, null);
+                            }
+                        });
+                        break;
+                }
+            }
+        }
+
         /// <summary>
         /// Create class-specific subclass of <see cref="ParameterViewAutomationPeer"/>.
         /// </summary>
