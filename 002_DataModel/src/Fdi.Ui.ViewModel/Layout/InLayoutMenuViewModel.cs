@@ -142,7 +142,8 @@ namespace Fdi.Ui.ViewModel.Layout
         /// </summary>
         public void CreateChildViewModelAndView(object newLayoutItem, out IMenuItemViewModel viewModel, out UIElement view)
         {
-            viewModel = CreateMenuItemViewModelForLayoutItem(newLayoutItem);
+            viewModel = CreateMenuItemViewModelForLayoutItem(newLayoutItem,
+                menuReference => new InLayoutMenuViewModel(RendererState, DeviceContext, this, LayoutContext, menuReference));
             if (viewModel == null)
             {
                 view = null;
@@ -151,73 +152,6 @@ namespace Fdi.Ui.ViewModel.Layout
 
             _childMenuViewModels.Add(viewModel);
             view = RendererState.ViewFactory.CreateInLayoutMenuItemView(viewModel);
-        }
-
-        private IMenuItemViewModel CreateMenuItemViewModelForLayoutItem(object menuItem)
-        {
-            MenuReferenceT menuReference = menuItem as MenuReferenceT;
-            if (menuReference != null)
-            {
-                return CreateMenuViewModel(menuReference);
-            }
-
-            ContentType? contentType = GetContentType(menuItem);
-            if (contentType != null)
-            {
-                return CreateContentViewModel(menuItem, contentType.Value);
-            }
-
-            return null;
-        }
-
-        private IMenuItemViewModel CreateMenuViewModel(MenuReferenceT menuReference)
-        {
-            MenuStyleT? menuStyle = menuReference.StyleSpecified ? new MenuStyleT?(menuReference.Style) : null;
-            RenderingOption renderingOption = GetChildMenuRenderingOption(MenuStyleT.Menu, menuStyle);
-            if (renderingOption == RenderingOption.None)
-            {
-                return null;
-            }
-
-            if (menuStyle == MenuStyleT.Table)
-            {
-                if (renderingOption == RenderingOption.LinkToDisplayOnModalWindow ||
-                    renderingOption == RenderingOption.LinkToDisplayOnModelessWindow ||
-                    renderingOption == RenderingOption.DefaultWhenParentInWindowElseLinkToDisplayOnModelessWindow)
-                {
-                    bool isModal = LayoutContext.IsModal || renderingOption == RenderingOption.LinkToDisplayOnModalWindow;
-                    return new SingleLayoutItemViewModel(RendererState, this, menuReference, isModal);
-                }
-            }
-
-            return new InLayoutMenuViewModel(RendererState, DeviceContext, this, LayoutContext, menuReference);
-        }
-
-        private IMenuItemViewModel CreateContentViewModel(object menuItem, ContentType contentType)
-        {
-            switch (GetContentRenderingOption(MenuStyleT.Menu, contentType))
-            {
-                case RenderingOption.Allowed:
-                    ActionT action = menuItem as ActionT;
-                    if (action != null)
-                    {
-                        return new ActionMenuItemViewModel(RendererState, DeviceContext, this, action, false);
-                    }
-
-                    PluginT plugin = menuItem as PluginT;
-                    if (plugin != null)
-                    {
-                        return new PlugInMenuItemViewModel(RendererState, plugin);
-                    }
-
-                    string text = menuItem as string;
-                    return text != null ? new SingleLayoutItemViewModel(RendererState, this, text) : null;
-
-                case RenderingOption.LinkToDisplayOnModalWindow:
-                    return new SingleLayoutItemViewModel(RendererState, this, menuItem);
-            }
-
-            return null;
         }
 
         /// <summary>

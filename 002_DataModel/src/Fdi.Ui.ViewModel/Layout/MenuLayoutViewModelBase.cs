@@ -300,5 +300,76 @@ namespace Fdi.Ui.ViewModel.Layout
         {
             get { return _menuReference; }
         }
+
+        /// <summary>
+        /// Creates the menu item view model of a layout item of a menu: a sub-menu (through <paramref name="createSubMenu"/>),
+        /// a table linked to a window, an action, a plug-in, or a single layout item.
+        /// </summary>
+        protected IMenuItemViewModel CreateMenuItemViewModelForLayoutItem(object menuItem, Func<MenuReferenceT, IMenuItemViewModel> createSubMenu)
+        {
+            MenuReferenceT menuReference = menuItem as MenuReferenceT;
+            if (menuReference != null)
+            {
+                return CreateMenuViewModel(menuReference, createSubMenu);
+            }
+
+            ContentType? contentType = GetContentType(menuItem);
+            if (contentType != null)
+            {
+                return CreateContentViewModel(menuItem, contentType.Value);
+            }
+
+            return null;
+        }
+
+        private IMenuItemViewModel CreateMenuViewModel(MenuReferenceT menuReference, Func<MenuReferenceT, IMenuItemViewModel> createSubMenu)
+        {
+            MenuStyleT? menuStyle = menuReference.StyleSpecified ? new MenuStyleT?(menuReference.Style) : null;
+            RenderingOption renderingOption = GetChildMenuRenderingOption(MenuStyleT.Menu, menuStyle);
+            if (renderingOption == RenderingOption.None)
+            {
+                return null;
+            }
+
+            if (menuStyle == MenuStyleT.Table)
+            {
+                if (renderingOption == RenderingOption.LinkToDisplayOnModalWindow ||
+                    renderingOption == RenderingOption.LinkToDisplayOnModelessWindow ||
+                    renderingOption == RenderingOption.DefaultWhenParentInWindowElseLinkToDisplayOnModelessWindow)
+                {
+                    bool isModal = LayoutContext.IsModal || renderingOption == RenderingOption.LinkToDisplayOnModalWindow;
+                    return new SingleLayoutItemViewModel(RendererState, this, menuReference, isModal);
+                }
+            }
+
+            return createSubMenu(menuReference);
+        }
+
+        private IMenuItemViewModel CreateContentViewModel(object menuItem, ContentType contentType)
+        {
+            switch (GetContentRenderingOption(MenuStyleT.Menu, contentType))
+            {
+                case RenderingOption.Allowed:
+                    ActionT action = menuItem as ActionT;
+                    if (action != null)
+                    {
+                        return new ActionMenuItemViewModel(RendererState, DeviceContext, this, action, false);
+                    }
+
+                    PluginT plugin = menuItem as PluginT;
+                    if (plugin != null)
+                    {
+                        return new PlugInMenuItemViewModel(RendererState, plugin);
+                    }
+
+                    var str = menuItem as string;
+                    return str != null ? (IMenuItemViewModel)new SingleLayoutItemViewModel(RendererState, this, str) : null;
+
+                case RenderingOption.LinkToDisplayOnModalWindow:
+                    return new SingleLayoutItemViewModel(RendererState, this, menuItem);
+            }
+
+            return null;
+        }
     }
 }

@@ -250,7 +250,8 @@ namespace Fdi.Ui.ViewModel.Layout
 		/// <threadsafety static="true" instance="false" />
 		public void CreateChildViewModelAndView(object newLayoutItem, out IMenuItemViewModel viewModel, out UIElement view)
 		{
-			viewModel = CreateMenuItemViewModelForLayoutItem(newLayoutItem);
+			viewModel = CreateMenuItemViewModelForLayoutItem(newLayoutItem,
+				menuReference => new RootMenuViewModel(_editContext, _deviceWindowFactory, _rendererState, DeviceContext, this, LayoutContext, menuReference));
 			if (viewModel == null)
 			{
 				view = null;
@@ -266,83 +267,6 @@ namespace Fdi.Ui.ViewModel.Layout
 			view = _rendererState.ViewFactory.CreateRootMenuItemView(viewModel);
 		}
 
-
-		private IMenuItemViewModel CreateMenuItemViewModelForLayoutItem(object menuItem)
-		{
-			MenuReferenceT menuReference = menuItem as MenuReferenceT;
-			if (menuReference != null)
-			{
-				return CreateMenuViewModel(menuReference);
-			}
-
-			ContentType? contentType = GetContentType(menuItem);
-			if (contentType != null)
-			{
-				return CreateContentViewModel(menuItem, contentType.Value);
-			}
-
-			return null;
-		}
-
-		/// <summary>
-		/// Creates a child <see cref="IMenuItemViewModel"/> for a menu type object
-		/// </summary>
-		private IMenuItemViewModel CreateMenuViewModel(MenuReferenceT menuReference)
-		{
-			MenuStyleT? menuStyle = menuReference.StyleSpecified ? new MenuStyleT?(menuReference.Style) : null;
-			RenderingOption renderingOption = GetChildMenuRenderingOption(MenuStyleT.Menu, menuStyle);
-			if (renderingOption == RenderingOption.None)
-			{
-				return null;
-			}
-
-			if (menuStyle == MenuStyleT.Table)
-			{
-				if (renderingOption == RenderingOption.LinkToDisplayOnModalWindow ||
-					renderingOption == RenderingOption.LinkToDisplayOnModelessWindow ||
-					renderingOption == RenderingOption.DefaultWhenParentInWindowElseLinkToDisplayOnModelessWindow)
-				{
-					bool isModal = LayoutContext.IsModal || renderingOption == RenderingOption.LinkToDisplayOnModalWindow;
-					return new SingleLayoutItemViewModel(_rendererState, this, menuReference, isModal);
-				}
-			}
-
-			return new RootMenuViewModel(_editContext, _deviceWindowFactory, _rendererState, DeviceContext, this, LayoutContext, menuReference);
-		}
-
-		/// <summary>
-		/// Creates a child <see cref="IMenuItemViewModel"/> for a menu item or presentation type object
-		/// </summary>
-		private IMenuItemViewModel CreateContentViewModel(object menuItem, ContentType contentType)
-		{
-			RenderingOption renderingOption = GetContentRenderingOption(MenuStyleT.Menu, contentType);
-			switch(renderingOption)
-			{
-				case RenderingOption.Allowed:
-					ActionT action = menuItem as ActionT;
-					if (action != null)
-					{
-						return new ActionMenuItemViewModel(_rendererState, DeviceContext, this, action, false);
-					}
-
-					PluginT plugin = menuItem as PluginT;
-					if (plugin != null)
-					{
-						return new PlugInMenuItemViewModel(_rendererState, plugin);
-					}
-
-					var str = menuItem as string;
-					return str != null ? (IMenuItemViewModel)new SingleLayoutItemViewModel(_rendererState, this, str) : null;
-
-				case RenderingOption.LinkToDisplayOnModalWindow:
-					return new SingleLayoutItemViewModel(_rendererState, this, menuItem);
-
-				case RenderingOption.None:
-					return null;
-			}
-			
-			return null;
-		}
 
 		/// <summary>
 		/// Releases the item view model and its owned objects, if any, created for each layout item used
