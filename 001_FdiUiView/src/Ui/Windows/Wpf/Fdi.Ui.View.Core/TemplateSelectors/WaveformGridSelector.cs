@@ -23,6 +23,7 @@ namespace Fdi.Ui.View
                 {
                     case WaveformType.XOnly:
                     case WaveformType.XY:
+                    case WaveformType.YT:
                         return element.FindResource("XYOrYTWaveformDataGrid") as DataTemplate;
 
                     case WaveformType.Horizontal:
