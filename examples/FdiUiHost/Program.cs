@@ -21,6 +21,7 @@ namespace FdiUiHost
             var application = new Application();
             var device = new DeviceStandIn();
             var host = new HostSite(new ConsoleTrace());
+            host.DeviceAccess = device;
 
             var windowFactory = UiEngine.CreateDefaultDeviceWindowFactory(
                 (parentEditContext, targetIsDialog) => new DeviceEditContext(device), host.Trace, "FDI host");

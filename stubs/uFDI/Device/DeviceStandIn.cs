@@ -671,6 +671,12 @@ namespace uFDI.Infrastructure.DeviceAccess
                             writer.WriteElementString("Name", UidNamespace, item.GetAttribute("NodePath"));
                             writer.WriteEndElement();
                             break;
+                        case "Plugin":
+                            writer.WriteStartElement("Plugin", UidNamespace);
+                            WriteLabelHelp(writer, item);
+                            writer.WriteElementString("Identifier", UidNamespace, item.GetAttribute("Identifier"));
+                            writer.WriteEndElement();
+                            break;
                     }
                 }
 
