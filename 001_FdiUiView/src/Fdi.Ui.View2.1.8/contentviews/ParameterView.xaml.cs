@@ -49,6 +49,8 @@ namespace Fdi.Ui.View.ContentViews
                 case UiTemplateType.Date:
                 case UiTemplateType.ScaledTime:
                 case UiTemplateType.ScaledDate:
+                case UiTemplateType.Duration:
+                case UiTemplateType.TimeValue:
                     ContentTemplate = FindResource("DateTimeDataTemplate") as DataTemplate;
                     break;
                 case UiTemplateType.Password:
@@ -63,6 +65,9 @@ namespace Fdi.Ui.View.ContentViews
                 case UiTemplateType.ByteString:
                 case UiTemplateType.VariableString:
                 case UiTemplateType.AuditTrail:
+                case UiTemplateType.PackedAscii:
+                case UiTemplateType.HexDecimal:
+                case UiTemplateType.Euc:
                 {
                     // For strings that have options, show a ComboBox
                     var viewModelBase = viewModel as IStringParameterViewModel;
@@ -72,6 +77,7 @@ namespace Fdi.Ui.View.ContentViews
                     break;
                 }
                 case UiTemplateType.ExtendedSoftRealFile:
+                case UiTemplateType.Octets:
                     // There is no UI for showing variable file array
                     SelectStringOrNumericParameterDataTemplate(false);
                     break;
@@ -79,6 +85,8 @@ namespace Fdi.Ui.View.ContentViews
                 case UiTemplateType.Unsigned:
                 case UiTemplateType.ScaledInteger:
                 case UiTemplateType.ScaledUnsigned:
+                case UiTemplateType.FloatingPoint:
+                case UiTemplateType.Double:
                     // For numerics that have options, show a ComboBox
                     var viewModelBase2 = viewModel as INumericParameterViewModel;
                     if (viewModelBase2 != null)

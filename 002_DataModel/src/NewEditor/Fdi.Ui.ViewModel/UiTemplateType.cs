@@ -36,6 +36,8 @@ namespace Fdi.Ui.ViewModel
         SelfProvided,
         TableItem,
         UInt16,
+        Float,
+        ByteString,
 
         // The names the parameter view and the grid and table cell selectors give the same templates.
         Enumerated = Enumeration,
@@ -44,13 +46,11 @@ namespace Fdi.Ui.ViewModel
         UInt32 = UnSignedInteger,
         Unsigned = UnSignedInteger,
         Single = FloatingPoint,
-        Float = FloatingPoint,
         Double2 = Double,
         String = Ascii,
         TimeAndDate = DateTime,
         DayTime = DateTime,
         Octet = Octets,
-        ByteString = Octets,
         BooleanToggleButton = Boolean,
         VariableString = Visible,
     }
