@@ -100,7 +100,6 @@ namespace Fdi.Ui.View.ContentViews
                     });
                     break;
                     
-                case ModificationState.Modifying:
                 case ModificationState.Valid:
                 case ModificationState.Invalid:
                 default:
