@@ -859,17 +859,17 @@ namespace Fdi.Ui.DefaultDeviceWindowFactory
                 case "ru-RU":
                     return new ResourceManager("Fdi.Ui.Resources.Resources-RU", assembly);
                 case "zh-CN":
-                    return new ResourceManager("Fdi.Ui.View.Resources.Resources-ZH", assembly);
+                    return new ResourceManager("Fdi.Ui.Resources.Resources-ZH", assembly);
                 case "fr-FR":
-                    return new ResourceManager("Fdi.Ui.View.Resources.Resources-FR", assembly);
+                    return new ResourceManager("Fdi.Ui.Resources.Resources-FR", assembly);
                 case "de-DE":
-                    return new ResourceManager("Fdi.Ui.View.Resources.Resources-DE", assembly);
+                    return new ResourceManager("Fdi.Ui.Resources.Resources-DE", assembly);
                 case "ja-JP":
-                    return new ResourceManager("Fdi.Ui.View.Resources.Resources-JA", assembly);
+                    return new ResourceManager("Fdi.Ui.Resources.Resources-JA", assembly);
                 case "es-ES":
-                    return new ResourceManager("Fdi.Ui.View.Resources.Resources-ES", assembly);
+                    return new ResourceManager("Fdi.Ui.Resources.Resources-ES", assembly);
                 case "it-IT":
-                    return new ResourceManager("Fdi.Ui.View.Resources.Resources-IT", assembly);
+                    return new ResourceManager("Fdi.Ui.Resources.Resources-IT", assembly);
                 default:
                     return new ResourceManager("Fdi.Ui.Resources.Resources-EN", assembly);
             }

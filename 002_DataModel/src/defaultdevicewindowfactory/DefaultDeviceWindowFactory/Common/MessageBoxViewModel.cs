@@ -120,27 +120,27 @@ namespace Fdi.Ui.DefaultDeviceWindowFactory
         }
         else if (culture.Name == "zh-CN")
         {
-          resourceName = "Fdi.Ui.View.Resources.Resources-ZH";
+          resourceName = "Fdi.Ui.Resources.Resources-ZH";
         }
         else if (culture.Name == "fr-FR")
         {
-          resourceName = "Fdi.Ui.View.Resources.Resources-FR";
+          resourceName = "Fdi.Ui.Resources.Resources-FR";
         }
         else if (culture.Name == "de-DE")
         {
-          resourceName = "Fdi.Ui.View.Resources.Resources-DE";
+          resourceName = "Fdi.Ui.Resources.Resources-DE";
         }
         else if (culture.Name == "ja-JP")
         {
-          resourceName = "Fdi.Ui.View.Resources.Resources-JA";
+          resourceName = "Fdi.Ui.Resources.Resources-JA";
         }
         else if (culture.Name == "es-ES")
         {
-          resourceName = "Fdi.Ui.View.Resources.Resources-ES";
+          resourceName = "Fdi.Ui.Resources.Resources-ES";
         }
         else if (culture.Name == "it-IT")
         {
-          resourceName = "Fdi.Ui.View.Resources.Resources-IT";
+          resourceName = "Fdi.Ui.Resources.Resources-IT";
         }
         else
         {
