@@ -258,6 +258,8 @@ namespace Fdi.Ui.View
         {
             switch (viewModel.Type)
             {
+                case DataModel.ChartTypeT.HorizontalBar:
+                case DataModel.ChartTypeT.VerticalBar:
                 case DataModel.ChartTypeT.Scope:
                 case DataModel.ChartTypeT.Strip:
                 case DataModel.ChartTypeT.Sweep:
@@ -265,10 +267,6 @@ namespace Fdi.Ui.View
 
                 case DataModel.ChartTypeT.Gauge:
                     return new GaugeControlView(viewModel, _ResourceManager);
-
-                case DataModel.ChartTypeT.HorizontalBar:
-                case DataModel.ChartTypeT.VerticalBar:
-                    return new BarChart(viewModel);
 
                 default:
                     return null;
