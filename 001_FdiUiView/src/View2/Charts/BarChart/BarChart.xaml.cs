@@ -10,7 +10,7 @@ using Fdi.Ui.ViewModel;
 namespace Fdi.Ui.View.Charts
 {
     /// <summary>
-    /// The stacked bar chart (the STACK and RELIABILITY charts): one column per source of the chart, the values of its
+    /// The vertical bar chart (VerticalBar): one column per source of the chart, the values of its
     /// parameters stacked from the bottom as bars in the source's line colour, scaled to the source's vertical axis.
     /// The bars follow the view model through their bindings.
     /// </summary>

@@ -259,14 +259,18 @@ namespace Fdi.Ui.View
             switch (viewModel.Type)
             {
                 case DataModel.ChartTypeT.HorizontalBar:
-                case DataModel.ChartTypeT.VerticalBar:
                 case DataModel.ChartTypeT.Scope:
                 case DataModel.ChartTypeT.Strip:
                 case DataModel.ChartTypeT.Sweep:
+                case DataModel.ChartTypeT.HistoryChart:
+                case DataModel.ChartTypeT.OverLay:
                     return new AxisLineChart(viewModel, _ResourceManager);
 
                 case DataModel.ChartTypeT.Gauge:
                     return new GaugeControlView(viewModel, _ResourceManager);
+
+                case DataModel.ChartTypeT.VerticalBar:
+                    return new BarChart(viewModel);
 
                 default:
                     return null;
