@@ -49,28 +49,30 @@ namespace Fdi.Ui.DataModel {
 		INLINE,
 
 		/// <remarks/>
-		InfoGroup,
-
-		/// <remarks/>
 		MenuItem,
 
-		/// <remarks/>
-		PageGroup,
+		// The names the views resolve a menu reference to (LayoutUpdateHandler) are the styles of the UID schema
+		// whose view model and view the engine creates for them (MenuLayoutViewModel.CreateChildMenuViewModelAndView).
+		[XmlIgnore]
+		InfoGroup = Group,
 
-		/// <remarks/>
-		Panel,
+		[XmlIgnore]
+		PageGroup = Collection,
 
-		/// <remarks/>
-		TabGroup,
+		[XmlIgnore]
+		Panel = Dialog,
 
-		/// <remarks/>
-		TableGroup,
+		[XmlIgnore]
+		TabGroup = Record,
 
-		/// <remarks/>
-		Tabsheet,
+		[XmlIgnore]
+		TableGroup = ItemArray,
 
-		/// <remarks/>
-		Toolbar,
+		[XmlIgnore]
+		Tabsheet = EditDisplay,
+
+		[XmlIgnore]
+		Toolbar = Menu,
 
 		[XmlIgnore]
 		MENU = Menu,

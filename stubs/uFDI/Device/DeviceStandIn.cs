@@ -25,7 +25,7 @@ namespace uFDI.Infrastructure.DeviceAccess
         private readonly Dictionary<string, XmlElement> _nodes = new Dictionary<string, XmlElement>();
         private readonly Dictionary<string, DataValue> _values = new Dictionary<string, DataValue>();
         private readonly Dictionary<SubscriptionId, Subscription> _subscriptions = new Dictionary<SubscriptionId, Subscription>();
-        private readonly HashSet<string> _locks = new HashSet<string>();
+        private readonly Dictionary<string, KeyValuePair<string, int>> _locks = new Dictionary<string, KeyValuePair<string, int>>(); // node: holder, times taken
         private bool _directAccessOpen;
 
         /// <summary>Loads the device from its data file, embedded in this assembly.</summary>
@@ -299,6 +299,7 @@ namespace uFDI.Infrastructure.DeviceAccess
 
         #region IAccessControl
 
+        /// <summary>Locks a node; the holder (the lock's context) may take it again, and holds it until it has released it as often.</summary>
         public IAsyncResult BeginInitLock(NodeSpecifier node, string context, AsyncCallback callback, object asyncState)
         {
             return Run(() =>
@@ -306,10 +307,12 @@ namespace uFDI.Infrastructure.DeviceAccess
                 var nodePath = node?.NodePath ?? string.Empty;
                 lock (_sync)
                 {
-                    if (!_locks.Add(nodePath))
+                    if (_locks.TryGetValue(nodePath, out var held) && held.Key != (context ?? string.Empty))
                     {
                         throw new FdiAlreadyLockedException("Node '" + nodePath + "' is already locked.");
                     }
+
+                    _locks[nodePath] = new KeyValuePair<string, int>(context ?? string.Empty, held.Value + 1);
                 }
 
                 return null;
@@ -325,9 +328,18 @@ namespace uFDI.Infrastructure.DeviceAccess
                 var nodePath = node?.NodePath ?? string.Empty;
                 lock (_sync)
                 {
-                    if (!_locks.Remove(nodePath))
+                    if (!_locks.TryGetValue(nodePath, out var held))
                     {
                         throw new FdiAccessDeniedException("Node '" + nodePath + "' is not locked.");
+                    }
+
+                    if (held.Value == 1)
+                    {
+                        _locks.Remove(nodePath);
+                    }
+                    else
+                    {
+                        _locks[nodePath] = new KeyValuePair<string, int>(held.Key, held.Value - 1);
                     }
                 }
 

@@ -88,9 +88,6 @@ namespace Fdi.Ui.ViewModel.Layout
                 case RenderingOption.Default:
                     return GetMenuItemKind(GetDefaultChildMenuStyle(MenuStyleT.Menu, containsParameters));
 
-                case RenderingOption.RenderInline:
-                    return MenuItemKind.Group;
-
                 case RenderingOption.LinkToDisplayOnModalWindow:
                     return MenuItemKind.Dialog;
 
