@@ -1,7 +1,10 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Fdi.Ui;
 using uFDI.Infrastructure.DeviceAccess;
+using uFDI.Infrastructure.Dtm.Ui;
+using uFDI.Infrastructure.Frame;
 
 namespace FdiUiHost
 {
@@ -25,22 +28,34 @@ namespace FdiUiHost
 
         public bool HasChanges => false;
 
+        /// <summary>
+        /// Runs the device's action: each action request it raises is handed to the pending action, whose
+        /// answer goes back to the device; the user's abort is passed on to it.
+        /// </summary>
         public void InvokeAction(NodeSpecifier node, IPendingAction pendingAction)
         {
-            _device.BeginInvokeAction(node, asyncResult =>
-            {
-                bool succeeded = true;
-                try
+            var abort = new CancellationTokenSource();
+            pendingAction.AbortRequestedByUser += (sender, args) => abort.Cancel();
+            _device.BeginInvokeAction(
+                node,
+                request => pendingAction.EndHandleActionRequest(
+                    pendingAction.BeginHandleActionRequest(request, this, TraceEventTypes.Warning, Context.Online, null, null, null)),
+                abort.Token,
+                asyncResult =>
                 {
-                    _device.EndInvokeAction(asyncResult);
-                }
-                catch (Exception)
-                {
-                    succeeded = false;
-                }
+                    bool succeeded = true;
+                    try
+                    {
+                        _device.EndInvokeAction(asyncResult);
+                    }
+                    catch (Exception)
+                    {
+                        succeeded = false;
+                    }
 
-                pendingAction.ActionExecutionFinished(succeeded);
-            }, null);
+                    pendingAction.ActionExecutionFinished(succeeded);
+                },
+                null);
         }
 
         public IAsyncResult BeginCommit(AsyncCallback asyncCallback, object state) => Completed(asyncCallback, state);

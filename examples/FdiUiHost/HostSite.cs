@@ -60,4 +60,29 @@ namespace FdiUiHost
             Console.WriteLine("{0} {1} {2} {3}", eventType, classification, message, string.Join(", ", data ?? new object[0]));
         }
     }
+
+    /// <summary>The UID renderer's status on the console; the console offers no way to cancel a progress.</summary>
+    internal sealed class ConsoleStatus : IStatusUi
+    {
+        public event EventHandler ProgressCancelRequested
+        {
+            add { }
+            remove { }
+        }
+
+        public void ShowStatus(StatusCode statusCode, params string[] arguments)
+        {
+            Console.WriteLine("Renderer status: {0} {1}", statusCode, string.Join(" ", arguments));
+        }
+
+        public void ShowStatus(string statusText)
+        {
+            Console.WriteLine("Renderer status: " + statusText);
+        }
+
+        public void UpdateProgress(bool isIndeteminante, int percentage)
+        {
+            Console.WriteLine(isIndeteminante ? "Renderer progress: busy" : "Renderer progress: " + percentage + " %");
+        }
+    }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using Fdi.Ui;
+using Fdi.Ui.DefaultUipManager;
 using uFDI.Infrastructure.DeviceAccess;
 using uFDI.Infrastructure.Dtm.Ui;
 using uFDI.Infrastructure.Frame;
@@ -10,7 +12,8 @@ namespace FdiUiHost
 {
     /// <summary>
     /// Does the FDI host's part: creates the engine's window factory, UIP manager and device instance UI manager,
-    /// creates the UID renderer for the device's root menu and shows it with its menu tree in a window.
+    /// creates the UID renderer for the device's root menu and shows it with its menu tree in a window, its status
+    /// and unhandled exceptions on the console.
     /// </summary>
     internal static class Program
     {
@@ -25,17 +28,32 @@ namespace FdiUiHost
             var windowFactory = UiEngine.CreateDefaultDeviceWindowFactory(
                 (parentEditContext, targetIsDialog) => new DeviceEditContext(device), host.Trace, "FDI host");
             var overlays = new Grid();
+            var popup = new Border { Background = Brushes.White, BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1), Padding = new Thickness(8),
+                HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Visibility = Visibility.Collapsed,
+                Child = new TextBlock { Text = "Applying the changes..." } };
             windowFactory.OverlayEventHandlerCallback = (invokeId, value, overlay, visibility) => ShowOverlay(overlays, value as UIElement, visibility);
-            windowFactory.OverlayPopupHandlerCallback = visibility => overlays.Visibility = visibility ? Visibility.Visible : Visibility.Collapsed;
+            windowFactory.OverlayPopupHandlerCallback = visibility => popup.Visibility = visibility ? Visibility.Visible : Visibility.Collapsed;
             host.WindowManager = windowFactory;
-            host.UipManager = UiEngine.CreateDefaultUipManager(host, windowFactory);
+            host.UipManager = UiEngine.CreateDefaultUipManager(host, windowFactory, new UipHostingSettings(uipHostProcessConnectTimeoutInMs: 45000));
 
             var uiManager = UiEngine.CreateDeviceInstanceUiManager(host, new UidSettings(false, UidLayoutSettings.GenericLayoutSettings));
             var window = new Window { Title = "FDI host - " + rootMenu, Width = 1000, Height = 700 };
             uiManager.BeginCreateUidRenderer(new DeviceEditContext(device), rootMenu, TraceEventTypes.Warning, Context.Online, null,
                 asyncResult => window.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    IUidRenderer renderer = uiManager.EndCreateUidRenderer(asyncResult);
+                    IUidRenderer renderer;
+                    try
+                    {
+                        renderer = uiManager.EndCreateUidRenderer(asyncResult);
+                    }
+                    catch (Exception failure)
+                    {
+                        window.Content = new TextBlock { Text = "The UID of " + rootMenu + " can't be shown: " + failure.Message, Margin = new Thickness(8) };
+                        return;
+                    }
+
+                    renderer.StatusUi = new ConsoleStatus();
+                    renderer.UnhandledException += (sender, e) => Console.WriteLine("Unhandled exception: " + e.ExceptionObject);
                     var content = new DockPanel();
                     if (renderer.MenuTreeView != null)
                     {
@@ -46,6 +64,7 @@ namespace FdiUiHost
                     var root = new Grid();
                     root.Children.Add(content);
                     root.Children.Add(overlays);
+                    root.Children.Add(popup);
                     window.Content = root;
                 })), null);
             application.Run(window);

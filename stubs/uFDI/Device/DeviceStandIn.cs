@@ -14,7 +14,7 @@ namespace uFDI.Infrastructure.DeviceAccess
     /// A device over the node tree of its data file (Device.xml): menus answer a UID document
     /// (a StringValue) at their node path, parameters their value and attributes, writes are stored
     /// or answered with the status code a device gives, subscribers hear of every change.
-    /// Every operation completes at once: the AsyncCallback is called before Begin returns.
+    /// Every operation but an action completes at once: the AsyncCallback is called before Begin returns.
     /// </summary>
     public class DeviceStandIn : IDeviceModel, IAccessControl, IDirectAccess, IDeviceAccess
     {
@@ -254,43 +254,90 @@ namespace uFDI.Infrastructure.DeviceAccess
         #region Actions
 
         /// <summary>
-        /// Runs an action (the device side of IEditContext.InvokeAction): its steps set parameters,
-        /// its result is the value of its Result node. A step the device refuses fails the action.
+        /// Runs an action (the device side of IEditContext.InvokeAction) off the caller's thread: its steps set
+        /// parameters or hand an action request to <paramref name="askUser"/>, which answers the response document;
+        /// an answer goes to the node its step names. A request without an answer (the user aborted) or
+        /// <paramref name="abort"/> runs the action's Abort steps instead and fails the action. Its result is the
+        /// value of its Result node. A step the device refuses fails the action.
         /// </summary>
-        public IAsyncResult BeginInvokeAction(NodeSpecifier node, AsyncCallback callback, object asyncState)
+        public IAsyncResult BeginInvokeAction(NodeSpecifier node, Func<string, string> askUser, CancellationToken abort, AsyncCallback callback, object asyncState)
         {
-            var changed = new List<string>();
-            var result = Run(() =>
-            {
-                lock (_sync)
-                {
-                    var nodePath = node?.NodePath;
-                    var action = Node(nodePath);
-                    if (action.Name != "Action")
-                    {
-                        throw new FdiInvalidNodeException("Node '" + nodePath + "' is not an action.");
-                    }
-
-                    foreach (var step in action.ChildNodes.OfType<XmlElement>())
-                    {
-                        var target = Node(step.GetAttribute("NodePath"));
-                        var status = Accept(target, ParseValue(target, step.GetAttribute("Value")), out var stored);
-                        if (status != StatusCode.Good)
-                        {
-                            var error = ErrorInfo(true, status, target.GetAttribute("NodePath"));
-                            throw new FdiServiceResultException("Action '" + nodePath + "' failed: " + error.ErrorText.Text, null, status, error);
-                        }
-
-                        _values[target.GetAttribute("NodePath")] = stored;
-                        changed.Add(target.GetAttribute("NodePath"));
-                    }
-
-                    var resultPath = action.GetAttribute("Result");
-                    return resultPath.Length == 0 ? new NullValue() : _values[resultPath];
-                }
-            }, callback, asyncState);
-            ReportChanges(changed);
+            var result = new Operation(asyncState, false);
+            ThreadPool.QueueUserWorkItem(_ => Complete(result, () => RunAction(node?.NodePath, askUser, abort), callback));
             return result;
+        }
+
+        private DataValue RunAction(string nodePath, Func<string, string> askUser, CancellationToken abort)
+        {
+            XmlElement action;
+            lock (_sync)
+            {
+                action = Node(nodePath);
+                if (action.Name != "Action")
+                {
+                    throw new FdiInvalidNodeException("Node '" + nodePath + "' is not an action.");
+                }
+            }
+
+            foreach (var step in action.ChildNodes.OfType<XmlElement>().Where(step => step.Name != "Abort"))
+            {
+                if (abort.IsCancellationRequested || !RunStep(nodePath, step, askUser))
+                {
+                    foreach (var abortStep in action.ChildNodes.OfType<XmlElement>().Where(part => part.Name == "Abort").SelectMany(part => part.ChildNodes.OfType<XmlElement>()))
+                    {
+                        RunStep(nodePath, abortStep, askUser);
+                    }
+
+                    throw new FdiRequestCancelledException("Action '" + nodePath + "' was aborted.");
+                }
+            }
+
+            lock (_sync)
+            {
+                var resultPath = action.GetAttribute("Result");
+                return resultPath.Length == 0 ? new NullValue() : _values[resultPath];
+            }
+        }
+
+        /// <summary>Runs a step of an action; false when its request got no answer.</summary>
+        private bool RunStep(string actionPath, XmlElement step, Func<string, string> askUser)
+        {
+            var value = step.GetAttribute("Value");
+            if (step.Name == "Ask")
+            {
+                try
+                {
+                    var response = new XmlDocument();
+                    response.LoadXml(askUser(step["UidLayoutInformation", UidNamespace].OuterXml));
+                    value = response.DocumentElement.SelectSingleNode("(//*[not(*)])[last()]").InnerText;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+
+            var targetPath = step.GetAttribute("NodePath");
+            if (targetPath.Length == 0)
+            {
+                return true;
+            }
+
+            lock (_sync)
+            {
+                var target = Node(targetPath);
+                var status = Accept(target, ParseValue(target, value), out var stored);
+                if (status != StatusCode.Good)
+                {
+                    var error = ErrorInfo(true, status, targetPath);
+                    throw new FdiServiceResultException("Action '" + actionPath + "' failed: " + error.ErrorText.Text, null, status, error);
+                }
+
+                _values[targetPath] = stored;
+            }
+
+            ReportChanges(new[] { targetPath });
+            return true;
         }
 
         public DataValue EndInvokeAction(IAsyncResult asyncResult) => End<DataValue>(asyncResult);
@@ -446,8 +493,11 @@ namespace uFDI.Infrastructure.DeviceAccess
             return node;
         }
 
+        /// <summary>The nodes of a menu's items: their NodePath, an action's Name.</summary>
         private static IEnumerable<string> Items(XmlElement menu) =>
-            menu.ChildNodes.OfType<XmlElement>().Where(item => item.Name == "Item").Select(item => item.GetAttribute("NodePath"));
+            menu.GetElementsByTagName("ItemList", UidNamespace).OfType<XmlElement>().Take(1).SelectMany(list => list.ChildNodes.OfType<XmlElement>())
+                .Select(item => item.HasAttribute("NodePath") ? item.GetAttribute("NodePath") : item["Name", UidNamespace]?.InnerText)
+                .Where(nodePath => !string.IsNullOrEmpty(nodePath)).Distinct();
 
         private static IEnumerable<XmlElement> Entries(XmlElement parameter) =>
             parameter.ChildNodes.OfType<XmlElement>().Where(entry => entry.Name == "Entry");
@@ -467,7 +517,7 @@ namespace uFDI.Infrastructure.DeviceAccess
                 case AttributeType.VALUE:
                     if (node.Name == "Menu")
                     {
-                        value = new StringValue(UidDocument(node));
+                        value = new StringValue(node["UidLayoutInformation", UidNamespace].OuterXml);
                         return StatusCode.Good;
                     }
 
@@ -557,13 +607,26 @@ namespace uFDI.Infrastructure.DeviceAccess
                     }
 
                     var number = Convert.ToDouble(raw, CultureInfo.InvariantCulture);
-                    if ((parameter.HasAttribute("Min") && number < XmlConvert.ToDouble(parameter.GetAttribute("Min")))
-                        || (parameter.HasAttribute("Max") && number > XmlConvert.ToDouble(parameter.GetAttribute("Max"))))
+                    if (!InRange(parameter, number))
                     {
                         return StatusCode.BadOutOfRange;
                     }
 
                     stored = new FloatValue((float)number);
+                    return StatusCode.Good;
+                case "FloatArray":
+                    var size = ((ArrayValue<DataValue>)ParseValue(parameter, parameter.GetAttribute("Value"))).Value.Count;
+                    if (!(raw is uDTMList<DataValue> elements) || elements.Count != size || elements.Any(element => !IsNumber(element?.Value)))
+                    {
+                        return StatusCode.BadTypeMismatch;
+                    }
+
+                    if (elements.Any(element => !InRange(parameter, Convert.ToDouble(element.Value, CultureInfo.InvariantCulture))))
+                    {
+                        return StatusCode.BadOutOfRange;
+                    }
+
+                    stored = new ArrayValue<DataValue>(new uDTMList<DataValue>(elements.Select(element => (DataValue)new FloatValue(Convert.ToSingle(element.Value, CultureInfo.InvariantCulture)))));
                     return StatusCode.Good;
                 case "Enumeration":
                 case "BitEnumeration":
@@ -615,6 +678,10 @@ namespace uFDI.Infrastructure.DeviceAccess
             }
         }
 
+        private static bool InRange(XmlElement parameter, double number) =>
+            (!parameter.HasAttribute("Min") || number >= XmlConvert.ToDouble(parameter.GetAttribute("Min")))
+            && (!parameter.HasAttribute("Max") || number <= XmlConvert.ToDouble(parameter.GetAttribute("Max")));
+
         private static bool IsNumber(object value) =>
             value is byte || value is sbyte || value is short || value is ushort || value is int || value is uint
             || value is long || value is ulong || value is float || value is double;
@@ -633,135 +700,16 @@ namespace uFDI.Infrastructure.DeviceAccess
                     return new StringValue(text);
                 case "Date":
                     return new DateTimeValue(XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.Unspecified));
+                case "FloatArray":
+                    return new ArrayValue<DataValue>(new uDTMList<DataValue>(text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(number => (DataValue)new FloatValue(XmlConvert.ToSingle(number)))));
+                case "Image":
+                    return new ImageValue(Convert.FromBase64String(text));
                 default:
                     throw new InvalidDataException("Parameter '" + parameter.GetAttribute("NodePath") + "' has no known Type.");
             }
         }
 
         private static LocalizedText Text(string text) => new LocalizedText { Text = text, Locale = "en" };
-
-        #endregion
-
-        #region UID documents
-
-        /// <summary>The UID document of a menu: UidLayoutInformation holding the Menu with its items.</summary>
-        private string UidDocument(XmlElement menu)
-        {
-            var text = new StringWriter(CultureInfo.InvariantCulture);
-            using (var writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
-            {
-                writer.WriteStartElement("UidLayoutInformation", UidNamespace);
-                WriteMenu(writer, menu, true);
-                writer.WriteEndElement();
-            }
-
-            return text.ToString();
-        }
-
-        private void WriteMenu(XmlWriter writer, XmlElement menu, bool withItems)
-        {
-            writer.WriteStartElement("Menu", UidNamespace);
-            writer.WriteAttributeString("Style", menu.GetAttribute("Style"));
-            writer.WriteAttributeString("NodePath", menu.GetAttribute("NodePath"));
-            WriteLabelHelp(writer, menu);
-            if (withItems)
-            {
-                writer.WriteStartElement("ItemList", UidNamespace);
-                foreach (var item in Items(menu).Select(Node))
-                {
-                    switch (item.Name)
-                    {
-                        case "Menu":
-                            WriteMenu(writer, item, false);
-                            break;
-                        case "Parameter":
-                            WriteParameter(writer, item);
-                            break;
-                        case "Action":
-                            writer.WriteStartElement("Action", UidNamespace);
-                            WriteLabelHelp(writer, item);
-                            writer.WriteElementString("Name", UidNamespace, item.GetAttribute("NodePath"));
-                            writer.WriteEndElement();
-                            break;
-                    }
-                }
-
-                writer.WriteEndElement();
-            }
-
-            writer.WriteEndElement();
-        }
-
-        private static void WriteParameter(XmlWriter writer, XmlElement parameter)
-        {
-            var type = parameter.GetAttribute("Type");
-            writer.WriteStartElement("Parameter", UidNamespace);
-            writer.WriteAttributeString("NodePath", parameter.GetAttribute("NodePath"));
-            WriteLabelHelp(writer, parameter);
-            writer.WriteStartElement("UITemplate", UidNamespace);
-            switch (type)
-            {
-                case "Float":
-                    writer.WriteStartElement("Arithmetic", UidNamespace);
-                    writer.WriteElementString("DataType", UidNamespace, "FloatingPoint");
-                    writer.WriteEndElement();
-                    writer.WriteElementString("UiTemplateSize", UidNamespace, "4");
-                    break;
-                case "Enumeration":
-                case "BitEnumeration":
-                    writer.WriteStartElement(type, UidNamespace);
-                    foreach (var entry in Entries(parameter))
-                    {
-                        writer.WriteStartElement(type + "Item", UidNamespace);
-                        WriteLabelHelp(writer, entry);
-                        writer.WriteElementString("Value", UidNamespace, entry.GetAttribute("Value"));
-                        writer.WriteEndElement();
-                    }
-
-                    writer.WriteEndElement();
-                    break;
-                case "String":
-                    writer.WriteStartElement("String", UidNamespace);
-                    writer.WriteElementString("DataType", UidNamespace, "ASCII");
-                    writer.WriteEndElement();
-                    break;
-                case "Date":
-                    writer.WriteElementString("DateTime", UidNamespace, "Date");
-                    break;
-            }
-
-            writer.WriteEndElement();
-            if (parameter.HasAttribute("Unit"))
-            {
-                writer.WriteElementString("Unit", UidNamespace, parameter.GetAttribute("Unit"));
-            }
-
-            writer.WriteElementString("Handling", UidNamespace, parameter.HasAttribute("Handling") ? parameter.GetAttribute("Handling") : "rw");
-            if (parameter.HasAttribute("Min"))
-            {
-                writer.WriteStartElement("RangeList", UidNamespace);
-                writer.WriteStartElement("Range", UidNamespace);
-                writer.WriteStartElement("MinimumValue", UidNamespace);
-                writer.WriteElementString("Float", UidNamespace, parameter.GetAttribute("Min"));
-                writer.WriteEndElement();
-                writer.WriteStartElement("MaximumValue", UidNamespace);
-                writer.WriteElementString("Float", UidNamespace, parameter.GetAttribute("Max"));
-                writer.WriteEndElement();
-                writer.WriteEndElement();
-                writer.WriteEndElement();
-            }
-
-            writer.WriteEndElement();
-        }
-
-        private static void WriteLabelHelp(XmlWriter writer, XmlElement element)
-        {
-            writer.WriteElementString("Label", UidNamespace, element.GetAttribute("Label"));
-            if (element.HasAttribute("Help"))
-            {
-                writer.WriteElementString("Help", UidNamespace, element.GetAttribute("Help"));
-            }
-        }
 
         #endregion
 
@@ -826,18 +774,24 @@ namespace uFDI.Infrastructure.DeviceAccess
         /// <summary>Runs an operation at once and calls back; its End gives the result or throws the device's failure.</summary>
         private static IAsyncResult Run(Func<object> operation, AsyncCallback callback, object asyncState)
         {
-            var result = new Operation(asyncState);
+            var result = new Operation(asyncState, true);
+            Complete(result, operation, callback);
+            return result;
+        }
+
+        private static void Complete(Operation result, Func<object> operation, AsyncCallback callback)
+        {
             try
             {
                 result.Result = operation();
             }
-            catch (FdiException failure)
+            catch (Exception failure)
             {
                 result.Failure = failure;
             }
 
+            result.Done.Set();
             callback?.Invoke(result);
-            return result;
         }
 
         private static T End<T>(IAsyncResult asyncResult)
@@ -847,6 +801,7 @@ namespace uFDI.Infrastructure.DeviceAccess
                 throw new FdiInvalidArgumentsException("The IAsyncResult was not given by this device.");
             }
 
+            operation.Done.WaitOne();
             if (operation.Failure != null)
             {
                 throw operation.Failure;
@@ -869,24 +824,25 @@ namespace uFDI.Infrastructure.DeviceAccess
 
         private sealed class Operation : IAsyncResult
         {
-            private ManualResetEvent _waitHandle;
-
-            public Operation(object asyncState)
+            public Operation(object asyncState, bool completedSynchronously)
             {
                 AsyncState = asyncState;
+                CompletedSynchronously = completedSynchronously;
             }
 
             public object Result { get; set; }
 
             public Exception Failure { get; set; }
 
+            public ManualResetEvent Done { get; } = new ManualResetEvent(false);
+
             public object AsyncState { get; }
 
-            public bool IsCompleted => true;
+            public bool IsCompleted => Done.WaitOne(0);
 
-            public bool CompletedSynchronously => true;
+            public bool CompletedSynchronously { get; }
 
-            public WaitHandle AsyncWaitHandle => LazyInitializer.EnsureInitialized(ref _waitHandle, () => new ManualResetEvent(true));
+            public WaitHandle AsyncWaitHandle => Done;
         }
 
         #endregion

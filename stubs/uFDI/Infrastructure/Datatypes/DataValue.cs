@@ -55,6 +55,7 @@ namespace uFDI.Infrastructure.Datatypes
     [KnownType(typeof(DateTimeValue))]
     [KnownType(typeof(TimeSpanValue))]
     [KnownType(typeof(BinaryValue))]
+    [KnownType(typeof(ImageValue))]
     [KnownType(typeof(EnumValue))]
     [KnownType(typeof(EUInfoValue))]
     [KnownType(typeof(ArrayValue<DataValue>))]
@@ -196,6 +197,14 @@ namespace uFDI.Infrastructure.Datatypes
     {
         public BinaryValue(byte[] value) : base(value) { }
         public override DataType DataType => DataType.Binary;
+    }
+
+    /// <summary>An image: the bytes of its file (PNG, GIF, BMP, JPEG).</summary>
+    [DataContract(Namespace = DataValue.Namespace)]
+    public class ImageValue : DataValue<byte[]>
+    {
+        public ImageValue(byte[] value) : base(value) { }
+        public override DataType DataType => DataType.Image;
     }
 
     [DataContract(Namespace = DataValue.Namespace)]
