@@ -7,8 +7,10 @@ using CALVELIX.Bo.DTMBO;
 using CALVELIX.Bo.DTMBO.DeviceModel;
 using uDTM.Common;
 using uDTM.Common.JobManager;
+using uDTM.Core;
 using uDTM.DataTypes;
 using uDTMBase.Common;
+using uDTMBase.DeviceDtm;
 using uFdiDtm.DataContracts;
 
 namespace CalvelixDtmHost
@@ -16,7 +18,8 @@ namespace CalvelixDtmHost
     /// <summary>
     /// Does the FDT frame's part: creates the CALVELIX DTM on the stand-in's device package, initialises it,
     /// enables communication and runs the jobs named on the command line:
-    /// get | set NAME=VALUE | upload | download | compare | print | status
+    /// get | set NAME=VALUE | upload | download | compare | print | status.
+    /// It shows the DTM's user messages (the trial notice) on the console.
     /// </summary>
     internal static class Program
     {
@@ -26,7 +29,7 @@ namespace CalvelixDtmHost
             Directory.CreateDirectory(Path.Combine(appData, "Package"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uFdiDtm", "Data", "Package.xml"), Path.Combine(appData, "Package", "Package.xml"));
 
-            var dtm = new CalvelixDeviceDtm(new DtmInfo { AppDataPath = appData, LanguageID = 1033 }, new ConsoleLogger());
+            var dtm = new CalvelixDeviceDtm(new DtmInfo { AppDataPath = appData, LanguageID = 1033 }, new ConsoleLogger()) { Frame = new ConsoleDialog() };
             ErrorCallback error = message => Console.WriteLine("error: " + message);
             if (!dtm.Initialize(error) || !dtm.Connect(error))
             {
@@ -113,8 +116,15 @@ namespace CalvelixDtmHost
             }
 
             FdtDataType type = current.Value.Variant.DataType;
+            DateTime time = default(DateTime);
+            if (current.Value.Variant.TimeData != null && !DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+            {
+                Console.WriteLine("set {0} = {1}: not written, the value is not a date", name, value);
+                return;
+            }
+
             DtmVariable changed = current.Value.Variant.TimeData != null
-                ? DtmVariable.CreateDateTimeVariable(name, type, DateTime.Parse(value, CultureInfo.InvariantCulture))
+                ? DtmVariable.CreateDateTimeVariable(name, type, time)
                 : current.Value.Variant.NumberData != null
                     ? DtmVariable.CreateNumberVariable(name, type, value, string.Empty, string.Empty)
                     : DtmVariable.CreateStringVariable(name, type, value);
@@ -127,6 +137,22 @@ namespace CalvelixDtmHost
         {
             var variant = variable.Value.Variant;
             return variant.NumberData?.Number ?? variant.StringData?.String ?? variant.TimeData?.Time.ToString("s", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The frame's dialog: prints the user message's title and lines and answers with the message's result.</summary>
+        private sealed class ConsoleDialog : IFdtDialog
+        {
+            public string UserDialog(string userMessage)
+            {
+                FDTUserMessage message = Serializer<FDTUserMessage>.Deserialize(userMessage);
+                Console.WriteLine(message.Title);
+                foreach (TextLine line in message.TextLine)
+                {
+                    Console.WriteLine("  " + line.String);
+                }
+
+                return message.ResultMessage.ToString();
+            }
         }
 
         private sealed class ConsoleLogger : ILogger

@@ -1,6 +1,7 @@
 // Stand-in for the maker's uDTMBase framework (DTM information and state, the device DTM base and its business-object contract), which can't be had: see README.md.
 using System;
 using uDTM.Common.DtmCommunication;
+using uDTM.Core;
 using uDTMBase.Common;
 
 namespace uDTMBase.Common
@@ -57,10 +58,25 @@ namespace uDTMBase.Common
 
 namespace uDTMBase.DeviceDtm
 {
-    /// <summary>The device DTM: it talks to the frame and tells the DTM UI's status bar what it does.</summary>
-    public class UDeviceDtm : IOnlineCommunication
+    /// <summary>The frame's dialogs: the frame shows a serialised <see cref="FDTUserMessage"/> to its user and answers the <see cref="ResultMessage"/> chosen.</summary>
+    public interface IFdtDialog
+    {
+        string UserDialog(string userMessage);
+    }
+
+    /// <summary>The device DTM: it talks to the frame, is its UI connector, and tells the DTM UI's status bar what it does.</summary>
+    public class UDeviceDtm : IOnlineCommunication, IUDtmUIConnector
     {
         public event Action<StatusBarEventTypes, string> StatusbarInfo;
+
+        /// <summary>The frame that started the DTM; the frame sets it.</summary>
+        public IFdtDialog Frame { get; set; }
+
+        /// <summary>Hands the user message to the frame, which shows it, and answers what the frame answers.</summary>
+        public string ShowUserDialog(string userMessage)
+        {
+            return Frame.UserDialog(userMessage);
+        }
 
         public void NotifyStatusbarInfo(StatusBarEventTypes eventType, string info)
         {

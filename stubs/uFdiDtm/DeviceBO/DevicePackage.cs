@@ -111,7 +111,10 @@ namespace uFdiDtm.DeviceBO
             var package = new DevicePackage();
 
             List<EntryPoint> entryPoints = Children(root, "EntryPoint").Select(element => new EntryPoint(element.GetAttribute("NodePath"))).ToList();
-            var licenseType = (LicenseType)Enum.Parse(typeof(LicenseType), root.GetAttribute("LicenseType"));
+            string license = root.GetAttribute("LicenseType");
+            var licenseType = Enum.IsDefined(typeof(LicenseType), license)
+                ? (LicenseType)Enum.Parse(typeof(LicenseType), license)
+                : throw new ArgumentException(string.Format("The package's licence type '{0}' is not a licence type.", license));
             package.PackageInfo = new PackageInfo(
                 new PackageInstanceInfo(root.GetAttribute("InstanceId"), entryPoints, licenseType),
                 new CatalogItem(root.GetAttribute("PackageId"), root.GetAttribute("DeviceName"), root.GetAttribute("Manufacturer"), root.GetAttribute("Version")));
