@@ -9,13 +9,29 @@ namespace uDTMBase.Common
     /// <summary>What the frame told the DTM about itself, its user and its data set.</summary>
     public class DtmInfo
     {
+        private DTMState _StateMachine;
+
+        /// <summary>Raised when the DTM's state is set.</summary>
+        public event Action<DTMState> StateChanged;
+
         public string AppDataPath { get; set; }
 
         public uint LanguageID { get; set; }
 
         public UserInfo UserInfo { get; set; }
 
-        public DTMState StateMachine { get; set; }
+        public DTMState StateMachine
+        {
+            get
+            {
+                return _StateMachine;
+            }
+            set
+            {
+                _StateMachine = value;
+                StateChanged?.Invoke(value);
+            }
+        }
 
         public string DtmDataState { get; set; }
     }
@@ -64,8 +80,8 @@ namespace uDTMBase.DeviceDtm
         string UserDialog(string userMessage);
     }
 
-    /// <summary>The device DTM: it talks to the frame, is its UI connector, and tells the DTM UI's status bar what it does.</summary>
-    public class UDeviceDtm : IOnlineCommunication, IUDtmUIConnector
+    /// <summary>The device DTM: it talks to the frame, is its UI connector (see DtmUiConnector.cs), and tells the DTM UI's status bar what it does.</summary>
+    public abstract partial class UDeviceDtm : IOnlineCommunication, IUDtmUIConnector
     {
         public event Action<StatusBarEventTypes, string> StatusbarInfo;
 

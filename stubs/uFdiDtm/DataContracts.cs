@@ -213,9 +213,12 @@ namespace uFdiDtm.DataContracts
         }
     }
 
+    /// <summary>A subscription made by the FDI service.</summary>
     [DataContract(Namespace = "http://fdi.org/2010/stand-in/ufdidtm")]
     public class SubscriptionData
     {
+        [DataMember]
+        public SubscriptionId SubscriptionId { get; set; }
     }
 
     [DataContract(Namespace = "http://fdi.org/2010/stand-in/ufdidtm")]

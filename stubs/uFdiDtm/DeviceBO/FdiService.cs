@@ -8,6 +8,7 @@ using System.Linq;
 using uDTM.Common;
 using uDTM.Common.DtmCommunication;
 using uDTM.Common.JobManager;
+using uDTM.Core;
 using uFDI.Infrastructure;
 using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
@@ -52,6 +53,8 @@ namespace uFdiDtm.DeviceBO
     /// <summary>
     /// The FDI service over one in-memory device instance, loaded by <see cref="BeginLoadPackageInstance"/>. Every call does its work before its Begin returns
     /// (the callback runs on the caller's thread), except an upload or download that waits for a dialog response.
+    /// An edit context made by <see cref="BeginCreateEditContext"/> keeps the values written in it until it is committed; subscriptions hear
+    /// the values of their monitored items when they are subscribed and whenever a write, a commit or a transfer changes them.
     /// </summary>
     internal sealed class FdiService : IFdiService
     {
@@ -59,10 +62,15 @@ namespace uFdiDtm.DeviceBO
         private DevicePackage _Package;
         private readonly Dictionary<string, string> _Locks = new Dictionary<string, string>();
         private readonly Dictionary<Guid, Transfer> _Transfers = new Dictionary<Guid, Transfer>();
+        private readonly Dictionary<string, Dictionary<string, DataValue>> _EditContexts = new Dictionary<string, Dictionary<string, DataValue>>();
+        private readonly Dictionary<SubscriptionId, Subscription> _Subscriptions = new Dictionary<SubscriptionId, Subscription>();
         private bool _Connected;
         private bool _Loaded;
 
         public event HandleUpDownloadDialogRequest OnHandleUpDownloadDialogRequest;
+
+        /// <summary>The package's one action runs at once and asks its UI nothing: the service raises no action request.</summary>
+        public event HandleActionRequest OnHandleActionRequest;
 
         public string InstanceId => _Package?.PackageInfo.InstanceInfo.InstanceId;
 
@@ -80,6 +88,8 @@ namespace uFdiDtm.DeviceBO
                     _Loaded = true;
                     _Connected = false;
                     _Locks.Clear();
+                    _EditContexts.Clear();
+                    _Subscriptions.Clear();
                     packageInfo = package.PackageInfo;
                 }
             }
@@ -103,7 +113,8 @@ namespace uFdiDtm.DeviceBO
             return Run(instanceId, callback, asyncState, () =>
             {
                 bool online = IsOnline(editContextReference);
-                return new uDTMList<ReadResult>(attributesToRead.Select(specifier => Read(specifier, online, returnInnerErrorInfo)));
+                Dictionary<string, DataValue> changes = Changes(editContextReference);
+                return new uDTMList<ReadResult>(attributesToRead.Select(specifier => Read(specifier, online, changes, returnInnerErrorInfo)));
             });
         }
 
@@ -114,18 +125,105 @@ namespace uFdiDtm.DeviceBO
 
         public IAsyncResult BeginWrite(string instanceId, EditContextReference editContextReference, uDTMList<WriteSpecifier> variablesToWrite, bool returnInnerErrorInfo, AsyncCallback callback, object asyncState)
         {
-            return Run(instanceId, callback, asyncState, () =>
+            var written = new List<string>();
+            IAsyncResult operation = Run(instanceId, callback, asyncState, () =>
             {
                 bool online = IsOnline(editContextReference);
-                StatusCode[] codes = variablesToWrite.Select(specifier => Write(specifier, online)).ToArray();
+                Dictionary<string, DataValue> changes = Changes(editContextReference);
+                StatusCode[] codes = variablesToWrite.Select(specifier => Write(specifier, online, changes, written)).ToArray();
                 StatusCode code = codes.FirstOrDefault(status => status != StatusCode.Good);
                 return Result(new WriteResult(), code, returnInnerErrorInfo, "Not every value was written.");
             });
+            ReportChanges(written);
+            return operation;
         }
 
         public WriteResult EndWrite(IAsyncResult asyncResult)
         {
             return End<WriteResult>(asyncResult);
+        }
+
+        public IAsyncResult BeginCreateSubscription(string instanceId, EditContextReference editContextReference, uint requestedUpdateRate, DataChangeCallback dataChangeCallback, AsyncCallback callback, object asyncState)
+        {
+            return Run(instanceId, callback, asyncState, () =>
+            {
+                var subscriptionId = new SubscriptionId { RevisedUpdateRate = requestedUpdateRate };
+                _Subscriptions.Add(subscriptionId, new Subscription(editContextReference, IsOnline(editContextReference), dataChangeCallback));
+                return new SubscriptionData { SubscriptionId = subscriptionId };
+            });
+        }
+
+        public SubscriptionData EndCreateSubscription(IAsyncResult asyncResult)
+        {
+            return End<SubscriptionData>(asyncResult);
+        }
+
+        /// <summary>An item is monitored when it reads Good; the callback then hears its value.</summary>
+        public IAsyncResult BeginSubscribe(string instanceId, SubscriptionId subscriptionId, uDTMList<MonitoredItemSpecifier> monitoredItemsToAdd, bool returnInnerErrorInfo, AsyncCallback callback, object asyncState)
+        {
+            Subscription subscription = null;
+            var values = new uDTMList<ChangeNotificationData>();
+            IAsyncResult operation = Run(instanceId, callback, asyncState, () =>
+            {
+                subscription = FindSubscription(subscriptionId);
+                var results = new uDTMList<SubscribeResult>();
+                foreach (MonitoredItemSpecifier item in monitoredItemsToAdd)
+                {
+                    ReadResult read = Read(subscription, item, returnInnerErrorInfo);
+                    var result = new SubscribeResult { ResultCode = read.StatusCode };
+                    if (read.StatusCode == StatusCode.Good)
+                    {
+                        result.MonitoredItemId = new MonitoredItemId();
+                        subscription.Items.Add(result.MonitoredItemId, item);
+                        values.Add(new ChangeNotificationData { ClientHandle = item.ClientHandle, Value = read.Value, StatusCode = read.StatusCode });
+                    }
+
+                    results.Add(result);
+                }
+
+                return results;
+            });
+
+            if (values.Count > 0)
+            {
+                subscription.Callback(subscriptionId, values);
+            }
+
+            return operation;
+        }
+
+        public uDTMList<SubscribeResult> EndSubscribe(IAsyncResult asyncResult)
+        {
+            return End<uDTMList<SubscribeResult>>(asyncResult);
+        }
+
+        public IAsyncResult BeginUnsubscribe(string instanceId, SubscriptionId subscriptionId, uDTMList<MonitoredItemId> monitoredItemIds, AsyncCallback callback, object asyncState)
+        {
+            return Run(instanceId, callback, asyncState, () =>
+            {
+                Subscription subscription = FindSubscription(subscriptionId);
+                return new uDTMList<UnsubscribeResult>(monitoredItemIds.Select(monitoredItemId =>
+                    new UnsubscribeResult { ResultCode = monitoredItemId != null && subscription.Items.Remove(monitoredItemId) ? StatusCode.Good : StatusCode.BadNodeInvalid }));
+            });
+        }
+
+        public uDTMList<UnsubscribeResult> EndUnsubscribe(IAsyncResult asyncResult)
+        {
+            return End<uDTMList<UnsubscribeResult>>(asyncResult);
+        }
+
+        public IAsyncResult BeginDeleteSubscription(string instanceId, SubscriptionId subscriptionId, AsyncCallback callback, object asyncState)
+        {
+            return Run(instanceId, callback, asyncState, () =>
+            {
+                FindSubscription(subscriptionId);
+                return _Subscriptions.Remove(subscriptionId);
+            });
+        }
+
+        public void EndDeleteSubscription(IAsyncResult asyncResult)
+        {
+            End<bool>(asyncResult);
         }
 
         public IAsyncResult BeginInitLock(string instanceId, NodeSpecifier node, string context, AsyncCallback callback, object asyncState)
@@ -167,12 +265,56 @@ namespace uFdiDtm.DeviceBO
 
         public IAsyncResult BeginCreateEditContext(string instanceId, EditContextReference editContextReference, AsyncCallback callback, object asyncState)
         {
-            return Run(instanceId, callback, asyncState, () => new EditContextReference(Guid.NewGuid().ToString(), IsOnline(editContextReference)));
+            return Run(instanceId, callback, asyncState, () =>
+            {
+                var editContext = new EditContextReference(Guid.NewGuid().ToString(), IsOnline(editContextReference));
+                _EditContexts.Add(editContext.Id, new Dictionary<string, DataValue>());
+                return editContext;
+            });
         }
 
         public EditContextReference EndCreateEditContext(IAsyncResult asyncResult)
         {
             return End<EditContextReference>(asyncResult);
+        }
+
+        /// <summary>Online changes need communication to be applied.</summary>
+        public IAsyncResult BeginCommitEditContext(string instanceId, EditContextReference editContextReference, bool applyChanges, AsyncCallback callback, object asyncState)
+        {
+            var committed = new List<string>();
+            IAsyncResult operation = Run(instanceId, callback, asyncState, () =>
+            {
+                bool online = IsOnline(editContextReference);
+                Dictionary<string, DataValue> changes = Changes(editContextReference)
+                    ?? throw new FdiInvalidArgumentsException(string.Format("{0} is not an edit context made by CreateEditContext.", editContextReference));
+                if (applyChanges && online && changes.Count > 0)
+                {
+                    CheckConnected();
+                }
+
+                foreach (KeyValuePair<string, DataValue> change in applyChanges ? changes : Enumerable.Empty<KeyValuePair<string, DataValue>>())
+                {
+                    if (online)
+                    {
+                        _Package.Parameters[change.Key].Online = change.Value;
+                    }
+                    else
+                    {
+                        _Package.Parameters[change.Key].Offline = change.Value;
+                    }
+                }
+
+                committed.AddRange(changes.Keys);
+                changes.Clear();
+                return new CommitResult();
+            });
+            ReportChanges(committed);
+            return operation;
+        }
+
+        public CommitResult EndCommitEditContext(IAsyncResult asyncResult)
+        {
+            return End<CommitResult>(asyncResult);
         }
 
         public IAsyncResult BeginUpload(string instanceId, EditContextReference editContextReference, AsyncCallback callback, object asyncState)
@@ -309,6 +451,8 @@ namespace uFdiDtm.DeviceBO
                 _Loaded = false;
                 _Connected = false;
                 _Locks.Clear();
+                _EditContexts.Clear();
+                _Subscriptions.Clear();
             }
         }
 
@@ -371,7 +515,53 @@ namespace uFdiDtm.DeviceBO
             return editContextReference.Online;
         }
 
-        private ReadResult Read(ReadSpecifier specifier, bool online, bool returnInnerErrorInfo)
+        /// <summary>The edit context's changes by node path; none for the offline and online parameters themselves.</summary>
+        private Dictionary<string, DataValue> Changes(EditContextReference editContextReference)
+        {
+            return _EditContexts.TryGetValue(editContextReference.Id, out Dictionary<string, DataValue> changes) ? changes : null;
+        }
+
+        private Subscription FindSubscription(SubscriptionId subscriptionId)
+        {
+            if (subscriptionId == null || !_Subscriptions.TryGetValue(subscriptionId, out Subscription subscription))
+            {
+                throw new FdiInvalidSubscriptionIdException("Unknown subscription.");
+            }
+
+            return subscription;
+        }
+
+        private ReadResult Read(Subscription subscription, MonitoredItemSpecifier item, bool returnInnerErrorInfo)
+        {
+            return Read(new ReadSpecifier(item.Node, item.Attribute), subscription.Online, Changes(subscription.EditContext), returnInnerErrorInfo);
+        }
+
+        /// <summary>Tells each subscription what its monitored items on the changed nodes read now.</summary>
+        private void ReportChanges(ICollection<string> nodePaths)
+        {
+            var reports = new List<Action>();
+            lock (_Lock)
+            {
+                foreach (KeyValuePair<SubscriptionId, Subscription> subscription in _Subscriptions)
+                {
+                    var values = new uDTMList<ChangeNotificationData>(subscription.Value.Items.Values
+                        .Where(item => nodePaths.Contains(item.Node.NodePath))
+                        .Select(item =>
+                        {
+                            ReadResult read = Read(subscription.Value, item, false);
+                            return new ChangeNotificationData { ClientHandle = item.ClientHandle, Value = read.Value, StatusCode = read.StatusCode };
+                        }));
+                    if (values.Count > 0)
+                    {
+                        reports.Add(() => subscription.Value.Callback(subscription.Key, values));
+                    }
+                }
+            }
+
+            reports.ForEach(report => report());
+        }
+
+        private ReadResult Read(ReadSpecifier specifier, bool online, Dictionary<string, DataValue> changes, bool returnInnerErrorInfo)
         {
             string path = specifier.Node.NodePath;
             var result = new ReadResult();
@@ -392,7 +582,9 @@ namespace uFdiDtm.DeviceBO
                 return Result(result, StatusCode.FDI_ERROR_COMMUNICATION, returnInnerErrorInfo, "Communication with the device is not enabled.");
             }
 
-            DataValue value = Attribute(parameter, specifier.Attribute, online);
+            DataValue value = changes != null && IsValue(specifier.Attribute) && changes.TryGetValue(path, out DataValue changed)
+                ? parameter.ToValue(changed.Value)
+                : Attribute(parameter, specifier.Attribute, online);
             return value == null
                 ? Result(result, StatusCode.BadAttributeInvalid, returnInnerErrorInfo, string.Format("{0} has no {1}.", path, specifier.Attribute))
                 : Result(result, value);
@@ -450,7 +642,8 @@ namespace uFdiDtm.DeviceBO
             }
         }
 
-        private StatusCode Write(WriteSpecifier specifier, bool online)
+        /// <summary>Writes into the edit context's changes when it has them, else into the values; a value written joins the list.</summary>
+        private StatusCode Write(WriteSpecifier specifier, bool online, Dictionary<string, DataValue> changes, List<string> written)
         {
             string path = specifier.Node.NodePath;
             if (_Package.Menus.ContainsKey(path))
@@ -487,7 +680,11 @@ namespace uFdiDtm.DeviceBO
                 return StatusCode.BadTypeMismatch;
             }
 
-            if (online)
+            if (changes != null)
+            {
+                changes[path] = value;
+            }
+            else if (online)
             {
                 parameter.Online = value;
             }
@@ -496,6 +693,7 @@ namespace uFdiDtm.DeviceBO
                 parameter.Offline = value;
             }
 
+            written.Add(path);
             return StatusCode.Good;
         }
 
@@ -563,6 +761,7 @@ namespace uFdiDtm.DeviceBO
         private void Finish(Transfer transfer)
         {
             StatusCode code;
+            var changed = new List<string>();
             lock (_Lock)
             {
                 if (!_Transfers.Remove(transfer.Id))
@@ -593,11 +792,31 @@ namespace uFdiDtm.DeviceBO
                         }
                     }
 
+                    changed.AddRange(_Package.Parameters.Keys);
                     code = transfer.Upload ? StatusCode.Okay : StatusCode.Success;
                 }
             }
 
             transfer.Complete(code);
+            ReportChanges(changed);
+        }
+
+        private sealed class Subscription
+        {
+            public Subscription(EditContextReference editContext, bool online, DataChangeCallback callback)
+            {
+                EditContext = editContext;
+                Online = online;
+                Callback = callback;
+            }
+
+            public EditContextReference EditContext { get; }
+
+            public bool Online { get; }
+
+            public DataChangeCallback Callback { get; }
+
+            public Dictionary<MonitoredItemId, MonitoredItemSpecifier> Items { get; } = new Dictionary<MonitoredItemId, MonitoredItemSpecifier>();
         }
 
         private sealed class Transfer

@@ -1,6 +1,7 @@
 // Stand-in for the maker's uFdiDtm framework (IFdiService, the FDI server's services to the DTM), which can't be had: see README.md.
 using System;
 using uDTM.Common.JobManager;
+using uDTM.Core;
 using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
 using uFdiDtm.Common;
@@ -24,6 +25,9 @@ namespace uFdiDtm.DeviceBO.Interfaces
         /// <summary>Raised once by an upload or a download, which waits for <see cref="SendUpDownloadDialogResponse"/>.</summary>
         event HandleUpDownloadDialogRequest OnHandleUpDownloadDialogRequest;
 
+        /// <summary>Raised when a running action asks its UI to run a built-in.</summary>
+        event HandleActionRequest OnHandleActionRequest;
+
         IAsyncResult BeginRead(string instanceId, EditContextReference editContextReference, uDTMList<ReadSpecifier> attributesToRead, bool returnInnerErrorInfo, uint maxAge, AsyncCallback callback, object asyncState);
 
         uDTMList<ReadResult> EndRead(IAsyncResult asyncResult);
@@ -32,6 +36,24 @@ namespace uFdiDtm.DeviceBO.Interfaces
 
         /// <summary>Good when every value was written, otherwise the status of the first that was not.</summary>
         WriteResult EndWrite(IAsyncResult asyncResult);
+
+        /// <summary>A subscription whose monitored items are read in the edit context; their changes go to the callback.</summary>
+        IAsyncResult BeginCreateSubscription(string instanceId, EditContextReference editContextReference, uint requestedUpdateRate, DataChangeCallback dataChangeCallback, AsyncCallback callback, object asyncState);
+
+        SubscriptionData EndCreateSubscription(IAsyncResult asyncResult);
+
+        /// <summary>Adds monitored items; once the subscribe completes, the callback hears the current values of the items added.</summary>
+        IAsyncResult BeginSubscribe(string instanceId, SubscriptionId subscriptionId, uDTMList<MonitoredItemSpecifier> monitoredItemsToAdd, bool returnInnerErrorInfo, AsyncCallback callback, object asyncState);
+
+        uDTMList<SubscribeResult> EndSubscribe(IAsyncResult asyncResult);
+
+        IAsyncResult BeginUnsubscribe(string instanceId, SubscriptionId subscriptionId, uDTMList<MonitoredItemId> monitoredItemIds, AsyncCallback callback, object asyncState);
+
+        uDTMList<UnsubscribeResult> EndUnsubscribe(IAsyncResult asyncResult);
+
+        IAsyncResult BeginDeleteSubscription(string instanceId, SubscriptionId subscriptionId, AsyncCallback callback, object asyncState);
+
+        void EndDeleteSubscription(IAsyncResult asyncResult);
 
         IAsyncResult BeginInitLock(string instanceId, NodeSpecifier node, string context, AsyncCallback callback, object asyncState);
 
@@ -44,6 +66,11 @@ namespace uFdiDtm.DeviceBO.Interfaces
         IAsyncResult BeginCreateEditContext(string instanceId, EditContextReference editContextReference, AsyncCallback callback, object asyncState);
 
         EditContextReference EndCreateEditContext(IAsyncResult asyncResult);
+
+        /// <summary>Applies the changes of an edit context made by <see cref="BeginCreateEditContext"/> to the values it was made from, or throws them away.</summary>
+        IAsyncResult BeginCommitEditContext(string instanceId, EditContextReference editContextReference, bool applyChanges, AsyncCallback callback, object asyncState);
+
+        CommitResult EndCommitEditContext(IAsyncResult asyncResult);
 
         IAsyncResult BeginUpload(string instanceId, EditContextReference editContextReference, AsyncCallback callback, object asyncState);
 

@@ -1,31 +1,29 @@
-// Stand-in for the maker's uFdiDtm.DeviceUI framework (the device UI host view models and edit contexts), which can't be had: see README.md.
+// Stand-in for the maker's uFdiDtm.DeviceUI framework (edit contexts and the view models of the device UI host), which can't be had: see README.md.
+// The host's base view model, which calls the Fdi.Ui engine, stands in stubs/DeviceUiHost.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Windows;
-using System.Windows.Threading;
-using uDTM.Common;
 using uFdiDtm.Common;
-using uFdiDtm.DataContracts.PackageInstanceManagement;
-using uFdiDtm.DeviceUI.Model;
-
-namespace uFdiDtm.DeviceUI
-{
-    /// <summary>What the device UI host needs of the DTM's UI handler; the DTM's own handler contract extends it.</summary>
-    public interface IUiDmsHandlerBase
-    {
-        MessageBoxResult ShowUserDialog(string title, string messageBoxText, MessageBoxImage icon, MessageBoxButton buttons);
-    }
-}
+using uFdiDtm.DataContracts;
 
 namespace uFdiDtm.DeviceUI.Model
 {
-    /// <summary>Changes made in the UI and not yet applied.</summary>
+    /// <summary>Changes made in the UI and not yet applied: an edit context of the package instance, made through the DTM UI's handler.</summary>
     public class EditContext
     {
+        private readonly IUiDmsHandler _UiDmsHandler;
+        private readonly string _InstanceId;
         private bool _HasChanges;
 
+        public EditContext(IUiDmsHandler uiDmsHandler, string instanceId, EditContextReference reference)
+        {
+            _UiDmsHandler = uiDmsHandler;
+            _InstanceId = instanceId;
+            Reference = reference;
+        }
+
         public event Action Changed;
+
+        public EditContextReference Reference { get; }
 
         public bool HasChanges
         {
@@ -45,10 +43,22 @@ namespace uFdiDtm.DeviceUI.Model
             }
         }
 
-        /// <summary>Applies the changes (or, with false, throws them away); the context then has none. The stand-in keeps no values.</summary>
+        /// <summary>Applies the changes (or, with false, throws them away) through the handler; once that is done the context has none. A commit that fails leaves them.</summary>
         public void Commit(bool applyChanges)
         {
-            HasChanges = false;
+            _UiDmsHandler.BeginCommitEditContext(_InstanceId, Reference, applyChanges, asyncResult =>
+            {
+                try
+                {
+                    _UiDmsHandler.EndCommitEditContext(asyncResult);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                HasChanges = false;
+            }, null);
         }
     }
 
@@ -106,55 +116,5 @@ namespace uFdiDtm.DeviceUI.ViewModel
         public string DeviceIcon { get; set; }
 
         public string ManufactureIcon { get; set; }
-    }
-
-    /// <summary>The host of a device's UI: its package, root menus, edit contexts and messages.</summary>
-    public class DeviceUiHostViewModelBase : ViewModelBase, IDisposable
-    {
-        protected IUiDmsHandlerBase _UiDmsHandler;
-        protected PackageInfo _PackageInfo;
-        protected string _PackagePath;
-        protected Dispatcher _Dispatcher;
-        protected EditContextManager _EditContextManager;
-        protected ILogger _Log;
-        private readonly List<EntryPoint> _RootMenus;
-        private int _LanguageId;
-
-        public DeviceUiHostViewModelBase(IUiDmsHandlerBase uiDmsHandler, PackageInfo packageInfo, Dispatcher dispatcher, List<EntryPoint> rootMenuList, ILogger log)
-        {
-            _UiDmsHandler = uiDmsHandler;
-            _PackageInfo = packageInfo;
-            _Dispatcher = dispatcher;
-            _RootMenus = rootMenuList;
-            _Log = log;
-        }
-
-        public EditContextManager EditContextManager => _EditContextManager;
-
-        /// <summary>Starts the host in the given language: from here on it keeps the edit contexts.</summary>
-        public void Initialize(int languageId)
-        {
-            _LanguageId = languageId;
-            _EditContextManager = new EditContextManager();
-        }
-
-        public virtual MessageBoxResult ShowMessageBox(string title, string messageBoxText, MessageBoxImage icon, MessageBoxButton buttons)
-        {
-            return _UiDmsHandler.ShowUserDialog(title, messageBoxText, icon, buttons);
-        }
-
-        public void Dispose()
-        {
-            OnDispose(true);
-        }
-
-        protected virtual void OnDispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                _EditContextManager = null;
-                _UiDmsHandler = null;
-            }
-        }
     }
 }

@@ -213,6 +213,7 @@ namespace CALVELIX.Ui.ViewModel
 
 			if(_EditContextManager != null)
 			{
+				_EditContextManager.ActiveEditContextChanged -= ActiveEditContextChanged;
 				_EditContextManager.ActiveEditContextChanged += ActiveEditContextChanged;
 			}
 		}

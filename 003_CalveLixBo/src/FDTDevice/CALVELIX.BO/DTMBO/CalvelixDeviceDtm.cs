@@ -5,12 +5,14 @@ using uDTM.Common.JobManager;
 using uDTMBase.Common;
 using uDTMBase.DeviceDtm;
 using uFdiDtm.DataContracts;
+using uFdiDtm.DeviceBO.Interfaces;
 
 namespace CALVELIX.Bo.DTMBO
 {
     /// <summary>
     /// The CALVELIX device DTM that the FDT frame starts: it is the online communication of its business object,
     /// creates <see cref="DeviceDtmBOModel"/> with its DTM information and takes it through the DTM states.
+    /// It is its UI's connector: the UI's requests run on the business object's FDI service.
     /// </summary>
     public class CalvelixDeviceDtm : UDeviceDtm
     {
@@ -25,6 +27,9 @@ namespace CALVELIX.Bo.DTMBO
         public DtmInfo DtmInfo { get; }
 
         public DeviceDtmBOModel BOModel { get; }
+
+        /// <summary>The FDI service its UI's requests run on: the business object's.</summary>
+        protected override IFdiService FdiService => BOModel.FdiService;
 
         /// <summary>Loads the device package of the DTM's application data folder.</summary>
         public bool Initialize(ErrorCallback errorCallback)

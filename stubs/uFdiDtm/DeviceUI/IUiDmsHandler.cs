@@ -1,19 +1,22 @@
+// Stand-in for the maker's uFdiDtm.DeviceUI framework (the DTM UI's handler contract, which CALVELIX.Ui's UiDmsHandler implements), which can't be had: see README.md.
 using System;
+using System.Windows;
 using uDTM.Core;
 using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
 using uFdiDtm.DataContracts;
 using uFdiDtm.DataContracts.ActionManagement;
-using uFdiDtm.DeviceUI;
 
-namespace CALVELIX.Ui.ViewModel
+namespace uFdiDtm.DeviceUI
 {
     /// <summary>
     /// The DTM UI's way to the device management service: each request goes to the frame through the DTM UI connector,
     /// and its answer comes back through <see cref="InvokeFdiResponse"/> under the request's invoke id.
     /// </summary>
-    public interface IUiDmsHandler : IUiDmsHandlerBase
+    public interface IUiDmsHandler
     {
+        MessageBoxResult ShowUserDialog(string title, string messageBoxText, MessageBoxImage icon, MessageBoxButton buttons);
+
         event DataChangeCallback DataChangeCallback;
 
         event HandleActionRequest HandleActionRequest;
