@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows;
 using CALVELIX.Bo.DTMBO;
 using CALVELIX.Bo.DTMBO.DeviceModel;
+using CALVELIX.Ui;
+using CALVELIX.Ui.View;
 using uDTM.Common;
 using uDTM.Common.JobManager;
 using uDTM.Core;
@@ -18,8 +22,9 @@ namespace CalvelixDtmHost
     /// <summary>
     /// Does the FDT frame's part: creates the CALVELIX DTM on the stand-in's device package, initialises it,
     /// enables communication and runs the jobs named on the command line:
-    /// get | set NAME=VALUE | upload | download | compare | print | status.
-    /// It shows the DTM's user messages (the trial notice) on the console.
+    /// get | set NAME=VALUE | upload | download | compare | print | status | ui.
+    /// It shows the DTM's user messages (the trial notice) on the console. ui opens the DTM UI in a window (WPF, on Windows)
+    /// and goes on with the next job; once the jobs are done the frame waits for the window to be closed.
     /// </summary>
     internal static class Program
     {
@@ -39,11 +44,19 @@ namespace CalvelixDtmHost
 
             Console.WriteLine("{0} {1} ({2} licence), online", dtm.BOModel.PackageInfo.CatalogItem.GetDeviceName(),
                 dtm.BOModel.PackageInfo.CatalogItem.Version, dtm.BOModel.PackageInfo.InstanceInfo.LicenseType);
+            Thread ui = null;
             for (int i = 0; i < args.Length; i++)
             {
+                if (args[i] == "ui")
+                {
+                    ui = ui ?? OpenUi(dtm);
+                    continue;
+                }
+
                 Run(dtm.BOModel, args[i], i + 1 < args.Length && args[i] == "set" ? args[++i] : null, error);
             }
 
+            ui?.Join();
             dtm.Disconnect();
             Directory.Delete(appData, true);
             return 0;
@@ -94,8 +107,39 @@ namespace CalvelixDtmHost
                     Console.WriteLine("status: " + status.DtmDeviceStatus.StatusFlag);
                     break;
                 default:
-                    Console.WriteLine("Unknown job '{0}': get | set NAME=VALUE | upload | download | compare | print | status", job);
+                    Console.WriteLine("Unknown job '{0}': get | set NAME=VALUE | upload | download | compare | print | status | ui", job);
                     break;
+            }
+        }
+
+        /// <summary>Opens the DTM UI on a thread of its own, the DTM being its connector; under Mono, which has no WPF, it says so.</summary>
+        private static Thread OpenUi(CalvelixDeviceDtm dtm)
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                Console.WriteLine("ui: WPF is not available here, the DTM UI opens on Windows.");
+                return null;
+            }
+
+            var thread = new Thread(() => ShowUi(dtm));
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return thread;
+        }
+
+        /// <summary>The application gives the DTM UI its pack URIs; the UI is closed with its window.</summary>
+        private static void ShowUi(CalvelixDeviceDtm dtm)
+        {
+            var application = new Application();
+            using (var ui = new CalvelixDeviceDtmUi(dtm, dtm, new ConsoleLogger()))
+            {
+                application.Run(new Window
+                {
+                    Title = CalvelixDeviceDtm.DtmName + " - " + dtm.BOModel.PackageInfo.CatalogItem.GetDeviceName(),
+                    Width = 1000,
+                    Height = 700,
+                    Content = new DeviceUiHostView { DataContext = ui.HostViewModel },
+                });
             }
         }
 
