@@ -228,33 +228,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 		private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			var comboBox = sender as ComboBox;
-			if (comboBox == null || !comboBox.IsLoaded || comboBox.SelectedValue == null)
-			{
-				// ignore the selection the binding makes while the cell is being built
-				return;
-			}
-
-			var parameterViewModel = comboBox.DataContext as IParameterViewModelBase;
-			if (parameterViewModel == null || parameterViewModel.IsUpdatingServerValue)
-			{
-				return;
-			}
-
-			// the enumeration item or option value the user picked
-			var newValue = comboBox.SelectedValue;
-			switch (parameterViewModel.ModificationState)
-			{
-				case ModificationState.Idle:
-				case ModificationState.ModificationFailed:
-					parameterViewModel.PrepareModification(exception =>
-					{
-						if (parameterViewModel.ModificationState == ModificationState.ModificationPrepared)
-						{
-							parameterViewModel.CompleteModification(newValue, null);
-						}
-					});
-					return;
-			}
+			ParameterView.CommitSelectedValue(comboBox, comboBox?.DataContext as IParameterViewModelBase);
 		}
 
     }

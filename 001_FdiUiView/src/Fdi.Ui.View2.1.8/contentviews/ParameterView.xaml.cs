@@ -217,13 +217,21 @@ namespace Fdi.Ui.View.ContentViews
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            CommitSelectedValue(sender as ComboBox, DataContext as IParameterViewModelBase);
+        }
+
+        /// <summary>
+        /// Writes the enumeration item or option value the user picked in a ComboBox of a parameter (here and in GridView's cells).
+        /// </summary>
+        internal static void CommitSelectedValue(ComboBox comboBox, IParameterViewModelBase parameterViewModel)
+        {
             // ignore the selection the binding makes while the view is being built
-            if (!(sender is ComboBox comboBox) || !comboBox.IsLoaded || comboBox.SelectedValue == null)
+            if (comboBox == null || !comboBox.IsLoaded || comboBox.SelectedValue == null)
             {
                 return;
             }
 
-            if (DataContext is IParameterViewModelBase parameterViewModel && !parameterViewModel.IsUpdatingServerValue)
+            if (parameterViewModel != null && !parameterViewModel.IsUpdatingServerValue)
             {
                 // the enumeration item or option value the user picked
                 var newValue = comboBox.SelectedValue;

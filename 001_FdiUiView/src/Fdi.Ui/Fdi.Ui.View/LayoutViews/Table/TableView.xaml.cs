@@ -103,30 +103,8 @@ namespace Fdi.Ui.View.LayoutViews.Table
 
         void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // ignore the selection the binding makes while the cell is being built
             ComboBox comboBox = sender as ComboBox;
-            if (comboBox == null || !comboBox.IsLoaded || comboBox.SelectedValue == null) {
-                return;
-            }
-
-            IParameterViewModelBase parameterViewModel = comboBox.DataContext as IParameterViewModelBase;
-            if (parameterViewModel == null || parameterViewModel.IsUpdatingServerValue) {
-                return;
-            }
-
-            // the enumeration item or option value the user picked
-            object newValue = comboBox.SelectedValue;
-            switch (parameterViewModel.ModificationState) {
-                case ModificationState.Unmodified:
-                case ModificationState.FailedServerSideError:
-                    parameterViewModel.PrepareModification(
-                        exception => {
-                            if (parameterViewModel.ModificationState == ModificationState.WritingToBeApplied) {
-                                parameterViewModel.CompleteModification(newValue, null);
-                            }
-                        });
-                    break;
-            }
+            ContentViews.ParameterView.CommitSelectedValue(comboBox, comboBox?.DataContext as IParameterViewModelBase);
         }
 
         #endregion
