@@ -292,15 +292,18 @@ namespace uFdiDtm.DeviceBO
                     CheckConnected();
                 }
 
-                foreach (KeyValuePair<string, DataValue> change in applyChanges ? changes : Enumerable.Empty<KeyValuePair<string, DataValue>>())
+                if (applyChanges)
                 {
-                    if (online)
+                    foreach (KeyValuePair<string, DataValue> change in changes)
                     {
-                        _Package.Parameters[change.Key].Online = change.Value;
-                    }
-                    else
-                    {
-                        _Package.Parameters[change.Key].Offline = change.Value;
+                        if (online)
+                        {
+                            _Package.Parameters[change.Key].Online = change.Value;
+                        }
+                        else
+                        {
+                            _Package.Parameters[change.Key].Offline = change.Value;
+                        }
                     }
                 }
 
