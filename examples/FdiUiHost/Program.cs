@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -13,7 +17,7 @@ namespace FdiUiHost
     /// <summary>
     /// Does the FDI host's part: creates the engine's window factory, UIP manager and device instance UI manager,
     /// creates the UID renderer for the device's root menu and shows it with its menu tree in a window, its status
-    /// and unhandled exceptions on the console.
+    /// and unhandled exceptions on the console. It keeps the UIPs the engine reports and closes them before its window.
     /// </summary>
     internal static class Program
     {
@@ -37,8 +41,12 @@ namespace FdiUiHost
             host.WindowManager = windowFactory;
             host.UipManager = UiEngine.CreateDefaultUipManager(host, windowFactory, new UipHostingSettings(uipHostProcessConnectTimeoutInMs: 45000));
 
+            var uips = new List<IUipInfo>();
+            host.UipManager.UipCreated += (sender, e) => uips.Add(e.UipInfo);
+
             var uiManager = UiEngine.CreateDeviceInstanceUiManager(host, new UidSettings(false, UidLayoutSettings.GenericLayoutSettings));
             var window = new Window { Title = "FDI host - " + rootMenu, Width = 1000, Height = 700 };
+            window.Closing += (sender, e) => CloseUipsBeforeWindow(window, host.UipManager, uips, e);
             uiManager.BeginCreateUidRenderer(new DeviceEditContext(device), rootMenu, TraceEventTypes.Warning, Context.Online, null,
                 asyncResult => window.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -69,6 +77,42 @@ namespace FdiUiHost
                     window.Content = root;
                 })), null);
             application.Run(window);
+        }
+
+        /// <summary>
+        /// Keeps the window open while the engine closes the UIPs that still run (it asks each to close, RequestClose),
+        /// then closes it.
+        /// </summary>
+        private static void CloseUipsBeforeWindow(Window window, IUipManager uipManager, List<IUipInfo> uips, CancelEventArgs e)
+        {
+            var running = uips.Where(uip => uip.Status == UipStatus.Operational).ToList();
+            uips.Clear();
+            if (running.Count == 0)
+            {
+                return;
+            }
+
+            e.Cancel = true;
+            int open = running.Count;
+            foreach (IUipInfo uip in running)
+            {
+                uipManager.BeginCloseDtmUi(uip.InvokeId, asyncResult =>
+                {
+                    try
+                    {
+                        uipManager.EndCloseDtmUi(asyncResult);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("The UIP " + uip.Title + " did not close: " + ex.Message);
+                    }
+
+                    if (Interlocked.Decrement(ref open) == 0)
+                    {
+                        window.Dispatcher.BeginInvoke(new Action(window.Close));
+                    }
+                }, null);
+            }
         }
 
         private static void ShowOverlay(Grid overlays, UIElement element, bool visibility)

@@ -1,7 +1,10 @@
 // Stand-in for the maker's UIP host program uFdi.UipHost.MSIL.exe, which can't be had: see README.md.
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Fdi.Ui.Common.Utilities;
 using Fdi.Ui.DefaultUipManager;
@@ -9,6 +12,7 @@ using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
 using uFDI.Infrastructure.Dtm.Ui;
 using uFDI.Infrastructure.Frame;
+using uFDI.Infrastructure.Frame.ImportExport;
 
 namespace uFdi.UipHost
 {
@@ -17,16 +21,27 @@ namespace uFdi.UipHost
     /// callbacks of the engine's UIP service. The service calls back (CreateUipHostWindow) while Initialize is still
     /// running, so callbacks are not bound to the UI thread: each one posts its work to the window (BeginInvoke) and
     /// answers when that is done. A failed callback answers FaultException&lt;UipServiceErrorCode&gt;.
+    /// Its buttons call the service's file operations as a UIP does (import, export, open with the default
+    /// application) and the window shows each outcome.
     /// </summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     internal sealed class UipHostWindow : IUipServiceCallbackContract
     {
+        private const string ShortText = "Written by the UIP host stand-in.\r\nA second line.\r\n";
+
         private readonly Form _window = new Form { StartPosition = FormStartPosition.CenterScreen };
+        private readonly TextBox _outcomes = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
         private IUipServiceContract _service;
         private bool _exiting;
 
         public UipHostWindow()
         {
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+            buttons.Controls.Add(FileJobButton("Import a file", ImportFile));
+            buttons.Controls.Add(FileJobButton("Export a short text", ExportShortText));
+            buttons.Controls.Add(FileJobButton("Open a short text", OpenShortText));
+            _window.Controls.Add(_outcomes);
+            _window.Controls.Add(buttons);
             _ = _window.Handle;
             _window.FormClosed += (sender, e) => Exit(true);
         }
@@ -138,6 +153,64 @@ namespace uFdi.UipHost
         public void SetWindowOwner(IntPtr childWindowHandle, IntPtr ownerWindowHandle)
         {
             _window.BeginInvoke(new Action(() => Win32.SetWindowLong(new HandleRef(null, childWindowHandle), Win32.GWL_HWNDPARENT, ownerWindowHandle)));
+        }
+
+        /// <summary>Reads the file the user picks to its end, in chunks.</summary>
+        private string ImportFile()
+        {
+            InitImportResponse file = _service.EndInitImport(_service.BeginInitImport(string.Empty, "Text files|*.txt|All files|*.*", 0, null, null));
+            var content = new MemoryStream();
+            byte[] chunk;
+            while ((chunk = _service.EndReadImport(_service.BeginReadImport(file.FileHandle, 4096, null, null))).Length > 0)
+            {
+                content.Write(chunk, 0, chunk.Length);
+            }
+
+            _service.EndFinishImport(_service.BeginFinishImport(file.FileHandle, null, null));
+            string firstLine = new StringReader(Encoding.UTF8.GetString(content.ToArray())).ReadLine();
+            return file.FullyQualifiedFileName + ", " + content.Length + " bytes, first line: " + firstLine;
+        }
+
+        /// <summary>Writes the short text to the file the user picks, and saves it.</summary>
+        private string ExportShortText()
+        {
+            InitExportResponse file = _service.EndInitExport(_service.BeginInitExport(string.Empty, "Text files|*.txt", 0, null, null));
+            _service.EndWriteExport(_service.BeginWriteExport(file.FileHandle, Encoding.UTF8.GetBytes(ShortText), null, null));
+            _service.EndFinishExport(_service.BeginFinishExport(file.FileHandle, true, null, null));
+            return "written to " + file.FullyQualifiedFileName;
+        }
+
+        /// <summary>Hands the short text to the host, which opens it with the default application.</summary>
+        private string OpenShortText()
+        {
+            uint fileHandle = _service.EndInitOpenDefaultApplication(_service.BeginInitOpenDefaultApplication("UipHost.txt", null, null));
+            _service.EndWriteOpenDefaultApplication(_service.BeginWriteOpenDefaultApplication(fileHandle, Encoding.UTF8.GetBytes(ShortText), null, null));
+            _service.EndFinishOpenDefaultApplication(_service.BeginFinishOpenDefaultApplication(fileHandle, true, null, null));
+            return "opened with the default application";
+        }
+
+        /// <summary>
+        /// A button that runs a file job off the window's thread, since the host shows its file dialog over this
+        /// window while the call is pending, and shows the job's outcome or the fault it met.
+        /// </summary>
+        private Button FileJobButton(string text, Func<string> job)
+        {
+            var button = new Button { Text = text, AutoSize = true };
+            button.Click += (sender, e) => ThreadPool.QueueUserWorkItem(state =>
+            {
+                string outcome;
+                try
+                {
+                    outcome = job();
+                }
+                catch (Exception ex)
+                {
+                    outcome = "failed: " + ex.Message;
+                }
+
+                _window.BeginInvoke(new Action(() => _outcomes.AppendText(text + ": " + outcome + Environment.NewLine)));
+            });
+            return button;
         }
 
         /// <summary>
