@@ -5,13 +5,11 @@ using DM = Fdi.Ui.DataModel;
 
 namespace Fdi.Ui.ViewModel.PendingAction
 {
-	public class DateTimeInputRequestViewModel : InputRequestViewModelBase
+	public class DateTimeInputRequestViewModel : TextInputRequestViewModelBase
 	{
 		readonly DM::FdiVariantType _valueType;
 		DateTime _currentDateTime;
 		TimeSpan _currentDuration;
-		string _value = String.Empty;
-		bool _isValueValid;
 
 		internal DateTimeInputRequestViewModel(PendingActionViewModel pendingActionViewModel, DM::InputRequestT inputRequest)
 			: base(pendingActionViewModel, inputRequest)
@@ -37,41 +35,12 @@ namespace Fdi.Ui.ViewModel.PendingAction
 				throw new InvalidOperationException("Invalid initialValue for date time input request.");
 			}
 
-			_isValueValid = true;
-			_value = FormatValue();
+			SetInitialValue(FormatValue());
 		}
 
 		public DM::FdiVariantType ValueType
 		{
 			get { return _valueType; }
-		}
-
-		public string Value
-		{
-			get { return _value; }
-			set
-			{
-				if (_value == value)
-					return;
-
-				_value = value;
-				IsValueValid = ParseValue(value);
-				OnPropertyChanged("Value");
-			}
-		}
-
-		public bool IsValueValid
-		{
-			get { return _isValueValid; }
-			private set
-			{
-				NextCommandEnabled = value;
-				if (_isValueValid == value)
-					return;
-
-				_isValueValid = value;
-				OnPropertyChanged("IsValueValid");
-			}
 		}
 
 		internal override DM::VariantT GetInputValue()
@@ -109,7 +78,7 @@ namespace Fdi.Ui.ViewModel.PendingAction
 			}
 		}
 
-		bool ParseValue(string text)
+		protected override bool ParseValue(string text)
 		{
 			if (String.IsNullOrEmpty(text))
 				return false;

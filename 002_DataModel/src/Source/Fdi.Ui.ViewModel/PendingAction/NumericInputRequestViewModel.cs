@@ -6,13 +6,11 @@ using DM = Fdi.Ui.DataModel;
 
 namespace Fdi.Ui.ViewModel.PendingAction
 {
-	public class NumericInputRequestViewModel : InputRequestViewModelBase
+	public class NumericInputRequestViewModel : TextInputRequestViewModelBase
 	{
 		readonly DM::FdiVariantType _valueType;
 		readonly TypeCode _typeCode;
 		object _currentValue;
-		string _value = String.Empty;
-		bool _isValueValid;
 
 		internal NumericInputRequestViewModel(PendingActionViewModel pendingActionViewModel, DM::InputRequestT inputRequest)
 			: base(pendingActionViewModel, inputRequest)
@@ -36,45 +34,12 @@ namespace Fdi.Ui.ViewModel.PendingAction
 			}
 
 			_currentValue = Convert.ChangeType(initialValue.Item, _typeCode, CultureInfo.InvariantCulture);
-			_isValueValid = true;
-			_value = FormatValue(_currentValue);
+			SetInitialValue(FormatValue(_currentValue));
 		}
 
 		public DM::FdiVariantType ValueType
 		{
 			get { return _valueType; }
-		}
-
-		public string Value
-		{
-			get { return _value; }
-			set
-			{
-				if (_value == value)
-					return;
-
-				_value = value;
-				object parsedValue = ParseValue(value);
-				IsValueValid = parsedValue != null;
-				if (parsedValue != null) {
-					_currentValue = parsedValue;
-				}
-				OnPropertyChanged("Value");
-			}
-		}
-
-		public bool IsValueValid
-		{
-			get { return _isValueValid; }
-			private set
-			{
-				NextCommandEnabled = value;
-				if (_isValueValid == value)
-					return;
-
-				_isValueValid = value;
-				OnPropertyChanged("IsValueValid");
-			}
 		}
 
 		internal override DM::VariantT GetInputValue()
@@ -106,7 +71,16 @@ namespace Fdi.Ui.ViewModel.PendingAction
 			return Formatter.Printf(Formatter.GetDefaultEditFormat(_typeCode), value, CurrentCulture);
 		}
 
-		object ParseValue(string text)
+		protected override bool ParseValue(string text)
+		{
+			object parsedValue = ParseNumber(text);
+			if (parsedValue != null) {
+				_currentValue = parsedValue;
+			}
+			return parsedValue != null;
+		}
+
+		object ParseNumber(string text)
 		{
 			if (String.IsNullOrEmpty(text))
 				return null;
