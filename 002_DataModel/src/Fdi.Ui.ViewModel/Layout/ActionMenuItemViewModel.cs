@@ -5,8 +5,8 @@ using System.Windows.Input;
 using Fdi.Ui.Common;
 using Fdi.Ui.DataModel;
 using Fdi.Ui.Presentation;
+using Fdi.Ui.ViewModel.Content;
 using uFDI.Infrastructure.Frame;
-using Context = uFDI.Infrastructure.Dtm.Ui.Context;
 
 namespace Fdi.Ui.ViewModel.Layout
 {
@@ -101,33 +101,7 @@ namespace Fdi.Ui.ViewModel.Layout
         /// </summary>
         public bool IsEnabled
         {
-            get
-            {
-                if (_displayOptions.HasFlag(DisplayOptions.DisableUi))
-                {
-                    return false;
-                }
-
-                if (_rendererState.Context == Context.Operational)
-                {
-                    if (_parentViewModel.Access == AccessT.disable)
-                    {
-                        return false;
-                    }
-
-                    if (_action.AccessSpecified && _action.Access == AccessT.disable)
-                    {
-                        return false;
-                    }
-                }
-
-                if (_action.ClassSpecified && _action.Class == ActionClassT.SPECIALIST && !_rendererState.Specialist)
-                {
-                    return false;
-                }
-
-                return true;
-            }
+            get { return ActionViewModel.IsActionEnabled(_action, _parentViewModel, _displayOptions, _rendererState); }
         }
 
         public bool IsVisible

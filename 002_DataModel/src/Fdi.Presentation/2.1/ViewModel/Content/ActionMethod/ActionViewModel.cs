@@ -129,37 +129,43 @@ namespace Fdi.Ui.ViewModel.Content
         /// </summary>
         public bool IsEnabled
         {
-            get
+            get { return IsActionEnabled(_actionItem, _parentLayoutViewModel, _displayOptions, _rendererState); }
+        }
+
+        /// <summary>
+        /// Gets whether an action can be executed: the UI is not disabled, the action and its parent are not
+        /// disabled in the operational context, and a specialist action is executed only by a specialist.
+        /// </summary>
+        internal static bool IsActionEnabled(ActionT action, LayoutViewModelBase parentLayoutViewModel, DisplayOptions displayOptions, Presentation.IUidRendererState rendererState)
+        {
+            // Ui is disabled
+            if (displayOptions.HasFlag(DisplayOptions.DisableUi))
             {
-                // Ui is disabled
-                if (_displayOptions.HasFlag(DisplayOptions.DisableUi))
-                {
-                    return false;
-                }
-
-                if (_rendererState.Context == Context.Operational)
-                {
-                    // Check if parent access is disabled
-                    if (_parentLayoutViewModel != null && _parentLayoutViewModel.Access == AccessT.disable)
-                    {
-                        return false;
-                    }
-
-                    // Check its own access state
-                    if ((_actionItem.AccessSpecified && _actionItem.Access == AccessT.disable))
-                    {
-                        return false;
-                    }
-                }
-
-                // Check permissions
-                if (_actionItem.ClassSpecified && _actionItem.Class == ActionClassT.SPECIALIST && _rendererState.Specialist == false)
-                {
-                    return false;
-                }
-
-                return true;
+                return false;
             }
+
+            if (rendererState.Context == Context.Operational)
+            {
+                // Check if parent access is disabled
+                if (parentLayoutViewModel != null && parentLayoutViewModel.Access == AccessT.disable)
+                {
+                    return false;
+                }
+
+                // Check its own access state
+                if ((action.AccessSpecified && action.Access == AccessT.disable))
+                {
+                    return false;
+                }
+            }
+
+            // Check permissions
+            if (action.ClassSpecified && action.Class == ActionClassT.SPECIALIST && rendererState.Specialist == false)
+            {
+                return false;
+            }
+
+            return true;
         }
 
         /// <summary>
