@@ -250,6 +250,9 @@ namespace Fdi.Ui.View
         [DllImport("user32.dll", SetLastError = true)]
         private static extern bool PrintWindow(IntPtr hwnd, IntPtr hDC, uint nFlags);
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         #endregion reload a control to set win form host visibility as collapsed if graph visibility is false
 
         #region Initialize localized text
@@ -427,6 +430,12 @@ namespace Fdi.Ui.View
         /// </summary>
         private void ProcessInitialGraphLayoutUpdate()
         {
+            if (_viewModel.VisibleWaveforms != null)
+            {
+                ((System.Collections.Specialized.INotifyCollectionChanged)_viewModel.VisibleWaveforms).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
+                ((System.Collections.Specialized.INotifyCollectionChanged)_viewModel.VisibleWaveforms).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
+            }
+
             foreach (IWaveformViewModel loopWaveform in _viewModel.VisibleWaveforms)
             {
                 if (loopWaveform == null)
@@ -448,11 +457,6 @@ namespace Fdi.Ui.View
                 }
 
                 loopWaveform.PropertyChanged += new PropertyChangedEventHandler(WaveForm_PropertyChanged);
-                if (_viewModel.VisibleWaveforms != null)
-                {
-                    ((System.Collections.Specialized.INotifyCollectionChanged)_viewModel.VisibleWaveforms).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
-                    ((System.Collections.Specialized.INotifyCollectionChanged)_viewModel.VisibleWaveforms).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OnWaveformsCollectionChanged);
-                }
             }
 
             Dispatcher.BeginInvoke((Action)(() =>
@@ -617,8 +621,7 @@ namespace Fdi.Ui.View
                 if (axisTuple == null)
                 {
                     yAxis = _XYChart.addAxis(Chart.Left, _YAxisoffsetCount);
-                    string AxisText = waveform.VerticalAxis == null ? waveform.Name : waveform.VerticalAxis?.AxisLabel;
-                    _YAxislabelCollection.Add(new CustomTuple<string, Axis>(AxisText, yAxis));
+                    _YAxislabelCollection.Add(new CustomTuple<string, Axis>(yAxisName, yAxis));
                     if (waveform.VerticalAxis != null)
                     {
                         yAxis.setTitle(waveform.VerticalAxis.AxisLabel, "Arial", 9).setAlignment(Chart.Left);
@@ -717,9 +720,9 @@ namespace Fdi.Ui.View
             {
                 if (waveformUiInfo.KeyPointsSeries == null)
                 {
-                    var waveformPlot = CreateWaveformKeyPointPlot(waveformToAdd, waveformUiInfo);
+                    LineLayer waveformPlot = _XYChart.addLineLayer();
+                    waveformPlot.setUseYAxis(waveformUiInfo.YAxis);
                     waveformUiInfo.KeyPointsSeries = waveformPlot;
-                    return;
                 }
 
                 int index = 0;
@@ -849,6 +852,20 @@ namespace Fdi.Ui.View
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
                 // The action is that one or more items have been removed.
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
+                    if (e.NewItems != null)
+                    {
+                        foreach (IWaveformViewModel newWaveform in e.NewItems.OfType<IWaveformViewModel>())
+                        {
+                            newWaveform.PropertyChanged -= new PropertyChangedEventHandler(WaveForm_PropertyChanged);
+                            newWaveform.PropertyChanged += new PropertyChangedEventHandler(WaveForm_PropertyChanged);
+                            if (newWaveform.VerticalAxis != null)
+                            {
+                                newWaveform.VerticalAxis.PropertyChanged -= new PropertyChangedEventHandler(VerticalAxis_PropertyChanged);
+                                newWaveform.VerticalAxis.PropertyChanged += new PropertyChangedEventHandler(VerticalAxis_PropertyChanged);
+                            }
+                        }
+                    }
+
                     Dispatcher.BeginInvoke((Action)(() =>
                     {
                         this.ResetChart();
@@ -941,7 +958,7 @@ namespace Fdi.Ui.View
                             if (e.PropertyName == "CurrentValue" && XValue != value.CurrentValue)
                             {
                                 XValue = value.CurrentValue;
-                                if (_XDataset[this.xAxisValueCount - 1] < XValue)
+                                if (_XDataset != null && this.xAxisValueCount > 0 && _XDataset[this.xAxisValueCount - 1] < XValue)
                                 {
                                     _XDataset[this.xAxisValueCount] = XValue;
                                 }
@@ -1256,13 +1273,16 @@ namespace Fdi.Ui.View
             PrintWindow(this.chartViewer.Handle, image.GetHdc(), 0);
             image.ReleaseHdc();
             image.Flush();
+            image.Dispose();
+            IntPtr hBitmap = bitmap.GetHbitmap();
             BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                   bitmap.GetHbitmap(),
+                                   hBitmap,
                                    IntPtr.Zero,
                                    Int32Rect.Empty,
                                    BitmapSizeOptions.FromEmptyOptions());
 
             bitmapSource.Freeze();
+            DeleteObject(hBitmap);
 
             bitmap.Dispose();
             bitmap = null;
@@ -1352,7 +1372,7 @@ namespace Fdi.Ui.View
         private void OnBtnZoomOutClicked(object sender, RoutedEventArgs e)
         {
             this._IsZoomEnabled = true;
-            foreach (LocalVerticalAxis axis in this._VarticalAxisCollection)
+            foreach (LocalVerticalAxis axis in this._VarticalAxisCollection ?? Enumerable.Empty<LocalVerticalAxis>())
             {
                 double axisRange = GetRangePercentage(axis.AxisZommMaxValue, axis.AxisZoomMinValue);
 
@@ -1385,7 +1405,7 @@ namespace Fdi.Ui.View
         private void OnBtnZoomInClicked(object sender, RoutedEventArgs e)
         {
             this._IsZoomEnabled = true;
-            foreach (LocalVerticalAxis axis in this._VarticalAxisCollection)
+            foreach (LocalVerticalAxis axis in this._VarticalAxisCollection ?? Enumerable.Empty<LocalVerticalAxis>())
             {
                 double axisRange = GetRangePercentage(axis.AxisZommMaxValue, axis.AxisZoomMinValue);
 
@@ -1442,7 +1462,7 @@ namespace Fdi.Ui.View
             this.btnZmOut.IsChecked = false;
             this.btnZmReset.IsChecked = false;
 
-            foreach (LocalVerticalAxis axis in this._VarticalAxisCollection)
+            foreach (LocalVerticalAxis axis in this._VarticalAxisCollection ?? Enumerable.Empty<LocalVerticalAxis>())
             {
                 axis.AxisZommMaxValue = (double)axis.AxisMaxValue;
                 axis.AxisZoomMinValue = (double)axis.AxisMinValue;
@@ -1461,7 +1481,7 @@ namespace Fdi.Ui.View
         /// <returns>To get axis range</returns>
         private double GetRangePercentage(double? axisMaxValue, double? axisMinValue)
         {
-            double axisRange = ((Math.Abs((double)axisMaxValue) + Math.Abs((double)axisMinValue)) * 10) / 100;
+            double axisRange = (Math.Abs((double)axisMaxValue - (double)axisMinValue) * 10) / 100;
             return axisRange;
         }
         #endregion Chart Zoom Control
