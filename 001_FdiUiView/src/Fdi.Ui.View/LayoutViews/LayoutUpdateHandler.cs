@@ -484,7 +484,6 @@ namespace Fdi.Ui.View.LayoutViews
                 if (_currentTab == null || !_currentTab.Contains(currentRenderedItem.View))
                 {
                     RemoveCurrentPageFromTab(currentRenderedItem);
-                    return;
                 }
                 else
                 {
