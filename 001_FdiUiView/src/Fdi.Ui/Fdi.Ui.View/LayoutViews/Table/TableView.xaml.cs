@@ -35,7 +35,7 @@ namespace Fdi.Ui.View.LayoutViews.Table
             }
             _disposed = true;
 
-            _rootItem.Dispose();
+            _rootItem?.Dispose();
         }
 
         #endregion
