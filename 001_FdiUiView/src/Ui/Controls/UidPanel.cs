@@ -45,6 +45,7 @@ namespace Fdi.Ui.View.Controls
         private UidPanel.RowAndColumnLayout[] _rowAndColumnLayouts;
         private int _calculatedNumberOfColumns;
         private double? _newDesiredWidth;
+        private double _measuredWidth;
         private const double FloatCompareEpsilon = 1e-10;
 
         private bool _suppressLayouting;
@@ -291,6 +292,7 @@ namespace Fdi.Ui.View.Controls
 			double gewünschteBreite = double.IsPositiveInfinity(availableSize.Width)
 				? desiredWidth
 				: Math.Max(availableSize.Width, desiredWidth);
+			_measuredWidth = gewünschteBreite;
 
 			double rowHeight = 0.0;
 			double columnWidth = 0.0;
@@ -419,7 +421,7 @@ namespace Fdi.Ui.View.Controls
 			// Wenn die endgültige Breite nicht mit der anfänglichen Wunschbreite passt,
 			// dann Breite anpassen
 			//
-			if (Math.Abs(DesiredSize.Width - finalSize.Width) > FloatCompareEpsilon
+			if (Math.Abs(_measuredWidth - finalSize.Width) > FloatCompareEpsilon
 				&& _layoutSettings.CanvasAlignment == HorizontalAlignment.Stretch)
 			{
 				_newDesiredWidth = finalSize.Width;
