@@ -99,8 +99,16 @@ namespace Fdi.Ui.View.Charts
                 {
                     return;
                 }
+                CircularGaugeControl lastGauge = _Gauge;
+                for (int groupIndex = 0; groupIndex < sourcesGroupedByAxesList.Count && groupIndex < GaugesPlaceHolder.Children.Count; groupIndex++)
+                {
+                _Gauge = (GaugesPlaceHolder.Children[groupIndex] as Grid)?.Children.OfType<CircularGaugeControl>().FirstOrDefault();
+                if (_Gauge == null || sourcesGroupedByAxesList[groupIndex].Item2 == null)
+                {
+                    continue;
+                }
                 List<IChartSourceViewModel> newbandCollection = new List<IChartSourceViewModel>();
-                sourcesGroupedByAxesList[0].Item2.ForEach(nb =>
+                sourcesGroupedByAxesList[groupIndex].Item2.ForEach(nb =>
                     {
                         if (nb.LineType != null && (nb.LineType == LineTypeT.HighBand || nb.LineType == LineTypeT.LowBand || nb.LineType == LineTypeT.TopUnsafe || nb.LineType == LineTypeT.BottomUnsafe))
                         {
@@ -145,7 +153,7 @@ namespace Fdi.Ui.View.Charts
                 }
 
                 var newvaluesource = _Gauge.Tag as ObservableCollection<CustomTuple<Path, PointerValues>>;
-                foreach (IChartSourceViewModel source in sourcesGroupedByAxesList[0].Item2)
+                foreach (IChartSourceViewModel source in sourcesGroupedByAxesList[groupIndex].Item2)
                 {
                     if (source.Tag != null)
                     {
@@ -162,6 +170,8 @@ namespace Fdi.Ui.View.Charts
                 _Gauge.CurrentValueList = new ObservableCollection<CustomTuple<Path, PointerValues>>(newvaluesource);
                 IC_NeedleValues.Items.Refresh();
                 _Gauge.Tag = newvaluesource;
+                }
+                _Gauge = lastGauge;
             }
             else
             {
@@ -696,6 +706,11 @@ namespace Fdi.Ui.View.Charts
         /// </summary>
         public void Dispose()
         {
+            if (_disposed)
+            {
+                return;
+            }
+
             UninitializeChart();
 
             if (_viewModel != null)
