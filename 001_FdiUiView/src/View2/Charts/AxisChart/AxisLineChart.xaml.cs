@@ -1168,6 +1168,9 @@ namespace Fdi.Ui.View.Charts
         [DllImport("user32.dll", SetLastError = true)]
         static extern bool PrintWindow(IntPtr hwnd, IntPtr hDC, uint nFlags);
 
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
         public System.Windows.Media.Imaging.BitmapSource GetScreenInt()
         {
             var bmp = new Bitmap((int)this.winformHost.ActualWidth, (int)this.winformHost.ActualHeight);
@@ -1176,11 +1179,13 @@ namespace Fdi.Ui.View.Charts
                 PrintWindow(chartViewer.Handle, graphics.GetHdc(), 0);
                 graphics.ReleaseHdc();
                 graphics.Flush();
+                IntPtr hBitmap = bmp.GetHbitmap();
                 var image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                  bmp.GetHbitmap(),
+                  hBitmap,
                   IntPtr.Zero,
                   Int32Rect.Empty,
                   BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
                 image.Freeze();
                 bmp.Dispose();
                 bmp = null;
