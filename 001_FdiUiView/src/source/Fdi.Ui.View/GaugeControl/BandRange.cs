@@ -63,6 +63,8 @@ namespace Fdi.Ui.View.GaugeControl
              stop.Color = status;
              GradientStop stop2 = new GradientStop();
              stop2.Color = Color.FromArgb(255, 175, 178, 176);
+             bg.GradientStops.Add(stop);
+             bg.GradientStops.Add(stop2);
              return bg;
          } public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
          {
