@@ -39,6 +39,7 @@ namespace Fdi.Ui.View.GaugeControl
         private readonly Grid _pointerGrid = new Grid();
         private readonly Ellipse _pointerCap = new Ellipse();
         private readonly Grid _root = new Grid();
+        private Ellipse _light;
 
         public CircularGaugeControl()
         {
@@ -326,6 +327,11 @@ namespace Fdi.Ui.View.GaugeControl
 
         private void DrawLight()
         {
+            if (_light != null)
+            {
+                _rangeCanvas.Children.Remove(_light);
+            }
+
             if (RangeIndicatorLightRadius <= 0 || BandRangeCollection == null)
             {
                 return;
@@ -336,7 +342,7 @@ namespace Fdi.Ui.View.GaugeControl
             BandRange band = first == null
                 ? null
                 : BandRangeCollection.Where(range => range.Limit <= first.NewValue).OrderBy(range => range.Limit).LastOrDefault();
-            var light = new Ellipse
+            var light = _light = new Ellipse
             {
                 Width = 2 * RangeIndicatorLightRadius,
                 Height = 2 * RangeIndicatorLightRadius,
