@@ -334,18 +334,16 @@ namespace Fdi.Ui.DataModel
 
             //Process the captured batch of requests.
             var monitoredItemSpecifiers = new uDTMList<MonitoredItemSpecifier>();
+            //Items removed meanwhile are subscribed too; they are unsubscribed once the results arrive.
             foreach (DataItemInfo info in capturedRequests)
             {
-                if (!info.UnsubscribeRequested)
-                {
-                    var monitoredItemSpecifier = new MonitoredItemSpecifier(
-                       new NodeSpecifier(info.NodePath, _useOnlineDeviceModel),
-                       AttributeType.Value,
-                       info.ClientHandle,
-                       _revisedUpdateRate);
+                var monitoredItemSpecifier = new MonitoredItemSpecifier(
+                   new NodeSpecifier(info.NodePath, _useOnlineDeviceModel),
+                   AttributeType.Value,
+                   info.ClientHandle,
+                   _revisedUpdateRate);
 
-                    monitoredItemSpecifiers.Add(monitoredItemSpecifier);
-                }
+                monitoredItemSpecifiers.Add(monitoredItemSpecifier);
             }
 
 
@@ -372,6 +370,7 @@ namespace Fdi.Ui.DataModel
 
                     //Invoke the callback indicating failed process
                     continuationCopy(StatusCode.BadUnexpectedError);
+                    CompletePendingRemove(info);
                 }
             }
         }
@@ -403,6 +402,7 @@ namespace Fdi.Ui.DataModel
 
                     //Invoke the callback indicating failed process
                     continuationCopy(StatusCode.BadUnexpectedError);
+                    CompletePendingRemove(info);
                 }
                 return;
             }
@@ -421,6 +421,7 @@ namespace Fdi.Ui.DataModel
 
                     //Invoke the callback indicating failed process
                     continuationCopy(StatusCode.BadUnexpectedError);
+                    CompletePendingRemove(info);
                 }
                 return;
             }
@@ -544,6 +545,7 @@ namespace Fdi.Ui.DataModel
                     //Invoke error completion callback
                     continuationCopy(StatusCode.BadUnexpectedError);
                 }
+                DeleteSubscriptionIfUninitializing();
             }
         }
 
@@ -572,6 +574,7 @@ namespace Fdi.Ui.DataModel
                     //Invoke error completion callback
                     continuationCopy(StatusCode.BadUnexpectedError);
                 }
+                DeleteSubscriptionIfUninitializing();
                 return;
             }
 
@@ -587,6 +590,7 @@ namespace Fdi.Ui.DataModel
                     //Invoke error completion callback
                     continuationCopy(StatusCode.BadUnexpectedError);
                 }
+                DeleteSubscriptionIfUninitializing();
                 return;
             }
 
@@ -605,12 +609,7 @@ namespace Fdi.Ui.DataModel
                 continuationCopy(unsubscribeResult.ResultCode);
             }
 
-            if (_nodePathDataItemBuffer.Count == 0 && _pendingAddDataItemRequests == null && _uninitializationCallback != null)
-            {
-                var continuation = _uninitializationCallback;
-                _uninitializationCallback = null;
-                DeleteSubscription(continuation);
-            }
+            DeleteSubscriptionIfUninitializing();
 
         }
         #endregion
@@ -639,6 +638,26 @@ namespace Fdi.Ui.DataModel
             if (_clientHadleDataItemBuffer.ContainsKey(dataItemInfo.ClientHandle))
             {
                 _clientHadleDataItemBuffer.Remove(dataItemInfo.ClientHandle);
+            }
+        }
+
+        private static void CompletePendingRemove(DataItemInfo info)
+        {
+            if (info.UnsubscribeRequested && info.RemoveDataItemCompletionCallback != null)
+            {
+                Action<StatusCode> removeContinuation = info.RemoveDataItemCompletionCallback;
+                info.RemoveDataItemCompletionCallback = null;
+                removeContinuation(StatusCode.Good);
+            }
+        }
+
+        private void DeleteSubscriptionIfUninitializing()
+        {
+            if (_nodePathDataItemBuffer.Count == 0 && _pendingAddDataItemRequests == null && _uninitializationCallback != null)
+            {
+                var continuation = _uninitializationCallback;
+                _uninitializationCallback = null;
+                DeleteSubscription(continuation);
             }
         }
         #endregion
