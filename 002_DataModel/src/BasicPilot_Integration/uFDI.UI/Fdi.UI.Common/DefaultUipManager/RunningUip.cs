@@ -798,6 +798,7 @@ namespace Fdi.Ui.DefaultUipManager
                         case UipState.HostProcessConnectTimeout:
                         case UipState.HostProcessConnectedToUipService:
                         case UipState.UipHostWindowCreated:
+                            beginCloseAsyncResult.ReportFailure(new InvalidOperationException("Uip not operational yet"));
                             break;
                         case UipState.HostProcessDisconnectingFromUipService:
                         case UipState.HostProcessDisconnectedFromUipService:
