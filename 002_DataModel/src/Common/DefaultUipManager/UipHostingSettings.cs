@@ -25,7 +25,7 @@ namespace Fdi.Ui.DefaultUipManager
 
 		#region Constructors
 
-		internal UipHostingSettings()
+		private UipHostingSettings()
 		{
 			_defaultUipHostApplications = new Dictionary<ProcessorArchitecture, string>
 			{
@@ -89,7 +89,7 @@ namespace Fdi.Ui.DefaultUipManager
 			SecureString password = null,
 			UInt32 uipHostProcessConnectTimeoutInMs = 45000u,
 			string uipHostApplicationUserModelId = ""
-		)
+		) : this()
 		{
 			this.UipHostApplications = uipHostApplications ?? _defaultUipHostApplications;
 
