@@ -275,7 +275,7 @@ namespace Fdi.Ui.ViewModel.Content
                 case UiTemplateType.Time:
                     return dateTime >= EddTimeMin && dateTime <= EddTimeMax;
                 case UiTemplateType.TimeValue:
-                    return dateTime >= EddTimeValue8Min;
+                    return UidParameter.TimeScaleSpecified || dateTime >= EddTimeValue8Min;
                 default:
                     return false;
             }
