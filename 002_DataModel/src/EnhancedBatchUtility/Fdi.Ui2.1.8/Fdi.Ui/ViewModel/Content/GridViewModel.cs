@@ -18,7 +18,7 @@ namespace Fdi.Ui.ViewModel.Content
         private OrientationT _orientation;
         private HandlingT _handling;
 
-        private List<IVectorViewModel> _vectors;
+        private List<IVectorViewModel> _vectors = new List<IVectorViewModel>();
 
         internal GridViewModel(Fdi.Ui.DataModel.GridT grid, DeviceContext deviceContext, Fdi.Ui.ViewModel.Layout.LayoutViewModelBase parentLayoutViewModel, Fdi.Ui.Presentation.IUidRendererState rendererState)
             : base(rendererState)
