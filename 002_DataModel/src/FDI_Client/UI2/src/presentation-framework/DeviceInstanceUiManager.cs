@@ -147,7 +147,7 @@ namespace Fdi.Ui.Presentation
                             context,
                             _currentCountry,
                             _currentCulture,
-                            DefaultViewFactory, _uidSettings,
+                            customViewFactory ?? DefaultViewFactory, _uidSettings,
                             false);
                     }
                     catch (Exception e)
@@ -266,7 +266,7 @@ namespace Fdi.Ui.Presentation
                              context,
                              _currentCountry,
                              _currentCulture,
-                             DefaultViewFactory,                             
+                             viewsFactory ?? DefaultViewFactory,                             
                              _uidSettings,
                              true);
                     }
