@@ -90,7 +90,7 @@ namespace Fdi.Ui.ViewModel.Content
                     _changeStateAggregator.UnregisterChild(changeStateItem);
                 }
 
-                item.Dispose();
+                item?.Dispose();
             }
 
             _changeStateAggregator.PropertyChanged -= OnChangeStateAggregatorPropertyChanged;
