@@ -822,7 +822,7 @@ namespace Fdi.Ui.ViewModel.Chart
                     if (valuesIndexEnum == ValuesIndex.KeypointX || valuesIndexEnum == ValuesIndex.KeypointY)
                     {
                         UpdateKeyPointsData(waveformDataBuffer.DataPoints, valuesIndexEnum, false);
-                        return;
+                        continue;
                     }
 
                     switch (_waveformType)
@@ -1443,7 +1443,7 @@ namespace Fdi.Ui.ViewModel.Chart
             // WriteSpecifier could not be formed if length of written data is less than length of data received from server.
             // In such case the remaining received data will be considered as written data.
 
-            var data = _waveformDataBuffer[(int)valuesIndex].DataPoints;
+            var data = _waveformDataBuffer[(int)valuesIndex]?.DataPoints;
             if (data == null || data.Count < modifiedData.Count)
             {
                 return modifiedData;
