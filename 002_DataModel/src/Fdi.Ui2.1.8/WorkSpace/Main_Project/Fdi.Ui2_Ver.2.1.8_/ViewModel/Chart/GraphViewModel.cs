@@ -132,6 +132,10 @@ namespace Fdi.Ui.ViewModel.Chart
             if (exception != null)
             {
                 _state = State.Uninitialized;
+                if (_uninitializationCallbacks != null)
+                {
+                    _uninitializationCallbacks(null);
+                }
                 return;
             }
             if (_refreshActionTimer != null)
