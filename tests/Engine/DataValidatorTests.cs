@@ -1,3 +1,4 @@
+using System;
 using Fdi.Ui.Common.Utilities;
 using Fdi.Ui.DataModel;
 using Xunit;
@@ -26,7 +27,7 @@ namespace Tests.Engine
             Assert.True(DataValidator.CheckRanges(50, null));
         }
 
-        // Floating values compare within 1e-12; an open or malformed bound leaves only the other bound.
+        // Floating values compare within 1e-12; an open or malformed bound leaves only the other bound; durations compare with duration bounds.
         [Fact]
         public void RangeBoundsOfOtherKindsAndMalformedBounds()
         {
@@ -39,6 +40,10 @@ namespace Tests.Engine
             Assert.True(DataValidator.CheckRanges(-1e6f, malformedMinimum));
             Assert.False(DataValidator.CheckRanges(5.6f, malformedMinimum));
             Assert.False(DataValidator.CheckRanges(1, bothMalformed));
+
+            var durations = new RangeListT { Range = new[] { Range(FdiVariantType.Duration, "PT0S", "PT1H") } };
+            Assert.True(DataValidator.CheckRanges(TimeSpan.FromMinutes(30), durations));
+            Assert.False(DataValidator.CheckRanges(TimeSpan.FromHours(2), durations));
         }
 
         [Fact]

@@ -446,6 +446,11 @@ namespace Fdi.Ui.Common.Utilities
                 return (T)(object)Convert.ToDouble(value);
             }
 
+            if (value is T)
+            {
+                return (T)value;
+            }
+
             throw new InvalidCastException(string.Format("Invalid cast From: {0} To: {1}", typeof(T), value.GetType()));
         }
 
