@@ -117,7 +117,7 @@ namespace Fdi.Ui.Presentation
 
         private void OnDeviceContextCreated(DeviceContext deviceContext, Exception ex)
         {
-            if (_uiClosed && ex != null)
+            if (_uiClosed && ex == null)
             {
                 deviceContext.AddReference();
                 deviceContext.ReleaseReference();
