@@ -41,6 +41,18 @@ namespace Fdi.Ui
           System.Runtime.Serialization.StreamingContext context)
             : base(info, context)
         {
+            this._errorCode = info.GetInt32("ErrorCode");
+        }
+
+        /// <summary>
+        /// Sets the SerializationInfo with information about this exception, including its error code.
+        /// </summary>
+        /// <param name="info">The SerializationInfo.</param>
+        /// <param name="context">The StreamingContext.</param>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("ErrorCode", this._errorCode.GetHashCode());
         }
         
         /// <summary>
