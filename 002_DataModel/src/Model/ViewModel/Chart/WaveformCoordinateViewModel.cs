@@ -214,7 +214,7 @@ namespace Fdi.Ui.ViewModel.Chart
                 return null;
             }
             double result;
-            if (double.TryParse(text, System.Globalization.NumberStyles.None, CurrentCulture, out result)) {
+            if (double.TryParse(text, System.Globalization.NumberStyles.Float, CurrentCulture, out result)) {
                 return result;
             }
             return null;
