@@ -120,7 +120,7 @@ namespace Fdi.Ui.ViewModel.Chart
                 return null;
             }
             double result;
-            if (double.TryParse(text, NumberStyles.None, CurrentCulture, out result)) {
+            if (double.TryParse(text, NumberStyles.Float, CurrentCulture, out result)) {
                 return result;
             }
             return null;
