@@ -94,7 +94,7 @@ namespace Fdi.Ui.ViewModel.Layout
             {
                 UninitializeMenu(() => FinishDispose(disposing));
             }
-            else if (InitializationState != InitializationState.Uninitialized)
+            else if (InitializationState == InitializationState.Uninitialized || _requestsWaitingForInitialization == null)
             {
                 var requestsForInitialization = _requestsWaitingForInitialization;
                 _requestsWaitingForInitialization = null;
@@ -400,7 +400,7 @@ namespace Fdi.Ui.ViewModel.Layout
         private IMenuItemViewModel CreateMenuViewModel(MenuReferenceT menuReference)
         {
             var resolvedStyle = menuReference.StyleSpecified ? (MenuStyleT?)menuReference.Style : null;
-            var renderingOption = GetChildMenuRenderingOption(MenuStyleT.Menu, resolvedStyle);
+            var renderingOption = GetChildMenuRenderingOption(MenuStyleT.Table, resolvedStyle);
             return renderingOption == RenderingOption.None ? null : new TableViewModel(_rendererState, DeviceContext, this, LayoutContext, menuReference);
         }
 
@@ -468,6 +468,10 @@ namespace Fdi.Ui.ViewModel.Layout
             if (!succeeded)
             {
                 requestsForInitialization(false);
+                if (_disposed)
+                {
+                    FinishDispose(true);
+                }
             }
             else if (!_unInitializationRequested && !_disposed)
             {
