@@ -73,6 +73,7 @@ namespace Fdi.Ui.ViewModel.Layout
 			{
 				_aggregatedChangeState = newAggregatedChangeState;
 				OnPropertyChanged("AggregatedChangeState");
+				OnPropertyChanged("ChangeState");
 			}
 		}
 
