@@ -273,12 +273,15 @@ namespace Fdi.Ui.ViewModel.Layout
 		void ReportUninitializationCompletion()
 		{
 			_state = State.Uninitialized;
+			bool reinitialize = _requestsWaitingForInitialization != null && _requestsWaitingForInitialization.Count > 0;
+			if (reinitialize)
+				_state = _parent != null ? State.InitializingParent : State.InvokingInitAction;
 
 			var uninitializeCompleted = _requestWaitingForUninitialization;
 			_requestWaitingForUninitialization = null;
 			uninitializeCompleted();
 
-			if (_requestsWaitingForInitialization != null && _requestsWaitingForInitialization.Count > 0) {
+			if (reinitialize) {
 				if (_parent != null) {
 					_rendererState.Dispatcher.BeginInvoke((Action)(() => {
 						_state = State.InitializingParent;
