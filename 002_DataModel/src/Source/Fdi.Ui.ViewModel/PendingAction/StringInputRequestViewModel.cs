@@ -44,7 +44,7 @@ namespace Fdi.Ui.ViewModel.PendingAction
 			get { return _currentValue; }
 			set
 			{
-				if (!String.IsNullOrEmpty(value)) {
+				if (value != null) {
 					_currentValue = value;
 					OnPropertyChanged("Value");
 				}
