@@ -328,7 +328,7 @@ namespace Fdi.Ui.DefaultDeviceWindowFactory
 
         private void OnRevertClick(object sender, RoutedEventArgs e)
         {
-            _editContext.BeginRevert(ar => this.CommitCompleted(ar, false), null);
+            _editContext.BeginRevert(ar => this.RevertCompleted(ar, false), null);
         }
 
         private void OnCancelClick(object sender, RoutedEventArgs e)
@@ -382,6 +382,8 @@ namespace Fdi.Ui.DefaultDeviceWindowFactory
             catch (System.Exception ex)
             {
                 this._windowFactory.Trace(TraceEventTypes.Error, "Failed to commit edit context.\n" + ex);
+                this._okOrCancelOrCloseButtonClicked = false;
+                return;
             }
             if (closeWindowWhenDone)
             {
