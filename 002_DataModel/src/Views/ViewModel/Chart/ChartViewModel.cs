@@ -102,6 +102,8 @@ namespace Fdi.Ui.ViewModel.Chart
             _sourcesCollection = new ObservableCollection<IChartSourceViewModel>();
             _readOnlySourcesCollection = new ReadOnlyObservableCollection<IChartSourceViewModel>(_sourcesCollection);
 
+            UpdateCycleTimeAndChartLength(chart);
+
             _dataItemStore = new DataItemStore(
                 deviceContext.EditContext.DeviceModel,
                 rendererState.Trace,
@@ -116,6 +118,10 @@ namespace Fdi.Ui.ViewModel.Chart
             if (exception != null)
             {
                 _state = State.Uninitialized;
+                if (_uninitializationCallbacks != null)
+                {
+                    _uninitializationCallbacks(null);
+                }
                 return;
             }
 
@@ -194,6 +200,12 @@ namespace Fdi.Ui.ViewModel.Chart
             }
 
             _uninitializationRequested = true;
+
+            if (_state == State.Uninitialized)
+            {
+                continuation(null);
+                return;
+            }
 
             _deviceContext.AddReference();
             _uninitializationCallbacks += exception =>
