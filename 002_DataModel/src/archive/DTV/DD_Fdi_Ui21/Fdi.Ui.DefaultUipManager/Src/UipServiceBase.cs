@@ -321,7 +321,7 @@ namespace Fdi.Ui.DefaultUipManager
                     {
                         try
                         {
-                            _deviceWindowFactory.EndMessageBoxOpened(ar);
+                            _deviceWindowFactory.EndMessageBoxClosed(ar);
                         }
                         catch (Exception ex)
                         {
@@ -814,7 +814,7 @@ namespace Fdi.Ui.DefaultUipManager
 
             try
             {
-                fileDialog = _deviceWindowFactory.EndCreateImportFileDialog(asyncResult);
+                fileDialog = _deviceWindowFactory.EndCreateExportFileDialog(asyncResult);
                 var dialogResult = fileDialog.ShowDialog();
 
                 // The UIP may have been closed while the modal dialog was up. If so, don't continue
