@@ -112,6 +112,11 @@ namespace Fdi.Ui.ViewModel.PendingAction
         {
             _pendingActionViewModel.RendererState.Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (_isDisposed)
+                {
+                    return;
+                }
+
                 if (!succeeded)
                 {
                     continuation(false);
