@@ -46,7 +46,7 @@ namespace Fdi.Ui.DefaultDeviceWindowFactory
       _onClosed = onClosed;
 
       InitializeComponent();
-      _handle = new WindowInteropHelper(this).Handle;
+      _handle = new WindowInteropHelper(this).EnsureHandle();
     }
   }
 }
