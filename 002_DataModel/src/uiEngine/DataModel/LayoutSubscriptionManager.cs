@@ -380,7 +380,8 @@ namespace Fdi.Ui.DataModel
                     case StatusCode.GoodEdited:
                     case StatusCode.GoodPostActionFailed:
                     case StatusCode.GoodDependentValueChanged:
-                        // Good - ~Good cases, nothing to do.
+                        // Good - ~Good cases, only reset the retry count.
+                        request.RetryCount = 0;
                         break;
 
                     default:
