@@ -39,7 +39,6 @@ namespace uFDI.Infrastructure.DeviceAccess
         Dsa006_LayoutReadEnd,
         Dsa010_MenuNotFound,
         FDI_ERROR_COMMUNICATION,
-        FDI_ERROR_OKAY,
         GoodCascadeDataOnly,
         GoodCascadeLayoutUpdate,
         GoodCheckNextLayout,
@@ -86,6 +85,7 @@ namespace uFDI.Infrastructure.DeviceAccess
 
         // Other names the callers give the same codes.
         Coms = Good,
+        FDI_ERROR_OKAY = Good,
         Ok = Good,
         UiItem_TypeMismatch = BadTypeMismatch,
         WarningInvalidParameterValue = BadTypeMismatch,

@@ -319,7 +319,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
             foreach (ReadResult readResult in readResults)
             {
-                if (readResult.StatusCode == StatusCode.FDI_ERROR_OKAY || readResult.Value == null || readResult.Value is StringValue || readResult.Value.Value == null)
+                if (readResult.StatusCode == StatusCode.FDI_ERROR_OKAY && readResult.Value != null && readResult.Value.Value != null)
                 {
                     UidLayoutInformation deviceUidInfo = uDTM.DataTypes.Serializer<UidLayoutInformation>.Deserialize(readResult.Value.Value.ToString());
                     if (deviceUidInfo != null && deviceUidInfo.Item != null && deviceUidInfo.Item is MenuT)
@@ -387,6 +387,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             catch (Exception e)
             {
                 _Log.Error(string.Format("JobOnlineCompare::ReadItems:Failed to process the Begin Read, exception occured {0}", e.ToString()));
+                dsframe.Continue = false;
             }
 
             Dispatcher.PushFrame(dsframe);
