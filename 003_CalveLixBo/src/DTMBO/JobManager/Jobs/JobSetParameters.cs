@@ -108,9 +108,11 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
                 (result) =>
                 {
+                    bool isLocked = false;
                     try
                     {
                         _FdiServiceClientProxy.EndInitLock(result);
+                        isLocked = true;
                         _FdiServiceClientProxy.BeginWrite(_InstanceId, EditContextReference.OfflineParameters, parameters, false,
 
                         (callBack) =>
@@ -130,14 +132,21 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                             catch (Exception ex)
                             {
                                 _Logger.Exception("JobSetParameters::SetDtmVariables:Exception occured in EndWrite", ex);
-                                _AsyncResult.Complete(true);
+                                ExitLock(node);
                             }
                         }, null);
                     }
                     catch (Exception ex)
                     {
                         _Logger.Exception("JobSetParameters::SetDtmVariables:Exception occured in EndInitLock", ex);
-                        _AsyncResult.Complete(true);
+                        if (isLocked)
+                        {
+                            ExitLock(node);
+                        }
+                        else
+                        {
+                            _AsyncResult.Complete(true);
+                        }
                     }
                 }, null);
             }
