@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Linq;
 using CALVELIX.Bo.DTMBO.DeviceModel;
 using uDTM.Common.DataContracts;
@@ -157,6 +158,28 @@ namespace Tests.Dtm
             var read = new uDTMList<ReadSpecifier> { new ReadSpecifier(new NodeSpecifier(nodePath, true), AttributeType.Value) };
             IAsyncResult result = model.FdiService.BeginRead(model.PackageInfo.InstanceInfo.InstanceId, EditContextReference.OnlineParameters, read, false, 0, null, null);
             return model.FdiService.EndRead(result).Single().Value.Value;
+        }
+    }
+
+    /// <summary>A job under a culture that writes a decimal comma; runs alone, since that culture is the process's default.</summary>
+    [CollectionDefinition(nameof(DeviceDtmCultureTests), DisableParallelization = true)]
+    [Collection(nameof(DeviceDtmCultureTests))]
+    public class DeviceDtmCultureTests
+    {
+        [Fact]
+        public void GetParametersReadsNumbersUnderACultureWithADecimalComma()
+        {
+            DeviceDtmBOModel model = Initialize(new ConcurrentQueue<string>());
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                DtmVariables variables = model.EndGetParameters(Wait(model.BeginGetParameters(DtmName, null, null)));
+                Assert.Equal("7.5", DeviceDtmJobTests.Number(variables, "/motor/rated_power"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
     }
 }

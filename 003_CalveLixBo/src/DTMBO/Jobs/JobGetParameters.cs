@@ -152,7 +152,6 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                                            case FdtDataType.FloatingPoint32:
                                            case FdtDataType.SignedInteger:
                                            case FdtDataType.UnsignedInteger:
-                                           case FdtDataType.Utf8:
                                                if (value == null || !IsNumber(value))
                                                {
                                                    dtmVar = null;
@@ -160,7 +159,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                                                }
 
                                                float floatVal;
-                                               float.TryParse(value.ToString(), NumberStyles.Float,
+                                               float.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float,
                                                    CultureInfo.InvariantCulture, out floatVal);
                                                dtmVar = DtmVariable.CreateNumberVariable(nodePath, valueDataType,
                                                    floatVal, string.Empty, string.Empty);
@@ -175,7 +174,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                                                }
 
                                                double dVal;
-                                               double.TryParse(value.ToString(), NumberStyles.AllowDecimalPoint,
+                                               double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float,
                                                    CultureInfo.InvariantCulture, out dVal);
                                                dtmVar = DtmVariable.CreateNumberVariable(nodePath, valueDataType,
                                                    dVal, string.Empty, string.Empty);
@@ -189,6 +188,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                                                }
 
                                                break;
+                                           case FdtDataType.Utf8:
                                            case FdtDataType.Iso_Latin1:
                                            case FdtDataType.Utf_Latin1:
                                            case FdtDataType.VisibleString:
@@ -343,7 +343,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             
             foreach (ReadResult item in readResultData)
             {
-                if (item.StatusCode == StatusCode.Good || item.Value == null || item.Value is StringValue || item.Value.Value == null)
+                if (item.StatusCode == StatusCode.Good && item.Value != null && item.Value.Value != null)
                 {
                     UidLayoutInformation layout = null;
 
@@ -413,6 +413,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             catch (Exception ex)
             {
                 _Logger.Error(string.Format("JobGetParameters::ReadItems:Failed to process the Begin Read, exception occured {0}", ex.ToString()));
+                dsframe.Continue = false;
             }
 
             Dispatcher.PushFrame(dsframe);
