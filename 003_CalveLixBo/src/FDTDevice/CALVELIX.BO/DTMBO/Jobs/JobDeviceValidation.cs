@@ -45,6 +45,8 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
             _FdiService.BeginRead(_InstanceId, EditContextReference.OfflineParameters, menuRead, true, 0, (menuResult) =>
             {
+                try
+                {
                 ReadResult menu = _FdiService.EndRead(menuResult).FirstOrDefault();
                 MenuT identification = menu != null && menu.Value is StringValue
                     ? Serializer<UidLayoutInformation>.Deserialize(menu.Value.Value.ToString()).Item as MenuT
@@ -69,6 +71,8 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
                 _FdiService.BeginRead(_InstanceId, EditContextReference.OnlineParameters, deviceRead, true, 0, (deviceResult) =>
                 {
+                    try
+                    {
                     uDTMList<ReadResult> readResults = _FdiService.EndRead(deviceResult);
                     ReadResult failed = readResults.FirstOrDefault(result => result.StatusCode != StatusCode.Good);
                     if (failed != null)
@@ -81,7 +85,17 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     _DeviceModel.DeviceInfo = CommunicationStatus.Online;
                     _Log.Info("JobDeviceValidation::Execute: the device answered");
                     _AsyncResult.Complete(true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Fail(ex.Message);
+                    }
                 }, null);
+                }
+                catch (Exception ex)
+                {
+                    Fail(ex.Message);
+                }
             }, null);
         }
 
