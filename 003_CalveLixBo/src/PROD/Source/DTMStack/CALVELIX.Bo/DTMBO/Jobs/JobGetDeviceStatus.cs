@@ -97,6 +97,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                 {
                     _Log.Exception("uFDIDTM::UpdateDeviceStatus:Exception occured in BeginInvokeAction", ex2);
                     DeviceStatusExitLock(path);
+                    ((AsyncOperation<object>)_AsyncResult).Complete((object)deviceStatus);
                 }
             }, null);
         }
