@@ -130,6 +130,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     _AsyncResult.Complete(print);
                     return;
                 }
+                _AsyncResult.Complete(print);
             }
             else
             {
@@ -223,6 +224,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             {
                 new ReadSpecifier(new NodeSpecifier(name,isOnline),ENGINEERINGUNITS_INFO_ATTRIBUTE)
             };
+            DispatcherFrame frame = new DispatcherFrame();
 
             _ServiceClientProxy.BeginRead(_InstanceId,
                 editContexRef,
@@ -277,13 +279,19 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     {
                         _Logger.Exception("JobPrintParameters:ReadParameterUnit:", ex);
                     }
+                    finally
+                    {
+                        frame.Continue = false;
+                    }
 
-                }, null);
+                }, null).AsyncWaitHandle.WaitOne();
+            Dispatcher.PushFrame(frame);
         }
 
         private void ReadParameterEnumeration(string name, EditContextReference editContexRef, DocumentVariable documentVariable, string display, bool isOnline)
         {
             uDTMList<ReadSpecifier> specifiers = new uDTMList<ReadSpecifier>() { new ReadSpecifier(new NodeSpecifier(name, isOnline), ITEM_ARRAY_ELEMENT_ARRAY_ATTRIBUTE) };
+            DispatcherFrame frame = new DispatcherFrame();
 
             _ServiceClientProxy.BeginRead(_InstanceId,
                 editContexRef,
@@ -332,13 +340,19 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     {
                         _Logger.Exception("JobPrintParameters:ReadParameterEnumeration: {ex.Message}", ex);
                     }
+                    finally
+                    {
+                        frame.Continue = false;
+                    }
 
-                }, null);
+                }, null).AsyncWaitHandle.WaitOne();
+            Dispatcher.PushFrame(frame);
         }
 
         private void ReadParameterDecription(string name, EditContextReference editContexRef, DocumentVariable documentVariable, bool isOnline)
         {
             uDTMList<ReadSpecifier> specifiers = new uDTMList<ReadSpecifier>() { new ReadSpecifier(new NodeSpecifier(name, isOnline), DESCRIPTION_ATTRIBUTE) };
+            DispatcherFrame frame = new DispatcherFrame();
 
             _ServiceClientProxy.BeginRead(_InstanceId,
                 editContexRef,
@@ -372,13 +386,19 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     catch (Exception)
                     {
                     }
+                    finally
+                    {
+                        frame.Continue = false;
+                    }
 
-                }, null);
+                }, null).AsyncWaitHandle.WaitOne();
+            Dispatcher.PushFrame(frame);
         }
 
         private void ReadParameterLabel(string name, EditContextReference editContexRef, DocumentVariable documentVariable, bool isOnline)
         {
             uDTMList<ReadSpecifier> specifiers = new uDTMList<ReadSpecifier>() { new ReadSpecifier(new NodeSpecifier(name, isOnline), LABEL_ATTRIBUTE) };
+            DispatcherFrame frame = new DispatcherFrame();
             _ServiceClientProxy.BeginRead(_InstanceId,
                 editContexRef,
                 specifiers, true, 0,
@@ -411,14 +431,20 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     catch (Exception)
                     {
                     }
+                    finally
+                    {
+                        frame.Continue = false;
+                    }
 
-                }, null);
+                }, null).AsyncWaitHandle.WaitOne();
+            Dispatcher.PushFrame(frame);
 
         }
 
         private void ReadParameterRange(string name, EditContextReference editContexRef, DocumentVariable documentVariable, bool isOnline)
         {
             uDTMList<ReadSpecifier> specifiers = new uDTMList<ReadSpecifier>() { new ReadSpecifier(new NodeSpecifier(name, isOnline), RANGEDATA_ARRAY_ELEMENT_ARRAY_ATTRIBUTE) };
+            DispatcherFrame frame = new DispatcherFrame();
 
             _ServiceClientProxy.BeginRead(_InstanceId,
                 editContexRef,
@@ -469,8 +495,13 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     catch (Exception)
                     {
                     }
+                    finally
+                    {
+                        frame.Continue = false;
+                    }
 
-                }, null);
+                }, null).AsyncWaitHandle.WaitOne();
+            Dispatcher.PushFrame(frame);
         }
     }
 }
