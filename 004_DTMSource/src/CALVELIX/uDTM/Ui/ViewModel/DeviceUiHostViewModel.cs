@@ -95,18 +95,18 @@ namespace CALVELIX.Ui.ViewModel
 
             this._PackagePath = System.IO.Path.Combine(this._DtmInfo.AppDataPath, @"Package\");
 
-            if(System.IO.File.Exists(string.Format(@"{0}{1}\Resources\Device.ico", _PackagePath, packageInfo.CatalogItem.PackageId)))
+            if(packageInfo != null && packageInfo.CatalogItem != null && System.IO.File.Exists(string.Format(@"{0}{1}\Resources\Device.ico", _PackagePath, packageInfo.CatalogItem.PackageId)))
             {
                 this.IdentificationHeader.DeviceIcon =
                     string.Format(@"{0}{1}\Resources\Device.ico", _PackagePath, packageInfo.CatalogItem.PackageId);
             }
 
-            if (System.IO.File.Exists(string.Format(@"{0}{1}\Resources\Manufacturer.png", _PackagePath, packageInfo.CatalogItem.PackageId)))
+            if (packageInfo != null && packageInfo.CatalogItem != null && System.IO.File.Exists(string.Format(@"{0}{1}\Resources\Manufacturer.png", _PackagePath, packageInfo.CatalogItem.PackageId)))
             {
                 this.IdentificationHeader.ManufactureIcon =
                     string.Format(@"{0}{1}\Resources\Manufacturer.png", _PackagePath, packageInfo.CatalogItem.PackageId);
             }
-            else if (System.IO.File.Exists(string.Format(@"{0}{1}\Resources\Manufacturer.jpg", _PackagePath, packageInfo.CatalogItem.PackageId)))
+            else if (packageInfo != null && packageInfo.CatalogItem != null && System.IO.File.Exists(string.Format(@"{0}{1}\Resources\Manufacturer.jpg", _PackagePath, packageInfo.CatalogItem.PackageId)))
             {
                 this.IdentificationHeader.ManufactureIcon =
                     string.Format(@"{0}{1}\Resources\Manufacturer.jpg", _PackagePath, packageInfo.CatalogItem.PackageId);
