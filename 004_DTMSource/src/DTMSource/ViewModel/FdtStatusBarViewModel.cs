@@ -496,6 +496,11 @@ namespace CALVELIX.Ui.ViewModel
 					_EditContextManager.ActiveEditContextChanged -= ActiveEditContextChanged;
 					_EditContextManager = null;
 				}
+				if (_ActiveEditContext != null)
+				{
+					_ActiveEditContext.Changed -= OnEditContextChanged;
+					_ActiveEditContext = null;
+				}
 				CommStatusIcon = null;
 				ChangesInDevice = null;
 				DirectMode = null;
