@@ -569,7 +569,7 @@ namespace Fdi.Ui.View
                 }
                 else if (((IEnumerable<CustomTuple<string, Axis>>)_YAxislabelCollection).Where(whr => whr.Item1 == waveForm.VerticalAxis.Name).FirstOrDefault() == null)
                 {
-                    _YAxislabelCollection.Add(new CustomTuple<string, Axis>(waveForm.Name, _XYChart.yAxis()));
+                    _YAxislabelCollection.Add(new CustomTuple<string, Axis>(waveForm.VerticalAxis.Name, _XYChart.yAxis()));
                     this.AddVerticalAxis(waveForm);
                 }
             }

@@ -931,7 +931,7 @@ namespace Fdi.Ui.View.Charts
                         else if (this._YAxislabelCollection.Where(whr => whr.Item1 == source.VerticalAxis.Name).FirstOrDefault() == null)
                         {
 
-                            this._YAxislabelCollection.Add(new CustomTuple<string, Axis>(source.Name, _XYChart.yAxis()));
+                            this._YAxislabelCollection.Add(new CustomTuple<string, Axis>(source.VerticalAxis.Name, _XYChart.yAxis()));
 
                             AddVerticalAxis(source);
                         }
@@ -1007,7 +1007,7 @@ namespace Fdi.Ui.View.Charts
             _IsZoomEnabled = true;
             // reteriving zommMin and zoomMax value for each axis
 
-            foreach (LocalVerticalAxis verticalAxis in _VarticalAxisCollection)
+            foreach (LocalVerticalAxis verticalAxis in _VarticalAxisCollection ?? Enumerable.Empty<LocalVerticalAxis>())
             {
                 //getting axis range percentage for zooming
                 double rangePercentage = GetRangePercentage(verticalAxis.AxisZommMaxValue, verticalAxis.AxisZoomMinValue);
@@ -1030,7 +1030,7 @@ namespace Fdi.Ui.View.Charts
         private void OnBtnZoomInClicked(object sender, RoutedEventArgs e)
         {
             _IsZoomEnabled = true;
-            foreach (LocalVerticalAxis verticalAxis in _VarticalAxisCollection)
+            foreach (LocalVerticalAxis verticalAxis in _VarticalAxisCollection ?? Enumerable.Empty<LocalVerticalAxis>())
             {
                 //getting axis range percentage for zomming
                 double rangePercentage = GetRangePercentage(verticalAxis.AxisZommMaxValue, verticalAxis.AxisZoomMinValue);
