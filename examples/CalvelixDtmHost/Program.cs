@@ -85,7 +85,7 @@ namespace CalvelixDtmHost
                 case "compare":
                     OnlineCompareResult compare = model.EndOnlineCompare(model.BeginOnlineCompare(progress, null, null, null));
                     Console.WriteLine("compare: " + (compare.CommunicationError != null ? "communication error" : compare.CompareResult.StatusFlag.ToString()));
-                    foreach (var entry in compare.CommunicationError != null ? Enumerable.Empty<EnumeratorEntry>() : compare.CompareResult.StatusInformation.EnumeratorEntries)
+                    foreach (var entry in compare.CommunicationError != null || compare.CompareResult.StatusInformation == null ? Enumerable.Empty<EnumeratorEntry>() : compare.CompareResult.StatusInformation.EnumeratorEntries)
                     {
                         Console.WriteLine("  {0}: {1}", entry.Name, entry.Descriptor);
                     }
