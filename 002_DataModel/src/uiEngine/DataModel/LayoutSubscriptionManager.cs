@@ -532,6 +532,7 @@ namespace Fdi.Ui.DataModel
             {
                 TraceError("Failed to unsubscribe for layout items. Exception:" + ex);
                 // Nothing much to do, just log the error.
+                UninitializeIfRequiredOnOwnerThread();
             }
         }
 
