@@ -282,17 +282,17 @@ namespace Fdi.Ui.View.Controls
 			ColumnCount = _calculatedNumberOfColumns;
 
 			// Storage space for the margin strips
-			double zwischenRaum = ShowGutterOnEdges ? _layoutSettings.HorizontalSpaceOfGroupFrame : 0.0;
-			int anzahlZwischenRaeume = ShowGutterOnEdges ? ColumnCount + 1 : ColumnCount - 1;
+			double edgeSpace = ShowGutterOnEdges ? _layoutSettings.HorizontalSpaceOfGroupFrame : 0.0;
+			int gutterCount = ShowGutterOnEdges ? ColumnCount + 1 : ColumnCount - 1;
 			double desiredWidth = (ColumnCount * ColumnWidth)
-				+ (anzahlZwischenRaeume * Gutter) + zwischenRaum;
+				+ (gutterCount * Gutter) + edgeSpace;
 
 			// The larger of both numbers will be the desired width
 			// (minimum required width).
-			double gewünschteBreite = double.IsPositiveInfinity(availableSize.Width)
+			double panelWidth = double.IsPositiveInfinity(availableSize.Width)
 				? desiredWidth
 				: Math.Max(availableSize.Width, desiredWidth);
-			_measuredWidth = gewünschteBreite;
+			_measuredWidth = panelWidth;
 
 			double rowHeight = 0.0;
 			double columnWidth = 0.0;
@@ -310,13 +310,13 @@ namespace Fdi.Ui.View.Controls
 					// Determine the number of elements in the row
 					int countInRow = CalculateColumnCountOfRow(_rowAndColumnLayouts, _calculatedNumberOfColumns, i);
 
-					int anzCS = countInRow * 2;
-					int anzRS = ShowGutterOnEdges ? countInRow + 1 : countInRow - 1;
-					double breiteSpalten = countInRow * ColumnWidth;
-					double breiteRillen = anzRS * Gutter;
+					int columnSlotCount = countInRow * 2;
+					int rowGutterCount = ShowGutterOnEdges ? countInRow + 1 : countInRow - 1;
+					double rowColumnsWidth = countInRow * ColumnWidth;
+					double rowGuttersWidth = rowGutterCount * Gutter;
 
 					// Calculates the width of the column slot width.
-					columnWidth = (gewünschteBreite - breiteRillen - breiteSpalten) / anzCS;
+					columnWidth = (panelWidth - rowGuttersWidth - rowColumnsWidth) / columnSlotCount;
 				}
 
 				// If our new element is in a new row, we increment the height measurement
@@ -343,47 +343,47 @@ namespace Fdi.Ui.View.Controls
 				if (rcLayout.ColumnSpan == null)
 				{
 					// The Element spans across the full width
-					double actualWidth = gewünschteBreite
+					double actualWidth = panelWidth
 						- (ShowGutterOnEdges ? (2 * Gutter) : 0.0);
 					uidElement.Measure(new Size(actualWidth, unitHeight));
 
-					double bottomOfColumns2 = MaxBottomOfColumns(bottomOfColumns,
+					double elementTop = MaxBottomOfColumns(bottomOfColumns,
 						0, _calculatedNumberOfColumns);
 					double height = uidElement.DesiredSize.Height;
 
-					rowHeight = bottomOfColumns2 + height + GapBetweenColumnItems;
+					rowHeight = elementTop + height + GapBetweenColumnItems;
 
 					SetBottomOfColumns(bottomOfColumns, 0, _calculatedNumberOfColumns,
-						bottomOfColumns2 + height + GapBetweenColumnItems);
+						elementTop + height + GapBetweenColumnItems);
 
 				}
 				else
 				{
-					double singularRillenbreit = 2 * columnWidth + Gutter;
+					double columnGap = 2 * columnWidth + Gutter;
 
 					int firstColumn = rcLayout.FirstColumn;
 					int span = rcLayout.ColumnSpan.Value;
 
-					double actualWidth = (span * ColumnWidth) + (span - 1) * singularRillenbreit;
-					Size availableSize2 = new Size(actualWidth, unitHeight);
+					double actualWidth = (span * ColumnWidth) + (span - 1) * columnGap;
+					Size elementAvailableSize = new Size(actualWidth, unitHeight);
 
-					uidElement.Measure(availableSize2);
+					uidElement.Measure(elementAvailableSize);
 
-					double maxHöheAllerSpalten = MaxBottomOfColumns(bottomOfColumns, firstColumn, span);
-					double höhe = (rcLayout.HeightUnits != null)
+					double elementTop = MaxBottomOfColumns(bottomOfColumns, firstColumn, span);
+					double elementHeight = (rcLayout.HeightUnits != null)
 						? HeightFromHeightUnits(rcLayout.HeightUnits.Value, uidElement)
 						: uidElement.DesiredSize.Height;
-					if (rowHeight < maxHöheAllerSpalten + höhe + GapBetweenColumnItems)
+					if (rowHeight < elementTop + elementHeight + GapBetweenColumnItems)
 					{
-						rowHeight = maxHöheAllerSpalten + höhe + GapBetweenColumnItems;
+						rowHeight = elementTop + elementHeight + GapBetweenColumnItems;
 					}
 
 					SetBottomOfColumns(bottomOfColumns, firstColumn, span,
-						maxHöheAllerSpalten + höhe + GapBetweenColumnItems);
+						elementTop + elementHeight + GapBetweenColumnItems);
 				}
 			}
 
-			return new Size(gewünschteBreite, rowHeight);
+			return new Size(panelWidth, rowHeight);
 		}
 
 		private double HeightFromHeightUnits(int heightUnits, UIElement uielemnet)
@@ -418,8 +418,8 @@ namespace Fdi.Ui.View.Controls
 				return finalSize;
 
 			//
-			// Wenn die endgültige Breite nicht mit der anfänglichen Wunschbreite passt,
-			// dann Breite anpassen
+			// If the final width does not match the initially desired width,
+			// adjust the width
 			//
 			if (Math.Abs(_measuredWidth - finalSize.Width) > FloatCompareEpsilon
 				&& _layoutSettings.CanvasAlignment == HorizontalAlignment.Stretch)
@@ -429,35 +429,35 @@ namespace Fdi.Ui.View.Controls
 				return finalSize;
 			}
 
-			// To be able to calculate the size of the Zwischenraeume
-			double verfügbareBreite = finalSize.Width - (ColumnCount * ColumnWidth);
+			// To be able to calculate the size of the gutters
+			double widthForGutters = finalSize.Width - (ColumnCount * ColumnWidth);
 
 			// Storage space for the margin strips
-			int anzahlZwischenRaeume = ShowGutterOnEdges
+			int gutterCount = ShowGutterOnEdges
 				? ColumnCount + 1
 				: ColumnCount - 1;
 
 			// If the number of indentation intervals is 0, we may not divide by zero
-			double breiteRillen = (anzahlZwischenRaeume == 0)
+			double gutterWidth = (gutterCount == 0)
 				? 0.0
-				: Math.Min(Gutter, verfügbareBreite / anzahlZwischenRaeume);
+				: Math.Min(Gutter, widthForGutters / gutterCount);
 
 			// extra space around edge
-			double zwischenraum = ShowGutterOnEdges ? _layoutSettings.HorizontalSpaceOfGroupFrame : 0.0;
+			double edgeSpace = ShowGutterOnEdges ? _layoutSettings.HorizontalSpaceOfGroupFrame : 0.0;
 
 			// Total width of the margin strips
-			double breiteAbstände = (anzahlZwischenRaeume * breiteRillen);
+			double guttersTotalWidth = (gutterCount * gutterWidth);
 
 			// What has been requested and the smallest width that is arguably possible,
 			// The larger may apply for.
-			double tatsächlichGewünschteBreite = Math.Max(finalSize.Width,
-				ColumnCount * ColumnWidth + breiteAbstände
-					+ zwischenraum);
+			double panelWidth = Math.Max(finalSize.Width,
+				ColumnCount * ColumnWidth + guttersTotalWidth
+					+ edgeSpace);
 
 
 			double rowHeight = 0.0;
 			double columnWidth = 0.0;
-			double mitte = 0.0;
+			double leftOffset = 0.0;
 			double[] bottomOfColumns = new double[_calculatedNumberOfColumns];
 
 			for (int i = 0; i < _rowAndColumnLayouts.Length; i++)
@@ -472,19 +472,19 @@ namespace Fdi.Ui.View.Controls
 					// Determine the number of elements in the row
 					int countInRow = CalculateColumnCountOfRow(_rowAndColumnLayouts, _calculatedNumberOfColumns, i);
 
-					double anzRS = countInRow * 5;
-					double anzCS = ShowGutterOnEdges
+					double columnSlotCount = countInRow * 5;
+					double rowGutterCount = ShowGutterOnEdges
 						? countInRow + 1
 						: countInRow - 1;
 
 					// Calculates the width of the column slot width.
-					double breiteRillen2 = Math.Max(finalSize.Width,
-						tatsächlichGewünschteBreite);
-					double breiteSpalten = countInRow * ColumnWidth;
-					double breiteRillen22 = anzCS * Gutter;
+					double rowWidth = Math.Max(finalSize.Width,
+						panelWidth);
+					double rowColumnsWidth = countInRow * ColumnWidth;
+					double rowGuttersWidth = rowGutterCount * Gutter;
 					columnWidth = Math.Max(0.0,
-						breiteRillen2 - breiteSpalten - breiteRillen22) / anzRS;
-					mitte = ShowGutterOnEdges ? Gutter : 0.0;
+						rowWidth - rowColumnsWidth - rowGuttersWidth) / columnSlotCount;
+					leftOffset = ShowGutterOnEdges ? Gutter : 0.0;
 				}
 
 				// If our new element is in a new row, we increment the height 
@@ -507,19 +507,19 @@ namespace Fdi.Ui.View.Controls
 
 				if (rcLayout.ColumnSpan == null)
 				{
-					double desiredWidth = tatsächlichGewünschteBreite
+					double desiredWidth = panelWidth
 						- (ShowGutterOnEdges ? (2 * Gutter) : 0.0);
 
-					double bottomOfColumns2 = MaxBottomOfColumns(bottomOfColumns,
+					double elementTop = MaxBottomOfColumns(bottomOfColumns,
 						0, ColumnCount);
 					double height = uidElement.DesiredSize.Height;
 
-					rowHeight = bottomOfColumns2 + height + GapBetweenColumnItems;
+					rowHeight = elementTop + height + GapBetweenColumnItems;
 
 					SetBottomOfColumns(bottomOfColumns, 0, ColumnCount,
-						bottomOfColumns2 + height + GapBetweenColumnItems);
+						elementTop + height + GapBetweenColumnItems);
 
-					uidElement.Arrange(new Rect(mitte, bottomOfColumns2, desiredWidth, height));
+					uidElement.Arrange(new Rect(leftOffset, elementTop, desiredWidth, height));
 				}
 				else
 				{
@@ -533,27 +533,27 @@ namespace Fdi.Ui.View.Controls
                         _IsColumnSpanAppear = true;
                     }
 
-					double bottomOfColumns2 = MaxBottomOfColumns(bottomOfColumns,
+					double elementTop = MaxBottomOfColumns(bottomOfColumns,
 						colFirst, colSpan);
-					double height2 = rcLayout.HeightUnits != null
+					double elementHeight = rcLayout.HeightUnits != null
 						? HeightFromHeightUnits(rcLayout.HeightUnits.Value, uidElement)
 						: uidElement.DesiredSize.Height;
-					if (rowHeight < bottomOfColumns2 + height2 + GapBetweenColumnItems)
+					if (rowHeight < elementTop + elementHeight + GapBetweenColumnItems)
 					{
-						rowHeight = bottomOfColumns2 + height2 + GapBetweenColumnItems;
+						rowHeight = elementTop + elementHeight + GapBetweenColumnItems;
 					}
 
 					SetBottomOfColumns(bottomOfColumns, colFirst, colSpan,
-						bottomOfColumns2 + height2 + GapBetweenColumnItems);
+						elementTop + elementHeight + GapBetweenColumnItems);
 
 					// Arrange horizontally.
 
-                    double breiteRillen2 = 5 * columnWidth + Gutter;
-                    double position = colFirst * (ColumnWidth + breiteRillen2) + 5;
+                    double columnGap = 5 * columnWidth + Gutter;
+                    double position = colFirst * (ColumnWidth + columnGap) + 5;
 
                     if (_IsColumnSpanAppear)
                     {
-                        position = mitte + (colFirst * (ColumnWidth + breiteRillen2) + columnWidth);
+                        position = leftOffset + (colFirst * (ColumnWidth + columnGap) + columnWidth);
                     }
                     else
                     {
@@ -563,21 +563,21 @@ namespace Fdi.Ui.View.Controls
                         }
                     }
 
-					double elementWidth = colSpan * ColumnWidth + (colSpan - 1) * breiteRillen2;
+					double elementWidth = colSpan * ColumnWidth + (colSpan - 1) * columnGap;
 
-					Rect rect2 = new Rect(position, bottomOfColumns2,
-						elementWidth, height2);
+					Rect elementRect = new Rect(position, elementTop,
+						elementWidth, elementHeight);
 
-					UidPanel.SetLeft(uidElement, rect2.Left);
-					UidPanel.SetTop(uidElement, rect2.Top);
-					UidPanel.SetRight(uidElement, rect2.Right);
-					UidPanel.SetBottom(uidElement, rect2.Bottom);
+					UidPanel.SetLeft(uidElement, elementRect.Left);
+					UidPanel.SetTop(uidElement, elementRect.Top);
+					UidPanel.SetRight(uidElement, elementRect.Right);
+					UidPanel.SetBottom(uidElement, elementRect.Bottom);
 
-					uidElement.Arrange(rect2);
+					uidElement.Arrange(elementRect);
 				}
 			}
 
-			return new Size(tatsächlichGewünschteBreite, rowHeight);
+			return new Size(panelWidth, rowHeight);
 		}
 
 		private static int CalculateColumnCountOfRow(RowAndColumnLayout[] rowAndColumnLayouts,
@@ -612,17 +612,17 @@ namespace Fdi.Ui.View.Controls
 		private static void SetBottomOfColumns(double[] bottomOfColumns,
 			int first, int span, double newValue)
 		{
-			int bis = first + span - 1;
-			for (int i = first; i <= bis; i++)
+			int lastColumn = first + span - 1;
+			for (int i = first; i <= lastColumn; i++)
 				bottomOfColumns[i] = newValue;
 		}
 
 		private static double MaxBottomOfColumns(double[] bottomOfColumns,
 			int first, int span)
 		{
-			int bis = first + span - 1;
+			int lastColumn = first + span - 1;
 			double value = 0.0;
-			for (int i = first; i <= bis; i++)
+			for (int i = first; i <= lastColumn; i++)
 			{
 				double bottom = bottomOfColumns[i];
 				if (bottom > value)
@@ -639,7 +639,7 @@ namespace Fdi.Ui.View.Controls
 
 			numberOfColumns = 1;
 
-			int anzSpalten = 0;
+			int currentColumn = 0;
 			int nextIndex = 0;
 
 			var needBreakSet = false;
@@ -654,14 +654,14 @@ namespace Fdi.Ui.View.Controls
 					bool insertRowBreak = uidBreak.Type == BreakType.RowBreak;
 					if (!insertRowBreak)
 					{
-						if ((anzSpalten + 1) >= MaxColumns)
+						if ((currentColumn + 1) >= MaxColumns)
 							insertRowBreak = true;
 						else
 						{
 							int? nextSpan = (nextIndex + 1) < Children.Count
 								? CalculateColumnSpan(Children[nextIndex + 1])
 								: 1;
-							needBreakSet = (anzSpalten + (nextSpan ?? 1)) >= MaxColumns;
+							needBreakSet = (currentColumn + (nextSpan ?? 1)) >= MaxColumns;
 						}
 					}
 
@@ -669,20 +669,20 @@ namespace Fdi.Ui.View.Controls
 					{
 						layouts[nextIndex++]
 							= new RowAndColumnLayout(child, 0, 0, null, true, false);
-						anzSpalten = 0;
+						currentColumn = 0;
 					}
 					else
 					{
-						anzSpalten++;
+						currentColumn++;
 
 						layouts[nextIndex++]
-							= new RowAndColumnLayout(child, 0, anzSpalten, null, needBreak, true);
+							= new RowAndColumnLayout(child, 0, currentColumn, null, needBreak, true);
 
-						if (numberOfColumns < (anzSpalten + 1))
-							numberOfColumns = anzSpalten + 1;
+						if (numberOfColumns < (currentColumn + 1))
+							numberOfColumns = currentColumn + 1;
 
 						if (needBreakSet)
-							anzSpalten = 0;
+							currentColumn = 0;
 					}
 				}
 				else
@@ -690,7 +690,7 @@ namespace Fdi.Ui.View.Controls
 					UIElement uiElement = child as UIElement;
 					if (uiElement == null)
 						layouts[nextIndex++]
-							= new RowAndColumnLayout(child, null, anzSpalten, null, false, false);
+							= new RowAndColumnLayout(child, null, currentColumn, null, false, false);
 					else
 					{
 						UidSize? uidHeight = GetUidHeight(uiElement);
@@ -724,22 +724,22 @@ namespace Fdi.Ui.View.Controls
 						if ((columnCount == null) || spanRow)
 						{
 							layouts[nextIndex++]
-								= new RowAndColumnLayout(child, heightUnits, anzSpalten, null, true, false);
+								= new RowAndColumnLayout(child, heightUnits, currentColumn, null, true, false);
 
-							anzSpalten = 0;
+							currentColumn = 0;
 							needBreakSet = true;
 						}
 						else
 						{
 							layouts[nextIndex++]
-								= new RowAndColumnLayout(child, heightUnits, anzSpalten,
+								= new RowAndColumnLayout(child, heightUnits, currentColumn,
 									columnCount, needBreak, false);
 						}
 
 						if (columnCount != null)
 						{
-							if (numberOfColumns < (anzSpalten + columnCount.Value))
-								numberOfColumns = anzSpalten + columnCount.Value;
+							if (numberOfColumns < (currentColumn + columnCount.Value))
+								numberOfColumns = currentColumn + columnCount.Value;
 						}
 					}
 				}
