@@ -21,13 +21,13 @@ namespace Fdi.Ui.View
             if (!this.IsLoaded || !this.IsInitialized)
                 return;
 
-            var eip = this.DataContext as IWaveformEditSupport;
+            var editSupport = this.DataContext as IWaveformEditSupport;
 
-            if (eip == null || eip.IsUpdatingServerValue)
+            if (editSupport == null || editSupport.IsUpdatingServerValue)
                 return;
 
-            if (eip.ModificationState != ModificationState.Entering
-                && eip.ModificationState != ModificationState.InvalidValue)
+            if (editSupport.ModificationState != ModificationState.Entering
+                && editSupport.ModificationState != ModificationState.InvalidValue)
                 return;
 
             var path = BindingOperations.GetBinding(this, TextBox.TextProperty).Path.Path;
@@ -36,24 +36,24 @@ namespace Fdi.Ui.View
                         : path == "YDisplayValue" ? Coordinate.Y
                         : Coordinate.Neither;
 
-            eip.PrepareModification(_coordinate.Value, ex => { });
+            editSupport.PrepareModification(_coordinate.Value, ex => { });
         }
 
         protected override void OnLostFocus(RoutedEventArgs e)
         {
             base.OnLostFocus(e);
 
-            var eip = this.DataContext as IWaveformEditSupport;
+            var editSupport = this.DataContext as IWaveformEditSupport;
 
-            if (eip == null || eip.ModificationState != ModificationState.ValueChanged)
+            if (editSupport == null || editSupport.ModificationState != ModificationState.ValueChanged)
                 return;
 
-            var val = eip.ParseValue(this.Text);
+            var val = editSupport.ParseValue(this.Text);
 
             if (val == null)
-                eip.FailModification();
+                editSupport.FailModification();
             else
-                eip.CompleteModification(_coordinate.Value, val.Value, ex => { });
+                editSupport.CompleteModification(_coordinate.Value, val.Value, ex => { });
         }
     }
 }

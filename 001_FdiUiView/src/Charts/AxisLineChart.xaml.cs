@@ -68,7 +68,7 @@ namespace Fdi.Ui.View.Charts
         private System.Resources.ResourceManager _ResourceManager;
         private bool _IsZoomEnabled;
 
-        private Axis _IsNullAxisOccured;
+        private Axis _AxisOfSourcesWithoutVerticalAxis;
         #endregion private members
 
         #region Constructor
@@ -211,7 +211,7 @@ namespace Fdi.Ui.View.Charts
             int xaxisLableCount = GetLabelsCount();
             //applying value to each line series
             bool isBaseMessage = true;
-            _IsNullAxisOccured = null;
+            _AxisOfSourcesWithoutVerticalAxis = null;
             foreach (var source in _viewModel.Sources)
             {
                 if (source != null)
@@ -362,7 +362,7 @@ namespace Fdi.Ui.View.Charts
             //update data
             bool isBaseMessage = true;
             bool isAnySourceUpdated = false;
-            _IsNullAxisOccured = null;
+            _AxisOfSourcesWithoutVerticalAxis = null;
             foreach (var source in _viewModel.Sources)
             {
                 if (source != null)
@@ -733,7 +733,7 @@ namespace Fdi.Ui.View.Charts
         private Axis OnCreateLinearAxis(IChartSourceViewModel source)
         {
             Axis yAxis = null;
-            if (source.VerticalAxis == null && this._IsNullAxisOccured == null)
+            if (source.VerticalAxis == null && this._AxisOfSourcesWithoutVerticalAxis == null)
             {
                 var axisData = this._YAxislabelCollection.Where(whr => whr.Item1 == source.Name).FirstOrDefault();
                 if (axisData == null)
@@ -743,7 +743,7 @@ namespace Fdi.Ui.View.Charts
                     _YAxisoffsetCount += 60;
                     _XYChart.setPlotArea(_YAxisoffsetCount, 20, (int)this._XYChart.getWidth() - (_YAxisoffsetCount + 30), (int)this._XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
                     this.chartViewer.syncLinearAxisWithViewPort(source.Name, yAxis);
-                    this._IsNullAxisOccured = yAxis;
+                    this._AxisOfSourcesWithoutVerticalAxis = yAxis;
                     return yAxis;
                 }
                 else
@@ -753,9 +753,9 @@ namespace Fdi.Ui.View.Charts
             }
             else
             {
-                if (this._IsNullAxisOccured != null)
+                if (this._AxisOfSourcesWithoutVerticalAxis != null)
                 {
-                    return this._IsNullAxisOccured;
+                    return this._AxisOfSourcesWithoutVerticalAxis;
                 }
                 if (this._YAxislabelCollection != null)
                 {

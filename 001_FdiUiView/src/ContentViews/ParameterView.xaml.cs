@@ -70,8 +70,8 @@ namespace Fdi.Ui.View.ContentViews
                 case UiTemplateType.Euc:
                 {
                     // For strings that have options, show a ComboBox
-                    var viewModelBase = viewModel as IStringParameterViewModel;
-                    var selectTemplateWithOptions = (viewModelBase.Options != null) && !viewModelBase.IsReadOnly;
+                    var stringParameterViewModel = viewModel as IStringParameterViewModel;
+                    var selectTemplateWithOptions = (stringParameterViewModel.Options != null) && !stringParameterViewModel.IsReadOnly;
 
                     SelectStringOrNumericParameterDataTemplate(selectTemplateWithOptions);
                     break;
@@ -88,10 +88,10 @@ namespace Fdi.Ui.View.ContentViews
                 case UiTemplateType.FloatingPoint:
                 case UiTemplateType.Double:
                     // For numerics that have options, show a ComboBox
-                    var viewModelBase2 = viewModel as INumericParameterViewModel;
-                    if (viewModelBase2 != null)
+                    var numericParameterViewModel = viewModel as INumericParameterViewModel;
+                    if (numericParameterViewModel != null)
                     {
-                        var selectTemplateWithOptions = (viewModelBase2.Options != null) && !viewModelBase2.IsReadOnly;
+                        var selectTemplateWithOptions = (numericParameterViewModel.Options != null) && !numericParameterViewModel.IsReadOnly;
 
                         SelectStringOrNumericParameterDataTemplate(selectTemplateWithOptions);
                     }

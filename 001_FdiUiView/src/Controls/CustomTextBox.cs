@@ -199,9 +199,9 @@ namespace Fdi.Ui.View.Controls
         {
             Binding bindingText = new Binding("Text"){Source = this};
             Binding bindingMaxWidth = new Binding("ViewportWidth"){Source = partContentHost};
-            Binding bingMargin = new Binding("Margin"){Source = _defaultPartContent};
-            Binding bingPadding = new Binding("Padding"){Source = _defaultPartContent};
-            Binding bindingForegroundForegroundProperty = new Binding("Foreground"){Source = this};
+            Binding bindingMargin = new Binding("Margin"){Source = _defaultPartContent};
+            Binding bindingPadding = new Binding("Padding"){Source = _defaultPartContent};
+            Binding bindingForeground = new Binding("Foreground"){Source = this};
             Binding bindingBackground = new Binding("Background"){Source = this};
             Binding bindingVerticalContentAlignment = new Binding("VerticalContentAlignment"){Source = this};
             Binding bindingHorizontalAlignment = new Binding("HorizontalAlignment"){Source = this};
@@ -210,9 +210,9 @@ namespace Fdi.Ui.View.Controls
             
             BindingOperations.SetBinding(result, TextBlock.TextProperty, bindingText);
             BindingOperations.SetBinding(result, MaxWidthProperty, bindingMaxWidth);
-            BindingOperations.SetBinding(result, MarginProperty, bingMargin);
-            BindingOperations.SetBinding(result, PaddingProperty, bingPadding);
-            BindingOperations.SetBinding(result, ForegroundProperty, bindingForegroundForegroundProperty);
+            BindingOperations.SetBinding(result, MarginProperty, bindingMargin);
+            BindingOperations.SetBinding(result, PaddingProperty, bindingPadding);
+            BindingOperations.SetBinding(result, ForegroundProperty, bindingForeground);
             BindingOperations.SetBinding(result, BackgroundProperty, bindingBackground);
             BindingOperations.SetBinding(result, VerticalAlignmentProperty, bindingVerticalContentAlignment);
             BindingOperations.SetBinding(result, VerticalContentAlignmentProperty, bindingVerticalContentAlignment);

@@ -356,8 +356,8 @@ namespace Fdi.Ui.DataModel
             for (int ix = 0; ix < pendingSubscribeRequests.Count; ix++)
             {
                 var request = pendingSubscribeRequests[ix];
-                SubscribeResult result1 = subscribeResults[ix];
-                request.MonitoredItemId = result1.MonitoredItemId;
+                SubscribeResult subscribeResult = subscribeResults[ix];
+                request.MonitoredItemId = subscribeResult.MonitoredItemId;
 
                 if (request.UnsubscribeRequested) 
                 {
@@ -373,7 +373,7 @@ namespace Fdi.Ui.DataModel
                 }
 
                 // Note: Retried on all error codes mentioned in the second phase see DN82730 for more info.
-                switch (result1.ResultCode)
+                switch (subscribeResult.ResultCode)
                 {
                     case StatusCode.Good:
                     case StatusCode.GoodLocalOverride:
@@ -415,7 +415,7 @@ namespace Fdi.Ui.DataModel
 
                         // Retried but still failed, post the failure to consumer
                         TraceError("Failed for layout nodepath '" + request.NodePath + "' even after" + MaxRetryCount + "' retries.");
-                        request.LayoutUpdateCallback(result1.ResultCode, null);
+                        request.LayoutUpdateCallback(subscribeResult.ResultCode, null);
                         break;
                 }
             }

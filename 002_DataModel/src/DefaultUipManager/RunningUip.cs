@@ -666,7 +666,7 @@ namespace Fdi.Ui.DefaultUipManager
         {
             _dispatcher.BeginInvoke((Action)(() =>
             {
-                Exception ioe = null;
+                Exception closeException = null;
                 try
                 {
                     _serviceHost.EndClose(ar);
@@ -675,7 +675,7 @@ namespace Fdi.Ui.DefaultUipManager
                 catch (Exception ex)
                 {
                     UipDoomed(ex);
-                    ioe = ex;
+                    closeException = ex;
                 }
 
                 //  report closing of the UIP
@@ -695,7 +695,7 @@ namespace Fdi.Ui.DefaultUipManager
 
                 _uipManager.RemoveRunningUip(this);
 
-                InvokeRegisteredClosedFinishedCallbacks(uiEngineException ?? ioe);
+                InvokeRegisteredClosedFinishedCallbacks(uiEngineException ?? closeException);
             }));
 
         }
@@ -1172,8 +1172,8 @@ namespace Fdi.Ui.DefaultUipManager
                 {
                     TraceError("UipHostProcess crashed with Exit Code: " + _uipHostProcess.ExitCode);
                     RegisterClosedCallback(ex => NotifyUipCrashed());
-                    var up = new UiEngineException(UiEngineErrorCode.UipCrashed);
-                    HandleHostProcessDisonnectingOnDispatcher(up);
+                    var uipCrashedException = new UiEngineException(UiEngineErrorCode.UipCrashed);
+                    HandleHostProcessDisonnectingOnDispatcher(uipCrashedException);
                 }
             }));
         }

@@ -353,33 +353,33 @@ namespace Fdi.Ui.Common.Utilities
                 switch (eddSize)
                 {
                     case 3:
-                        long item3 = ConvertTo<long>(value);
+                        long threeByteValue = ConvertTo<long>(value);
                         if (IsSigned(value))
                         {
-                            return (item3 >= Edd_Signed3byte_Minvalue && item3 <= Edd_Signed3byte_Maxvalue);
+                            return (threeByteValue >= Edd_Signed3byte_Minvalue && threeByteValue <= Edd_Signed3byte_Maxvalue);
                         }
-                        return (item3 >= Edd_Unsigned_MinValue && item3 <= Edd_UnSigned3byte_Maxvalue);
+                        return (threeByteValue >= Edd_Unsigned_MinValue && threeByteValue <= Edd_UnSigned3byte_Maxvalue);
                     case 5:
-                        long item5 = ConvertTo<long>(value);
+                        long fiveByteValue = ConvertTo<long>(value);
                         if (IsSigned(value))
                         {
-                            return (item5 >= Edd_Signed5byte_Minvalue && item5 <= Edd_Signed5byte_Maxvalue);
+                            return (fiveByteValue >= Edd_Signed5byte_Minvalue && fiveByteValue <= Edd_Signed5byte_Maxvalue);
                         }
-                        return (item5 >= Edd_Unsigned_MinValue && item5 <= Edd_UnSigned5byte_Maxvalue);
+                        return (fiveByteValue >= Edd_Unsigned_MinValue && fiveByteValue <= Edd_UnSigned5byte_Maxvalue);
                     case 6:
-                        long item6 = ConvertTo<long>(value);
+                        long sixByteValue = ConvertTo<long>(value);
                         if (IsSigned(value))
                         {
-                            return (item6 >= Edd_Signed6byte_MinValue && item6 <= Edd_Signed6byte_Maxvalue);
+                            return (sixByteValue >= Edd_Signed6byte_MinValue && sixByteValue <= Edd_Signed6byte_Maxvalue);
                         }
-                        return (item6 >= Edd_Unsigned_MinValue && item6 <= Edd_UnSigned6byte_Maxvalue);
+                        return (sixByteValue >= Edd_Unsigned_MinValue && sixByteValue <= Edd_UnSigned6byte_Maxvalue);
                     case 7:
-                        long item7 = ConvertTo<long>(value);
+                        long sevenByteValue = ConvertTo<long>(value);
                         if (IsSigned(value))
                         {
-                            return (item7 >= Edd_Signed7byte_Minvalue && item7 <= Edd_Signed7byte_Maxvalue);
+                            return (sevenByteValue >= Edd_Signed7byte_Minvalue && sevenByteValue <= Edd_Signed7byte_Maxvalue);
                         }
-                        return (item7 >= Edd_Unsigned_MinValue && item7 <= Edd_UnSigned7byte_Maxvalue);
+                        return (sevenByteValue >= Edd_Unsigned_MinValue && sevenByteValue <= Edd_UnSigned7byte_Maxvalue);
                     default:
                         return true;
                 }

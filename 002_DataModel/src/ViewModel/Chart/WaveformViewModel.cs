@@ -29,7 +29,7 @@ namespace Fdi.Ui.ViewModel.Chart
         private readonly NodeSpecifier _deviceNodeSpecifier;
 
         private readonly ChangeStateInfo[] _changeStateInfos = new ChangeStateInfo[(int)ValuesIndex.None];
-        private readonly ChangeStateInfo _changeStateInfoInfo;
+        private readonly ChangeStateInfo _changeStateInfo;
         private readonly DataItem[] _dataItems = new DataItem[(int)ValuesIndex.None];
         private readonly uint?[] _clientHandles = new uint?[(int)ValuesIndex.None];
         private readonly WaveformDataBuffer[] _waveformDataBuffer = new WaveformDataBuffer[(int)ValuesIndex.None];
@@ -64,7 +64,7 @@ namespace Fdi.Ui.ViewModel.Chart
             _rendererState = rendererState;
             _waveform = waveform;
             _name = waveform.Name;
-            _changeStateInfoInfo = new ChangeStateInfo(_rendererState);
+            _changeStateInfo = new ChangeStateInfo(_rendererState);
 
             _initializationRequested = false;
             _initializationSucceeded = false;
@@ -999,7 +999,7 @@ namespace Fdi.Ui.ViewModel.Chart
                 }
             }
 
-            _changeStateInfoInfo.StatusCode = aggegatedStatusCode;
+            _changeStateInfo.StatusCode = aggegatedStatusCode;
         }
 
         #region IWaveformViewModel
@@ -1160,7 +1160,7 @@ namespace Fdi.Ui.ViewModel.Chart
 
         public IChangeStateInfo ChangeStateInfo
         {
-            get { return _changeStateInfoInfo; }
+            get { return _changeStateInfo; }
         }
 
         public IEnumerable<IWaveformElementViewModel> X

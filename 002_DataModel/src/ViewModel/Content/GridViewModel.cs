@@ -69,21 +69,21 @@ namespace Fdi.Ui.ViewModel.Content
                 return;
             }
 
-            var temp = _vectors;
+            var oldVectors = _vectors;
             _vectors = new List<IVectorViewModel>();
             foreach (VectorT vector in grid.VectorList.Vector)
             {
                 _vectors.Add(new VectorViewModel(vector, grid.Handling, _deviceContext, _parentLayoutViewModel, _rendererState));
             }
 
-            if (temp != null)
+            if (oldVectors != null)
             {
-                foreach (var t in temp)
+                foreach (var t in oldVectors)
                 {
                     t.Dispose();
                 }
 
-                temp.Clear();
+                oldVectors.Clear();
             }
 
             OnPropertyChanged("Vectors");

@@ -177,9 +177,9 @@ namespace Fdi.Ui.ViewModel.Content
             isTypeMismatch = false;
             var stringOption = _options?.FirstOrDefault(x => x.Label == text);
             var val = stringOption == null ? text : stringOption.Value;
-            var res = ValidateString(val, _stringInfo);
+            var invalidCharacter = ValidateString(val, _stringInfo);
 
-            if (res != null)
+            if (invalidCharacter != null)
             {
                 _currentValue = null;
                 isTypeMismatch = true;
