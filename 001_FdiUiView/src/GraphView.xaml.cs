@@ -567,14 +567,14 @@ namespace Fdi.Ui.View
                     _YAxislabelCollection.Add(new CustomTuple<string, Axis>(waveForm.VerticalAxis.Name, _XYChart.yAxis()));
                     this.AddVerticalAxis(waveForm);
                 }
-                else if (((IEnumerable<CustomTuple<string, Axis>>)_YAxislabelCollection).Where(whr => whr.Item1 == waveForm.VerticalAxis.Name).FirstOrDefault() == null)
+                else if (_YAxislabelCollection.Where(whr => whr.Item1 == waveForm.VerticalAxis.Name).FirstOrDefault() == null)
                 {
                     _YAxislabelCollection.Add(new CustomTuple<string, Axis>(waveForm.VerticalAxis.Name, _XYChart.yAxis()));
                     this.AddVerticalAxis(waveForm);
                 }
             }
             else if (_YAxislabelCollection != null
-                && ((IEnumerable<CustomTuple<string, Axis>>)_YAxislabelCollection).Where(whr => whr.Item1 == waveForm.Name).FirstOrDefault() == null)
+                && _YAxislabelCollection.Where(whr => whr.Item1 == waveForm.Name).FirstOrDefault() == null)
             {
                 _YAxislabelCollection.Add(new CustomTuple<string, Axis>(waveForm.Name, _XYChart.yAxis()));
                 this.AddVerticalAxis(waveForm);
@@ -597,7 +597,7 @@ namespace Fdi.Ui.View
             Axis yAxis = null;
             if (waveform.VerticalAxis == null)
             {
-                var axisTuple = ((IEnumerable<CustomTuple<string, Axis>>)_YAxislabelCollection).Where(whr => whr.Item1 == waveform.Name).FirstOrDefault();
+                var axisTuple = _YAxislabelCollection.Where(whr => whr.Item1 == waveform.Name).FirstOrDefault();
                 if (axisTuple != null)
                 {
                     return axisTuple.Item2;
@@ -617,7 +617,7 @@ namespace Fdi.Ui.View
             {
                 CustomTuple<string, Axis> axisTuple = null;
                 string yAxisName = waveform.VerticalAxis != null ? waveform.VerticalAxis.Name : waveform.Name;
-                axisTuple = ((IEnumerable<CustomTuple<string, Axis>>)_YAxislabelCollection).Where(whr => whr.Item1 == yAxisName).FirstOrDefault();
+                axisTuple = _YAxislabelCollection.Where(whr => whr.Item1 == yAxisName).FirstOrDefault();
                 if (axisTuple == null)
                 {
                     yAxis = _XYChart.addAxis(Chart.Left, _YAxisoffsetCount);
@@ -1378,10 +1378,8 @@ namespace Fdi.Ui.View
 
                 double minValue = 0;
                 double maxvalue = 1;
-                double? yAxis1 = axis.AxisZoomMinValue - axisRange;
-                minValue = (double)yAxis1;
-                yAxis1 = axis.AxisZommMaxValue + axisRange;
-                maxvalue = (double)yAxis1;
+                minValue = (double)(axis.AxisZoomMinValue - axisRange);
+                maxvalue = (double)(axis.AxisZommMaxValue + axisRange);
                 if (minValue < maxvalue)
                 {
                     axis.AxisZommMaxValue = maxvalue;
@@ -1411,10 +1409,8 @@ namespace Fdi.Ui.View
 
                 double minValue = 0;
                 double maxvalue = 1;
-                double? yAxis1 = axis.AxisZoomMinValue + axisRange;
-                minValue = (double)yAxis1;
-                yAxis1 = axis.AxisZommMaxValue - axisRange;
-                maxvalue = (double)yAxis1;
+                minValue = (double)(axis.AxisZoomMinValue + axisRange);
+                maxvalue = (double)(axis.AxisZommMaxValue - axisRange);
                 if (minValue < maxvalue)
                 {
                     axis.AxisZommMaxValue = maxvalue;

@@ -648,7 +648,7 @@ namespace Fdi.Ui.View.Charts
                 lineColor = int.Parse(colorBrush.Color.R.ToString("X2") + colorBrush.Color.G.ToString("X2") + colorBrush.Color.B.ToString("X2"), System.Globalization.NumberStyles.HexNumber);
             }
 
-            ChartDirector.LineLayer layer = (ChartDirector.LineLayer)_XYChart.addLineLayer(data2, lineColor);
+            ChartDirector.LineLayer layer = _XYChart.addLineLayer(data2, lineColor);
             layer.setLineWidth(1);
 
             UpdateLegends(source, parameter, colorBrush);

@@ -339,11 +339,10 @@ namespace Fdi.Ui.View.Charts
 
         Transform OnLoadtransform(double value)
         {
-            double size = (double)value;
             TransformGroup transform = new TransformGroup();
             RotateTransform rr = new RotateTransform();
             TranslateTransform tt = new TranslateTransform();
-            tt.X = (double)(size / 2);
+            tt.X = value / 2;
             transform.Children.Add(rr);
             transform.Children.Add(tt);
             return transform;
@@ -551,10 +550,6 @@ namespace Fdi.Ui.View.Charts
 
                 _Gauge.MaxValue = axis.Linear ? maximum : ((maximum <= 0)? 0.1 : maximum );
 
-                if (!axis.Linear)
-                {
-                    double logarithmicSpan1 = Math.Log10(_Gauge.MaxValue);
-                }
                 if (axis.Linear)
                 {
                     int tickLabelMaxLength = GetMaxTextLength(_Gauge.MinValue, _Gauge.MaxValue, _viewModel.CurrentCulture);

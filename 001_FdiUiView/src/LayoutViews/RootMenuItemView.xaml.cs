@@ -57,9 +57,8 @@ namespace Fdi.Ui.View.LayoutViews
             InitializeComponent();
 
             var itemViewModel = _viewModel;
-            var dc = itemViewModel;
             Header = itemViewModel;
-            DataContext = dc;
+            DataContext = itemViewModel;
             HeaderTemplate = SelectTemplate();
         }
 

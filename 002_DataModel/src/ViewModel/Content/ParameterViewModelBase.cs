@@ -741,7 +741,7 @@ namespace Fdi.Ui.ViewModel.Content
 		///   <c>true</c> if the user cannot change the value of the control; otherwise, <c>false</c>.
 		/// </value>
 		/// <comment>
-		/// issue 013525. Inverting this logic causes controls to not be readable during modification.
+		/// Inverting this logic causes controls to not be readable during modification.
 		/// </comment>
 		public bool IsReadOnly
 		{
