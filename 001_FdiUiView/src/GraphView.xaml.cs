@@ -353,7 +353,7 @@ namespace Fdi.Ui.View
 
             _XYChart = new XYChart(500, 250);
 
-            _XYChart.setPlotArea(_YAxisoffsetCount, 10, _XYChart.getWidth() - (_YAxisoffsetCount + 60), _XYChart.getHeight() - 70, 0xffffff, -1, -1, unchecked((int)0xff000000), unchecked((int)0xff000000));
+            _XYChart.setPlotArea(_YAxisoffsetCount, 10, _XYChart.getWidth() - (_YAxisoffsetCount + 60), _XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
             _viewModel.GraphUpdated += (s, e) =>
             {
                 if (_graphInitialized)
@@ -479,7 +479,7 @@ namespace Fdi.Ui.View
             _XYChart.setClipping();
             if (_viewModel?.VisibleWaveforms.Count != 0)
             {
-                _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 60), _XYChart.getHeight() - 70, 0xffffff, -1, -1, unchecked((int)0xff000000), unchecked((int)0xff000000));
+                _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 60), _XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
             }
 
             _IsFirstItem = true;
@@ -550,7 +550,7 @@ namespace Fdi.Ui.View
             }
 
             _YAxisoffsetCount += 60;                     // Add offset for rendering y axis
-            _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 20), _XYChart.getHeight() - 70, 0xffffff, -1, -1, unchecked((int)0xff000000), unchecked((int)0xff000000));
+            _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 20), _XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
             var lineColor = Palette.GetLineColor(waveForm.LineColor, ref _defaultLineColorIndex);
             WaveformUiInfo waveformUiInfo = new WaveformUiInfo { Color = lineColor, YAxis = _XYChart.yAxis() };
             if (waveForm.Tag == null)
@@ -606,7 +606,7 @@ namespace Fdi.Ui.View
                 yAxis = _XYChart.addAxis(Chart.Left, _YAxisoffsetCount);
                 _YAxislabelCollection.Add(new CustomTuple<string, Axis>(waveform.Name, yAxis));
                 _YAxisoffsetCount += 60;                     // Add offset for rendering y axis
-                _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 30), _XYChart.getHeight() - 70, 0xffffff, -1, -1, unchecked((int)0xff000000), unchecked((int)0xff000000));
+                _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 30), _XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
 
                 // Synchronize the viewport with this y axis.
                 chartViewer.syncLinearAxisWithViewPort(waveform.Name, yAxis);
@@ -626,7 +626,7 @@ namespace Fdi.Ui.View
                     {
                         yAxis.setTitle(waveform.VerticalAxis.AxisLabel, "Arial", 9).setAlignment(Chart.Left);
                         _YAxisoffsetCount += 60;                     // Add offset for rendering y axis
-                        _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 30), _XYChart.getHeight() - 70, 0xffffff, -1, -1, unchecked((int)0xff000000), unchecked((int)0xff000000));
+                        _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 30), _XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
                     }
                 }
                 else
@@ -639,7 +639,7 @@ namespace Fdi.Ui.View
             {
                 yAxis = _XYChart.addAxis(Chart.Left, _YAxisoffsetCount);
                 _YAxisoffsetCount += 60;                     // Add offset for rendering y axis
-                _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 30), _XYChart.getHeight() - 70, 0xffffff, -1, -1, unchecked((int)0xff000000), unchecked((int)0xff000000));
+                _XYChart.setPlotArea(_YAxisoffsetCount, 20, _XYChart.getWidth() - (_YAxisoffsetCount + 30), _XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
             }
 
             string axisName = waveform.VerticalAxis != null ? waveform.VerticalAxis.Name : waveform.Name;
@@ -1477,8 +1477,7 @@ namespace Fdi.Ui.View
         /// <returns>To get axis range</returns>
         private double GetRangePercentage(double? axisMaxValue, double? axisMinValue)
         {
-            double axisRange = (Math.Abs((double)axisMaxValue - (double)axisMinValue) * 10) / 100;
-            return axisRange;
+            return (Math.Abs((double)axisMaxValue - (double)axisMinValue) * 10) / 100;
         }
         #endregion Chart Zoom Control
 

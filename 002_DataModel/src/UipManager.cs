@@ -127,8 +127,7 @@ namespace Fdi.Ui
                                     {
                                         case UipStatus.None:
                                         case UipStatus.Created: // the UIP instance is not operational yet, simply return it.
-                                            IUipInfo result = runningUip;
-                                            asyncOpenDtmUiOperation.ReportCompletion(result);
+                                            asyncOpenDtmUiOperation.ReportCompletion(runningUip);
 
                                             break;
                                         case UipStatus.Operational: // bring the UIP to front
@@ -173,8 +172,7 @@ namespace Fdi.Ui
             }
 
             asyncOpenDtmUiOperation.AsyncWaitHandle.WaitOne();
-            var result = asyncOpenDtmUiOperation.Result;
-            return result;
+            return asyncOpenDtmUiOperation.Result;
         }
 
         /// <summary>
@@ -328,8 +326,7 @@ namespace Fdi.Ui
                     try
                     {
                         runningUip.UipServiceCallbackProxy.EndActivate(ar);
-                        IUipInfo result = runningUip;
-                        asyncOpenDtmUiOperation.ReportCompletion(result);
+                        asyncOpenDtmUiOperation.ReportCompletion(runningUip);
                     }
                     catch (Exception ex)
                     {

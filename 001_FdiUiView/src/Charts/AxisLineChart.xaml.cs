@@ -260,8 +260,8 @@ namespace Fdi.Ui.View.Charts
                 {
                     this._XYChart.xAxis().setLabels(_SweepLabels);
                     this._XYChart.xAxis().setLabelStep((_sweepLength - 1) / xaxisLableCount);
-                    this._XYChart.xAxis().setLabelStyle("Arial", (float)8, 0);
-                    this._XYChart.xAxis().setTitle(_ResourceManager.GetString("RES_TIME"), "Arial Bold", (float)10);
+                    this._XYChart.xAxis().setLabelStyle("Arial", 8, 0);
+                    this._XYChart.xAxis().setTitle(_ResourceManager.GetString("RES_TIME"), "Arial Bold", 10);
 
                 }
             }
@@ -271,7 +271,7 @@ namespace Fdi.Ui.View.Charts
             }
             if (_startSweepingData)
             {
-                this._XYChart.xAxis().addMark(_SwepIndex, (int)0x00de17).setWidth(2);
+                this._XYChart.xAxis().addMark(_SwepIndex, 0x00de17).setWidth(2);
                 this._SwepIndex++;
             }
 
@@ -416,8 +416,8 @@ namespace Fdi.Ui.View.Charts
             {
                 this._XYChart.xAxis().setDateScale2(_StartTime, _EndTime, _LabelList);
                 this._XYChart.xAxis().setLabelFormat("{value|hh:mm:ss}");
-                this._XYChart.xAxis().setLabelStyle("Arial", (float)8, 0);
-                this._XYChart.xAxis().setTitle(_ResourceManager.GetString("RES_TIME"), "Arial Bold", (float)10);
+                this._XYChart.xAxis().setLabelStyle("Arial", 8, 0);
+                this._XYChart.xAxis().setTitle(_ResourceManager.GetString("RES_TIME"), "Arial Bold", 10);
                 this.IsEnabled = true;
             }
             else
@@ -741,7 +741,7 @@ namespace Fdi.Ui.View.Charts
                     yAxis = _XYChart.addAxis(Chart.Left, this._YAxisoffsetCount);
                     _YAxislabelCollection.Add(new CustomTuple<string, Axis>(source.Name, yAxis));
                     _YAxisoffsetCount += 60;
-                    _XYChart.setPlotArea(_YAxisoffsetCount, 20, (int)this._XYChart.getWidth() - (_YAxisoffsetCount + 30), (int)this._XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
+                    _XYChart.setPlotArea(_YAxisoffsetCount, 20, this._XYChart.getWidth() - (_YAxisoffsetCount + 30), this._XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
                     this.chartViewer.syncLinearAxisWithViewPort(source.Name, yAxis);
                     this._AxisOfSourcesWithoutVerticalAxis = yAxis;
                     return yAxis;
@@ -771,7 +771,7 @@ namespace Fdi.Ui.View.Charts
                         {
                             yAxis.setTitle(source.VerticalAxis.AxisLabel, "Arial", 9).setAlignment(Chart.Left);
                             _YAxisoffsetCount += 60;
-                            _XYChart.setPlotArea(_YAxisoffsetCount, 20, (int)this._XYChart.getWidth() - (_YAxisoffsetCount + 30), (int)this._XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
+                            _XYChart.setPlotArea(_YAxisoffsetCount, 20, this._XYChart.getWidth() - (_YAxisoffsetCount + 30), this._XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
                         }
                     }
                     else
@@ -783,7 +783,7 @@ namespace Fdi.Ui.View.Charts
                 {
                     yAxis = _XYChart.addAxis(Chart.Left, this._YAxisoffsetCount);
                     _YAxisoffsetCount += 60;
-                    _XYChart.setPlotArea(_YAxisoffsetCount, 20, (int)this._XYChart.getWidth() - (_YAxisoffsetCount + 30), (int)this._XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
+                    _XYChart.setPlotArea(_YAxisoffsetCount, 20, this._XYChart.getWidth() - (_YAxisoffsetCount + 30), this._XYChart.getHeight() - 70, 0xffffff, -1, -1, Chart.Transparent, Chart.Transparent);
                 }
 
                 string yAxislabel = source.VerticalAxis != null ? source.VerticalAxis.Name : source.Name;
@@ -823,7 +823,7 @@ namespace Fdi.Ui.View.Charts
                         if (!isAnyPararmeterAdded)
                         {
                             double parameterValue = GetParameterValue(item);
-                            if (parameterValue != 1.7e+308 && parameterValue != (double)double.NaN && !double.IsNaN(parameterValue))
+                            if (parameterValue != 1.7e+308 && parameterValue != double.NaN && !double.IsNaN(parameterValue))
                             {
 
                                 if (verticalAxis != null)
@@ -1052,9 +1052,7 @@ namespace Fdi.Ui.View.Charts
 
         private double GetRangePercentage(double? axisMaxValue, double? axisMinValue)
         {
-            double? axisRange = axisMaxValue - axisMinValue;
-            double rangePercentage = (double)axisRange * 10 / 100;
-            return rangePercentage;
+            return (double)(axisMaxValue - axisMinValue) * 10 / 100;
         }
 
         private void onBtnPanEnabled(object sender, RoutedEventArgs e)

@@ -13,12 +13,12 @@ namespace Fdi.Ui.View.Controls
 		public static readonly DependencyProperty ColumnWidthProperty =
 			DependencyProperty.Register("ColumnWidth", typeof(double),
 							typeof(UidPanel),
-							new PropertyMetadata((double)(280.0)));
+							new PropertyMetadata(280.0));
 
 		public static readonly DependencyProperty MaxColumnsProperty =
 			DependencyProperty.Register("MaxColumns", typeof(int),
 							typeof(UidPanel),
-							new PropertyMetadata((int)0));
+							new PropertyMetadata(0));
 
 		public static readonly DependencyProperty HeightUnitProperty =
 			DependencyProperty.Register("HeightUnit", typeof(double),
@@ -27,7 +27,7 @@ namespace Fdi.Ui.View.Controls
 		public static readonly DependencyProperty ShowGutterOnEdgesProperty =
 			DependencyProperty.Register("ShowGutterOnEdges", typeof(bool),
 							typeof(UidPanel),
-							new PropertyMetadata((bool)(false)));
+							new PropertyMetadata(false));
 
 		public static readonly DependencyProperty GutterProperty =
 			DependencyProperty.Register("Gutter", typeof(double),

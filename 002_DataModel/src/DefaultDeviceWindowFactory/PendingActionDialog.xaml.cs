@@ -70,7 +70,7 @@ namespace Fdi.Ui.DefaultDeviceWindowFactory
         {
           if (e is UiEngineException)
           {
-            if ((e as UiEngineException).ErrorCode == 35 || (e as UiEngineException).ErrorCode == 38)
+            if ((e as UiEngineException).ErrorCode == UiEngineErrorCode.AbortingPendingAction || (e as UiEngineException).ErrorCode == UiEngineErrorCode.RefuseToAbortActionExecution)
             {
               manualAsyncResult.ReportCompletion(true);
               return;

@@ -490,9 +490,7 @@ namespace Fdi.Ui.DefaultUipManager
                 || _uipState == UipState.HostProcessDisconnectedFromUipService
                 || _uipState == UipState.UipServiceClosed)
             {
-                var exception1 = new UiEngineException(UiEngineErrorCode.DtmTriedToCloseUipWhileUipWasBeingOpened);
-
-                UnregisterUipWindowFromWindowFactoryAndReportCompletionOnUipOpeningFailed(exception1);
+                UnregisterUipWindowFromWindowFactoryAndReportCompletionOnUipOpeningFailed(new UiEngineException(UiEngineErrorCode.DtmTriedToCloseUipWhileUipWasBeingOpened));
             }
             else
             {
@@ -511,9 +509,7 @@ namespace Fdi.Ui.DefaultUipManager
             {
                 TraceError("Failed to show UIP. Exception: " + ex.Message, ex);
 
-                var exception1 = new UiEngineException(UiEngineErrorCode.CouldNotShowWindow); //not necessary to pass ex here
-
-                UnregisterUipWindowFromWindowFactoryAndReportCompletionOnUipOpeningFailed(exception1);
+                UnregisterUipWindowFromWindowFactoryAndReportCompletionOnUipOpeningFailed(new UiEngineException(UiEngineErrorCode.CouldNotShowWindow)); //not necessary to pass ex here
             }
         }
 
@@ -543,9 +539,7 @@ namespace Fdi.Ui.DefaultUipManager
                 || _uipState == UipState.HostProcessDisconnectedFromUipService
                 || _uipState == UipState.UipServiceClosed)
             {
-                var exception1 = new UiEngineException(UiEngineErrorCode.DtmTriedToCloseUipWhileUipWasBeingOpened);
-
-                UnregisterUipWindowFromWindowFactoryAndReportCompletionOnUipOpeningFailed(exception1);
+                UnregisterUipWindowFromWindowFactoryAndReportCompletionOnUipOpeningFailed(new UiEngineException(UiEngineErrorCode.DtmTriedToCloseUipWhileUipWasBeingOpened));
             }
             else
             {
@@ -881,7 +875,7 @@ namespace Fdi.Ui.DefaultUipManager
 
             manualAsyncResult.AsyncWaitHandle.WaitOne();
 
-            bool autoRefresh = (bool)manualAsyncResult.Result;
+            bool autoRefresh = manualAsyncResult.Result;
         }
 
         private void RegisterClosedCallback(Action<Exception> uipClosedCallback)
@@ -1156,8 +1150,7 @@ namespace Fdi.Ui.DefaultUipManager
             List<string> stateStrings = new List<string>();
             for (int i = 0; i < allowedStates.Length; i++)
             {
-                string stateString = allowedStates[i].ToString();
-                stateStrings.Add(stateString);
+                stateStrings.Add(allowedStates[i].ToString());
             }
             TraceError("Running Uip in unexpected state " + State.ToString() + " allowed states:" + String.Join(", ", stateStrings.ToArray()));
             throw new UiEngineException(UiEngineErrorCode.AccessingUipInWrongState);

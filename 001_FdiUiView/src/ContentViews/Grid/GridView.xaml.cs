@@ -209,7 +209,7 @@ namespace Fdi.Ui.View.ContentViews.Grid
 							ulong valueToSend;
 							if (!parameterViewModel.CurrentValue.HasValue)
 							{
-								valueToSend = (checkBox.IsChecked.Value ? (ulong)enumItemValue : 0);
+								valueToSend = (checkBox.IsChecked.Value ? enumItemValue : 0);
 							}
 							else
 							{

@@ -217,7 +217,7 @@ namespace Fdi.Ui.Common.Utilities
                     if (!parameter.UITemplate.UiTemplateSizeSpecified)
                         return 4;//default if template needs it but it isn't specified
 
-                    return (int)parameter.UITemplate.UiTemplateSize;
+                    return parameter.UITemplate.UiTemplateSize;
 
 
                 case Fdi.Ui.ViewModel.UiTemplateType.Boolean:
@@ -227,7 +227,7 @@ namespace Fdi.Ui.Common.Utilities
                     if (!parameter.UITemplate.UiTemplateSizeSpecified)
                         return 1;//default
 
-                    return (int)parameter.UITemplate.UiTemplateSize;
+                    return parameter.UITemplate.UiTemplateSize;
             }
         }
     }

@@ -316,8 +316,8 @@ namespace Fdi.Ui.ViewModel.Chart
 
             _state = State.UpdatingLayout;
 
-            Width = (SizeT)(layoutUpdateToProcess.WidthSpecified ? (int)layoutUpdateToProcess.Width : 4);
-            Height = (SizeT)(layoutUpdateToProcess.HeightSpecified ? (int)layoutUpdateToProcess.Height : 4);
+            Width = layoutUpdateToProcess.WidthSpecified ? layoutUpdateToProcess.Width : SizeT.MEDIUM;
+            Height = layoutUpdateToProcess.HeightSpecified ? layoutUpdateToProcess.Height : SizeT.MEDIUM;
             IsVisible = !layoutUpdateToProcess.VisibilitySpecified || layoutUpdateToProcess.Visibility;
             IsEnabled = false;
             UpdateAxisDictionary(layoutUpdateToProcess.AxisList);

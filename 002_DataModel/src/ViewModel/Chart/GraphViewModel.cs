@@ -277,8 +277,8 @@ namespace Fdi.Ui.ViewModel.Chart
             _state = State.UpdatingLayout;
             IsEnabled = false;
 
-            Width = layoutUpdateToProcess.WidthSpecified ? (SizeT)layoutUpdateToProcess.Width : SizeT.Regular;
-            Height = layoutUpdateToProcess.HeightSpecified ? (SizeT)layoutUpdateToProcess.Height : SizeT.Regular;
+            Width = layoutUpdateToProcess.WidthSpecified ? layoutUpdateToProcess.Width : SizeT.Regular;
+            Height = layoutUpdateToProcess.HeightSpecified ? layoutUpdateToProcess.Height : SizeT.Regular;
 
             IsVisible = !layoutUpdateToProcess.VisibilitySpecified || layoutUpdateToProcess.Visibility;
 
@@ -764,8 +764,7 @@ namespace Fdi.Ui.ViewModel.Chart
         {
             try
             {
-                uint value = XmlConvert.ToUInt32(s);
-                return value;
+                return XmlConvert.ToUInt32(s);
             }
             catch (Exception exception)
             {

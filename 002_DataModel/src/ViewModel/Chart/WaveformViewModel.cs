@@ -1245,7 +1245,7 @@ namespace Fdi.Ui.ViewModel.Chart
 
         internal void FailModification()
         {
-            ((IStatusUi)_rendererState).ShowStatus(StatusCode.None);
+            _rendererState.ShowStatus(StatusCode.None);
             _modificationState = ModificationState.ModificationFailed;
             _graph.IsEnabled = true;
             _graph.ExitModificationPendingState();
@@ -1266,7 +1266,7 @@ namespace Fdi.Ui.ViewModel.Chart
             var modifiedWaveformData = GetModifiedWaveformData(valuesIndex);
             try
             {
-                ((IStatusUi)_rendererState).ShowStatus(StatusCode.CompletingModification, _waveform.Label);
+                _rendererState.ShowStatus(StatusCode.CompletingModification, _waveform.Label);
                 _graph.DeviceContext.EditContext.AccessControl.BeginInitLock(
                     _deviceNodeSpecifier,
                     null,
@@ -1279,7 +1279,7 @@ namespace Fdi.Ui.ViewModel.Chart
             catch (Exception ex)
             {
                 TraceError("Completing modification failed: Waveform " + _waveform.Name + ". Exception: " + ex.Message);
-                ((IStatusUi)_rendererState).ShowStatus(StatusCode.FailedToAcquireLock, _waveform.Name);
+                _rendererState.ShowStatus(StatusCode.FailedToAcquireLock, _waveform.Name);
                 _rendererState.ShowMessageBox(MessageBoxKind.FailedToAcquireLock, _waveform.Name);
                 CompletingModificationFailed(ex, continuation);
             }
@@ -1295,7 +1295,7 @@ namespace Fdi.Ui.ViewModel.Chart
                 }
                 catch (Exception ex)
                 {
-                    ((IStatusUi)_rendererState).ShowStatus(StatusCode.FailedToAcquireLock, _waveform.Name);
+                    _rendererState.ShowStatus(StatusCode.FailedToAcquireLock, _waveform.Name);
                     _rendererState.ShowMessageBox(MessageBoxKind.FailedToAcquireLock, _waveform.Name);
                     CompletingModificationFailed(ex, continuation);
                     return;
@@ -1324,7 +1324,7 @@ namespace Fdi.Ui.ViewModel.Chart
                 }
                 catch (Exception ex)
                 {
-                    ((IStatusUi)_rendererState).ShowStatus(StatusCode.WritingParameterToServerFailed, _waveform.Name);
+                    _rendererState.ShowStatus(StatusCode.WritingParameterToServerFailed, _waveform.Name);
                     _rendererState.ShowMessageBox(MessageBoxKind.FailedToModifyWaveform, _waveform.Name);
                     CompletingModificationFailed(ex, continuation);
                 }
@@ -1341,7 +1341,7 @@ namespace Fdi.Ui.ViewModel.Chart
                     if (writeResults == null || writeResults.Count() != 1 || (writeResults[0] == null) || !StatusCodeExtenssions.IsGood(writeResults[0].ResultCode)
                         || ((writeResults[0].InnerErrorInfo != null) && (writeResults[0].InnerErrorInfo.ErrorText != null) && (writeResults[0].InnerErrorInfo.ErrorText.Text != null)))
                     {
-                        ((IStatusUi)_rendererState).ShowStatus(StatusCode.WritingParameterToServerFailed, _waveform.Name);
+                        _rendererState.ShowStatus(StatusCode.WritingParameterToServerFailed, _waveform.Name);
                         _rendererState.ShowMessageBox(MessageBoxKind.FailedToModifyWaveform, _waveform.Name);
                         CompletingModificationFailed(new FdiUnexpectedErrorException("Invalid write results received. " + writeResults), continuation);
                         return;
@@ -1351,7 +1351,7 @@ namespace Fdi.Ui.ViewModel.Chart
                     UpdateAggregatedStatusCode();
 
                     UnlockDeviceIfLocked();
-                    ((IStatusUi)_rendererState).ShowStatus(StatusCode.None);
+                    _rendererState.ShowStatus(StatusCode.None);
                     _modificationState = ModificationState.None;
                     _graph.IsEnabled = true;
                     _graph.ExitModificationPendingState();
@@ -1359,7 +1359,7 @@ namespace Fdi.Ui.ViewModel.Chart
                 }
                 catch (Exception ex)
                 {
-                    ((IStatusUi)_rendererState).ShowStatus(StatusCode.WritingParameterToServerFailed, _waveform.Name);
+                    _rendererState.ShowStatus(StatusCode.WritingParameterToServerFailed, _waveform.Name);
                     _rendererState.ShowMessageBox(MessageBoxKind.FailedToModifyWaveform, _waveform.Name);
                     CompletingModificationFailed(ex, continuation);
                 }

@@ -300,7 +300,7 @@ namespace Fdi.Ui.ViewModel.Content
             }
             else if (DataItem != null)
             {
-                if ((uint)DataItem.StatusCode == 0x40920000 && _currentUnscaledValue == null)
+                if (DataItem.StatusCode == StatusCode.UncertainInitialValue && _currentUnscaledValue == null)
                 {
                     return;
                 }

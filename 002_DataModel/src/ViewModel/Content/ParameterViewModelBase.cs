@@ -1642,9 +1642,9 @@ namespace Fdi.Ui.ViewModel.Content
 				case ChangeState.Error:
 					return IsWriteOnlyParameterWithValidStatus(handling, statusCode) ? localizedResources[ResourceKey.InformationIconKey] : localizedResources[ResourceKey.ErrorIconKey];
 				case ChangeState.NotModified:
-					return statusCode == StatusCode.Good_DependentValueChanged ? localizedResources[ResourceKey.DependenciesIconKey] : (object)null;
+					return statusCode == StatusCode.Good_DependentValueChanged ? localizedResources[ResourceKey.DependenciesIconKey] : null;
 			}
-			return (object)null;
+			return null;
 		}
 
 		private static bool IsWriteOnlyParameterWithValidStatus(HandlingT handling, StatusCode statusCode)

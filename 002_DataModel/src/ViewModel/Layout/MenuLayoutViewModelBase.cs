@@ -363,7 +363,7 @@ namespace Fdi.Ui.ViewModel.Layout
                     }
 
                     var str = menuItem as string;
-                    return str != null ? (IMenuItemViewModel)new SingleLayoutItemViewModel(RendererState, this, str) : null;
+                    return str != null ? new SingleLayoutItemViewModel(RendererState, this, str) : null;
 
                 case RenderingOption.LinkToDisplayOnModalWindow:
                     return new SingleLayoutItemViewModel(RendererState, this, menuItem);
