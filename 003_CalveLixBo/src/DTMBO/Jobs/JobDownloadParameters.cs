@@ -61,7 +61,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             if (_FdiServiceClient == null)
             {
                 _Log.Error("JobDownloadParameters:: Execute: _FdiServiceClient is null");
-                ((AsyncOperation<object>)this._AsyncResult).Complete((bool)false);
+                this._AsyncResult.Complete(false);
                 return;
              }
 
@@ -80,7 +80,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     if (_FdiServiceClient.EndDownload(result).ResultCode == StatusCode.Success && !(_IsDownloadFailed))
                     {
                         //mark the task as success so the handler will start to execute
-                        ((AsyncOperation<object>)this._AsyncResult).Complete((bool)true);
+                        this._AsyncResult.Complete(true);
                     }
                     else
                     {
@@ -91,15 +91,15 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                         }
                         
                         //Download Error mark the task as error so the handler will not execute further
-                        ((AsyncOperation<object>)this._AsyncResult).Complete((bool)false);
+                        this._AsyncResult.Complete(false);
                     }
 
                 }
                 catch (Exception ex)
                 {
                     //any exception during download happens then fail the task so the handler will not excute further
-                    _Log.Exception("JobDownloadParameters:: Execute: Download Operation Failed {e.Message}",(Exception)ex);
-                    ((AsyncOperation<object>)this._AsyncResult).Complete((bool)false);
+                    _Log.Exception("JobDownloadParameters:: Execute: Download Operation Failed {e.Message}",ex);
+                    this._AsyncResult.Complete(false);
                 }
             }, null);
 
@@ -125,7 +125,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             try
             {
                 //if the SW download print the progress we need to cancel the task during the cancel
-                ((AsyncOperation<object>)this._AsyncResult).ThrowIfCancellationRequested();
+                this._AsyncResult.ThrowIfCancellationRequested();
                 switch (DialogRequest.DialogType)
                 {
                     //Download progress information 
@@ -200,7 +200,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             catch (AsyncOperationCancelledException ex)
             {
                 //Send in errr response
-                _Log.Exception("JobDownloadParameters:: OnHandleUpDownlaodDialogRequest: Failed to DialogType Identification of dialogRequest. {ex.Message}",(Exception) ex);
+                _Log.Exception("JobDownloadParameters:: OnHandleUpDownlaodDialogRequest: Failed to DialogType Identification of dialogRequest. {ex.Message}",ex);
                 FailedParameterList(ex.Message);
 
                 _FdiServiceClient.Cancel(_InstanceId, _DownloadOperation);
@@ -210,7 +210,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             catch (Exception ex)
             {
                 //Send in error responsed
-             _Log.Exception("JobDownloadParameters:: Failed to DialogType Identification of dialogRequest. {ex.Message}",(Exception) ex);
+             _Log.Exception("JobDownloadParameters:: Failed to DialogType Identification of dialogRequest. {ex.Message}",ex);
              FailedParameterList(ex.Message);
              sendUpDownloadDialogResponse(uFdiDtm.DataContracts.UpDownload.DialogResponse.Cancel);
             }

@@ -88,7 +88,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                         finally
                         {
                             DeviceStatusExitLock(path);
-                            ((AsyncOperation<object>)_AsyncResult).Complete((object)deviceStatus);
+                            _AsyncResult.Complete(deviceStatus);
                         }
 
                     }, null);
@@ -97,7 +97,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                 {
                     _Log.Exception("uFDIDTM::UpdateDeviceStatus:Exception occured in BeginInvokeAction", ex2);
                     DeviceStatusExitLock(path);
-                    ((AsyncOperation<object>)_AsyncResult).Complete((object)deviceStatus);
+                    _AsyncResult.Complete(deviceStatus);
                 }
             }, null);
         }

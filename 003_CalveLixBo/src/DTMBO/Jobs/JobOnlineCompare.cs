@@ -84,7 +84,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             OnlineCompareResult result = new OnlineCompareResult();
             if (_FdiService == null)
             {
-                (_AsyncResult as AsyncOperation<object>).Complete(result);
+                _AsyncResult.Complete(result);
                 return;
             }
 
@@ -98,7 +98,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
                 result.CommunicationError = commmunicationError;
                 result.CompareResult = null;
-                (_AsyncResult as AsyncOperation<object>).Complete(result);
+                _AsyncResult.Complete(result);
                 return;
             }
 
@@ -115,7 +115,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                 {
                     StatusFlag = CompareStatusFlag.Ok,
                 };
-                (_AsyncResult as AsyncOperation<object>).Complete(result);
+                _AsyncResult.Complete(result);
                 return;
             }
 
@@ -129,7 +129,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                 };
                 result.CommunicationError = commmunicationError;
                 result.CompareResult = null;
-                (_AsyncResult as AsyncOperation<object>).Complete(result);
+                _AsyncResult.Complete(result);
                 return;
             }
 
@@ -144,7 +144,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     };
                     result.CommunicationError = commmunicationError;
                     result.CompareResult = null;
-                    (_AsyncResult as AsyncOperation<object>).Complete(result);
+                    _AsyncResult.Complete(result);
                     return;
                 }
             }
@@ -191,7 +191,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                 _Log.Debug("JobOnlineCompare::Compare: Values are not equal");
             }
 
-            (_AsyncResult as AsyncOperation<object>).Complete(result);
+            _AsyncResult.Complete(result);
             return;
         }
 
