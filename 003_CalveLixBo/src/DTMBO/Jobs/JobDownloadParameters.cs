@@ -69,11 +69,11 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             _FdiServiceClient.OnHandleUpDownloadDialogRequest += OnHandleUpDownlaodDialogRequest;
 
             //The download needs an edit context, so create one for the online parameters
-            IAsyncResult _AwaitHandlerDownloadOperation = _FdiServiceClient.BeginCreateEditContext(_InstanceId, EditContextReference.OnlineParameters, null, null);
-            EditContextReference _ContextReference = _FdiServiceClient.EndCreateEditContext(_AwaitHandlerDownloadOperation);
+            IAsyncResult createEditContextResult = _FdiServiceClient.BeginCreateEditContext(_InstanceId, EditContextReference.OnlineParameters, null, null);
+            EditContextReference editContextReference = _FdiServiceClient.EndCreateEditContext(createEditContextResult);
 
             //Call the FDI client download operation to push the details into SW
-            _DownloadOperation = _FdiServiceClient.BeginDownload(_InstanceId, _ContextReference, (result) =>
+            _DownloadOperation = _FdiServiceClient.BeginDownload(_InstanceId, editContextReference, (result) =>
             {
                 try
                 {
@@ -169,9 +169,9 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     //when the request type as error we mark download as failed
                     case DialogRequestType.Error:
                     case DialogRequestType.HasError:
-                        string warning = DialogRequest.IsLogMessage == true ? DialogRequest.Message : DialogRequest.Details;
-                        string warningMessage = string.Format("Error : {0}", warning);
-                        FailedParameterList(warningMessage);
+                        string error = DialogRequest.IsLogMessage == true ? DialogRequest.Message : DialogRequest.Details;
+                        string errorMessage = string.Format("Error : {0}", error);
+                        FailedParameterList(errorMessage);
 
                         //Send the response to the Aplication that the request is handle by the DTM
                         sendUpDownloadDialogResponse(uFdiDtm.DataContracts.UpDownload.DialogResponse.Ok);

@@ -27,11 +27,11 @@ namespace CALVELIX.Bo.DTMBO.Jobs
         /// <summary>
         ///     Public Constructor to initialize the member variables
         /// </summary>
-        public JobGetDeviceStatus(IJobManager jobManager,string instanceId, IFdiService deviceModel ,ILogger logger)
+        public JobGetDeviceStatus(IJobManager jobManager,string instanceId, IFdiService fdiService ,ILogger logger)
             : base(jobManager)
         {
             _InstanceId = instanceId;
-            _FdiService = deviceModel;
+            _FdiService = fdiService;
             _Log = logger;
         }
         #endregion

@@ -111,12 +111,12 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
                 _ServiceClientProxy.BeginRead(_InstanceId, EditContextReference.OfflineParameters, readspecifiers, false,
                1000,
-               (result1) =>
+               (asyncResult) =>
                {
                    try
                    {
                        List<FdiParameter> NodepathValueList = new List<FdiParameter>();
-                       uDTMList<ReadResult> ReadResult = _ServiceClientProxy.EndRead(result1);
+                       uDTMList<ReadResult> ReadResult = _ServiceClientProxy.EndRead(asyncResult);
                        if ((null != ReadResult) && (ReadResult.Count > 0))
                        {
                            int i = 0;
@@ -124,10 +124,10 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                            {
                                if (specifier != null)
                                {
-                                   FdiParameter tempNPValue = new FdiParameter();
-                                   tempNPValue.NodePath = specifier.Node.NodePath;
-                                   tempNPValue.Value = ReadResult[i].Value;
-                                   NodepathValueList.Add(tempNPValue);
+                                   FdiParameter parameter = new FdiParameter();
+                                   parameter.NodePath = specifier.Node.NodePath;
+                                   parameter.Value = ReadResult[i].Value;
+                                   NodepathValueList.Add(parameter);
                                    i++;
 
                                }
@@ -388,7 +388,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
         private uDTMList<ReadResult> ReadItems(uDTMList<ReadSpecifier> readRequests)
         {
             uDTMList<ReadResult> readResult = null;
-            DispatcherFrame dsframe = new DispatcherFrame();
+            DispatcherFrame dispatcherFrame = new DispatcherFrame();
 
             try
             {
@@ -406,17 +406,17 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     }
                     finally
                     {
-                        dsframe.Continue = false;
+                        dispatcherFrame.Continue = false;
                     }
                 }, null);
             }
             catch (Exception ex)
             {
                 _Logger.Error(string.Format("JobGetParameters::ReadItems:Failed to process the Begin Read, exception occured {0}", ex.ToString()));
-                dsframe.Continue = false;
+                dispatcherFrame.Continue = false;
             }
 
-            Dispatcher.PushFrame(dsframe);
+            Dispatcher.PushFrame(dispatcherFrame);
             return readResult;
         }
 

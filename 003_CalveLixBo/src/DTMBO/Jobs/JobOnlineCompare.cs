@@ -156,16 +156,16 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             {
                 if (dtmParam != null)
                 {
-                    var deviceValue = deviceParameters.ToList().Find(S => S.Name.Equals(dtmParam.Name));
-                    if (deviceValue != null)
+                    var deviceParameter = deviceParameters.ToList().Find(parameter => parameter.Name.Equals(dtmParam.Name));
+                    if (deviceParameter != null)
                     {
-                        string device = deviceValue.Value != null && deviceValue.Value != null && (deviceValue.Value as ReadResult).Value != null && (deviceValue.Value as ReadResult).Value.Value != null ? (deviceValue.Value as ReadResult).Value.Value.ToString() : string.Empty;
-                        string dtm = dtmParam.Value != null && dtmParam.Value != null && (dtmParam.Value as ReadResult).Value != null && (dtmParam.Value as ReadResult).Value.Value != null ? (dtmParam.Value as ReadResult).Value.Value.ToString() : string.Empty;
+                        string deviceValue = deviceParameter.Value != null && deviceParameter.Value != null && (deviceParameter.Value as ReadResult).Value != null && (deviceParameter.Value as ReadResult).Value.Value != null ? (deviceParameter.Value as ReadResult).Value.Value.ToString() : string.Empty;
+                        string dtmValue = dtmParam.Value != null && dtmParam.Value != null && (dtmParam.Value as ReadResult).Value != null && (dtmParam.Value as ReadResult).Value.Value != null ? (dtmParam.Value as ReadResult).Value.Value.ToString() : string.Empty;
 
-                        if (!device.Equals(dtm))
+                        if (!deviceValue.Equals(dtmValue))
                         {
                             isEquals = false;
-                            string descriptor = string.Format("Dtm value = {0}, Device value = {1}", dtm, device);
+                            string descriptor = string.Format("Dtm value = {0}, Device value = {1}", dtmValue, deviceValue);
                             EnumeratorEntry enumEntry = new EnumeratorEntry
                             {
                                 Index = j,
@@ -219,18 +219,18 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
                 if (_DeviceModel.OfflineParameterMap == null)
                 {
-                    uDTMList<ReadSpecifier> readSpecifiers2 = new uDTMList<ReadSpecifier>();
+                    uDTMList<ReadSpecifier> rootMenuRead = new uDTMList<ReadSpecifier>();
 
                     if (_DeviceModel.PackageInfo != null && _DeviceModel.PackageInfo.InstanceInfo != null && _DeviceModel.PackageInfo.InstanceInfo.EntryPoints != null && _DeviceModel.PackageInfo.InstanceInfo.EntryPoints.Any(item => item.NodePath.Contains("/Legacy_offline_root_menu/UID")))
                     {
-                        readSpecifiers2.Add(new ReadSpecifier(new NodeSpecifier("/Legacy_offline_root_menu/UID", false), AttributeType.Value));
+                        rootMenuRead.Add(new ReadSpecifier(new NodeSpecifier("/Legacy_offline_root_menu/UID", false), AttributeType.Value));
                     }
                     else
                     {
-                        readSpecifiers2.Add(new ReadSpecifier(new NodeSpecifier("/offline_root_menu/UID", false), AttributeType.Value));
+                        rootMenuRead.Add(new ReadSpecifier(new NodeSpecifier("/offline_root_menu/UID", false), AttributeType.Value));
                     }
 
-                    FilterOfflineParameters(readSpecifiers2, useOnline);
+                    FilterOfflineParameters(rootMenuRead, useOnline);
                     _DeviceModel.OfflineParameterMap = _OfflineParameters;
                 }
                 else
@@ -260,11 +260,11 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                     readspecifiers,
                     false,
                     1000,
-                        new AsyncCallback((result1) =>
+                        new AsyncCallback((asyncResult) =>
                     {
                         try
                         {
-                            var readStatus = this._FdiService.EndRead(result1);
+                            var readStatus = this._FdiService.EndRead(asyncResult);
 
                             if (readStatus != null && readStatus.Count > 0)
                             {
@@ -363,7 +363,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
         private uDTMList<ReadResult> ReadItems(uDTMList<ReadSpecifier> readRequests)
         {
             uDTMList<ReadResult> readResult = null;
-            DispatcherFrame dsframe = new DispatcherFrame();
+            DispatcherFrame dispatcherFrame = new DispatcherFrame();
 
             try
             {
@@ -380,17 +380,17 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                         }
                         finally
                         {
-                            dsframe.Continue = false;
+                            dispatcherFrame.Continue = false;
                         }
                     }), null);
             }
             catch (Exception e)
             {
                 _Log.Error(string.Format("JobOnlineCompare::ReadItems:Failed to process the Begin Read, exception occured {0}", e.ToString()));
-                dsframe.Continue = false;
+                dispatcherFrame.Continue = false;
             }
 
-            Dispatcher.PushFrame(dsframe);
+            Dispatcher.PushFrame(dispatcherFrame);
 
             return readResult;
         }

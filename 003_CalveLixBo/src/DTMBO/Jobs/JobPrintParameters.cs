@@ -175,8 +175,8 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                         dispatcherFrame.Continue = false;
                         return;
                     }
-                    var statusCode = responseValues.Find(R => R.StatusCode == ResultCode.BAD);
-                    documentVariable.StatusFlag = (statusCode != null) ? StatusFlag.Error : StatusFlag.Ok;
+                    var badResult = responseValues.Find(readResult => readResult.StatusCode == ResultCode.BAD);
+                    documentVariable.StatusFlag = (badResult != null) ? StatusFlag.Error : StatusFlag.Ok;
 
                     //Read Parameter label Name
                     documentVariable.Name = string.Empty;

@@ -195,19 +195,19 @@ namespace CALVELIX.Bo.DTMBO.Jobs
         /// <summary>
         /// To convert the DtmVariable collection into WriteSpecifier collection.
         /// </summary>
-        /// <param name="_DtmVariableCollection"></param>
+        /// <param name="variables"></param>
         /// <returns></returns>
-        private uDTMList<WriteSpecifier> ToFdiWriteSpecifier(List<DtmVariable> _DtmVariableCollection)
+        private uDTMList<WriteSpecifier> ToFdiWriteSpecifier(List<DtmVariable> variables)
         {
             uDTMList<WriteSpecifier> fdiParameters = new uDTMList<WriteSpecifier>();
 
-            if (_DtmVariableCollection == null || _DtmVariableCollection.Count <= 0)
+            if (variables == null || variables.Count <= 0)
             {
                 _Logger.Error("JobSetParameters::ToFdiParameters: _DtmVariableCollection is NULL.");
                 return fdiParameters;
             }
 
-            foreach (DtmVariable dtmVariable in _DtmVariableCollection)
+            foreach (DtmVariable dtmVariable in variables)
             {
                 if (dtmVariable == null || dtmVariable.Value == null || dtmVariable.Value.Variant == null)
                 {

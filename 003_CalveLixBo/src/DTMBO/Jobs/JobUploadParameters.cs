@@ -144,9 +144,9 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
                     case DialogRequestType.Error:
                     case DialogRequestType.AbortOperation:
-                        string informationMessage = (dialogRequest.IsLogMessage == true) ? dialogRequest.Message : dialogRequest.Details;
-                        string informationMessageContent = string.Format("Error : {0}", informationMessage);
-                        FailedParameterList(informationMessageContent);
+                        string errorMessage = (dialogRequest.IsLogMessage == true) ? dialogRequest.Message : dialogRequest.Details;
+                        string errorLine = string.Format("Error : {0}", errorMessage);
+                        FailedParameterList(errorLine);
                         sendUpDownloadDialogResponse(DialogResponse.Ok);
                         _IsUploadFailed = true;
                         break;
