@@ -78,7 +78,7 @@ namespace uFDI.Infrastructure.Frame
 
 namespace uFDI.Infrastructure.Frame.AuditTrail
 {
-    [DataContract(Namespace = "http://fdi.org/2010/stand-in/frame")]
+    [DataContract(Namespace = Ns.Value)]
     public class AuditTrailNotification
     {
         [DataMember]
@@ -94,7 +94,7 @@ namespace uFDI.Infrastructure.Frame.AuditTrail
 
 namespace uFDI.Infrastructure.Frame.ImportExport
 {
-    [DataContract(Namespace = "http://fdi.org/2010/stand-in/frame")]
+    [DataContract(Namespace = Ns.Value)]
     public class InitImportResponse
     {
         [DataMember]
@@ -107,7 +107,7 @@ namespace uFDI.Infrastructure.Frame.ImportExport
         public int SelectedFilterIndex { get; set; }
     }
 
-    [DataContract(Namespace = "http://fdi.org/2010/stand-in/frame")]
+    [DataContract(Namespace = Ns.Value)]
     public class InitExportResponse
     {
         [DataMember]
