@@ -11,7 +11,7 @@ using static Tests.Dtm.DtmHost;
 
 namespace Tests.Dtm
 {
-    /// <summary>The rules the DTM's jobs rest on: a failing device read, a cancelled dialog, a parameter the device lacks.</summary>
+    /// <summary>The rules the DTM's jobs rest on: a failing device read, a failing FDI service read, a cancelled dialog, a parameter the device lacks.</summary>
     public class DeviceDtmRuleTests
     {
         private readonly ConcurrentQueue<string> _Errors = new ConcurrentQueue<string>();
@@ -39,6 +39,24 @@ namespace Tests.Dtm
             Assert.Equal(CommunicationErrorsEnum.Unexpected, compare.CommunicationError.CommunicationErrorAttr);
             Assert.Null(compare.CompareResult);
             Assert.Equal(StatusFlag.RedBlink, status.DtmDeviceStatus.StatusFlag);
+        }
+
+        [Fact]
+        public void ReadsThatFailWhileThePackageInstanceIsGoneAreReportedAndMadeAgainLater()
+        {
+            DeviceDtmBOModel model = Connect(_Errors);
+            string instanceId = model.PackageInfo.InstanceInfo.InstanceId;
+            model.FdiService.EndUnloadPackageInstance(model.FdiService.BeginUnloadPackageInstance(instanceId, null, null));
+
+            Assert.Empty(model.EndGetParameters(Wait(model.BeginGetParameters(DtmName, null, null))).DtmVariable);
+
+            model.FdiService.EndLoadPackageInstance(model.FdiService.BeginLoadPackageInstance(PackageFolder, 1033, null, null));
+            Assert.Equal("7.5", Number(model.EndGetParameters(Wait(model.BeginGetParameters(DtmName, null, null))), "/motor/rated_power"));
+
+            model.FdiService.EndUnloadPackageInstance(model.FdiService.BeginUnloadPackageInstance(instanceId, null, null));
+            OnlineCompareResult compare = model.EndOnlineCompare(Wait(model.BeginOnlineCompare(null, null, null, null)));
+            Assert.Equal(CommunicationErrorsEnum.Unexpected, compare.CommunicationError.CommunicationErrorAttr);
+            Assert.Null(compare.CompareResult);
         }
 
         [Theory]

@@ -21,6 +21,9 @@ namespace Tests.Dtm
 
         private static readonly Lazy<string> _AppDataPath = new Lazy<string>(CreateAppData);
 
+        /// <summary>The folder the DTM loads its device package from.</summary>
+        public static string PackageFolder => Path.Combine(_AppDataPath.Value, "Package");
+
         public static DeviceDtmBOModel Initialize(ConcurrentQueue<string> errors)
         {
             var dtm = new CalvelixDeviceDtm(new DtmInfo { AppDataPath = _AppDataPath.Value, LanguageID = 1033 }, new NullLogger());

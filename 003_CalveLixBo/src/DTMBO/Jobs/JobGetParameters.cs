@@ -339,7 +339,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             uDTMList<ReadSpecifier> ReadSpecifiers = new uDTMList<ReadSpecifier>();
             uDTMList<ReadResult> readResultData = ReadItems(readspecifiers);
             if (null == readResultData)
-            {  return;}
+            {  throw new InvalidOperationException("JobGetParameters::FilterOfflineParameters: Failed to read the menu.");}
             
             foreach (ReadResult item in readResultData)
             {

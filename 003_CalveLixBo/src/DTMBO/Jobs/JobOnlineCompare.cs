@@ -108,7 +108,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             };
 
             List<InstanceDataParameter> dtmParameters = GetParameterCollection(EditContextReference.OfflineParameters);
-            if (dtmParameters == null || dtmParameters.Count() <= 0)
+            if (dtmParameters != null && dtmParameters.Count() <= 0)
             {
                 _Log.Error("JobOnlineCompare::OnlineCompare: No instance parameters found to compare the data.");
                 result.CompareResult = new CompareResult()
@@ -119,7 +119,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                 return;
             }
 
-            List<InstanceDataParameter> deviceParameters = GetParameterCollection(EditContextReference.OnlineParameters);
+            List<InstanceDataParameter> deviceParameters = dtmParameters == null ? null : GetParameterCollection(EditContextReference.OnlineParameters);
             if (deviceParameters == null || deviceParameters.Count() <= 0)
             {
                 FdtCommunicationError commmunicationError = new FdtCommunicationError()
@@ -201,7 +201,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
         /// <param name="editContextRef">
         /// The edit Context Ref
         /// </param>
-        /// <returns>List of instance data parameter</returns>
+        /// <returns>List of instance data parameter; null when a read failed</returns>
         private List<InstanceDataParameter> GetParameterCollection(EditContextReference editContextRef)
         {
             if (_FdiService == null)
@@ -282,6 +282,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
                         catch (Exception ex)
                         {
                             _Log.Exception("JobOnlineCompare::GetParameterCollection:Failed to get Parameters, exception occured", ex);
+                            parameters = null;
                         }
                         finally
                         {
@@ -297,6 +298,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
             {
                 _Log.Exception("JobOnlineCompare::GetParameterCollection:Failed to get Parameters, exception occured", e);
                 dispatcherFrame.Continue = false;
+                parameters = null;
             }
 
             return parameters;
@@ -314,7 +316,7 @@ namespace CALVELIX.Bo.DTMBO.Jobs
 
             if (readResults == null)
             {
-                return;
+                throw new InvalidOperationException("JobOnlineCompare::FilterOfflineParameters: Failed to read the menu.");
             }
 
             foreach (ReadResult readResult in readResults)
