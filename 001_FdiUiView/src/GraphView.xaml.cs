@@ -107,8 +107,11 @@ namespace Fdi.Ui.View
         /// </summary>
         private int xAxisValueCount;
 
-        private double yMinValue;
-        private double yMaxValue;
+        /// <summary>
+        /// Lowest and highest value plotted on each vertical axis in this chart pass, by axis name
+        /// </summary>
+        private readonly Dictionary<string, double> yMinValues = new Dictionary<string, double>();
+        private readonly Dictionary<string, double> yMaxValues = new Dictionary<string, double>();
 
         /// <summary>
         /// If zoom enabled in axis values
@@ -483,6 +486,8 @@ namespace Fdi.Ui.View
             }
 
             _IsFirstItem = true;
+            yMinValues.Clear();
+            yMaxValues.Clear();
             this.ClearYAxisCollection();
             if (_viewModel.HorizontalAxis != null)
             {
@@ -992,17 +997,19 @@ namespace Fdi.Ui.View
         /// <param name="waveForm">wave form</param>
         private void updataYaxisMaxMinValue(double value, IWaveformViewModel waveForm)
         {
+            string axisLable = (waveForm.VerticalAxis == null ? waveForm.Name : waveForm.VerticalAxis.Name);
+            yMinValues.TryGetValue(axisLable, out double yMinValue);
+            yMaxValues.TryGetValue(axisLable, out double yMaxValue);
             if (value > yMaxValue)
             {
-                yMaxValue = value;
+                yMaxValues[axisLable] = yMaxValue = value;
             }
 
             if (value < yMinValue)
             {
-                yMinValue = value;
+                yMinValues[axisLable] = yMinValue = value;
             }
 
-            string axisLable = (waveForm.VerticalAxis == null ? waveForm.Name : waveForm.VerticalAxis.Name);
             var axis = GetVerticalAxis(axisLable);
             if (axis != null)
             {
